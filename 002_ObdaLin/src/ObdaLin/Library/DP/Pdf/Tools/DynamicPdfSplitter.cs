@@ -3,6 +3,7 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ceTe.DynamicPDF.Rasterizer;
+using ObdaLin.Library.DP.Pdf.OM;
 
 namespace ObdaLin.Library.DP.Pdf.Tools
 {
