@@ -7,7 +7,8 @@ using Ionic.Zip;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Diagnostics;
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 namespace PriteRix
 {
     public class Backup

@@ -47,6 +47,7 @@ namespace PriteRix
                 _number = Global.SocParam.GetBookyearNumFromName(value);
                 if (_number != 0)
                 {
+                    _name = value; // the setter never stored the name it was given
                     _myPeriod = RefreshPeriod();
                     _myJournal = RefreshJournal();
                     
@@ -214,7 +215,8 @@ namespace PriteRix
             // SocShortName_DBK_03.dbf with its .cdx index.
             if (_number != Global.SocParam.CurrentBookyearNum )
             {
-                Global.DB.FileOpenExternal("DBK_"+_number.ToString("00"), Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_DBK_" + _number.ToString("00") + ".dbf", "SHARED", Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_DBK_" + _number.ToString("00") + ".cdx");
+                // .DBF/.CDX as FilesOpenAll names the DBK files, for case-sensitive file systems.
+                Global.DB.FileOpenExternal("DBK_"+_number.ToString("00"), Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_DBK_" + _number.ToString("00") + ".DBF", "SHARED", Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_DBK_" + _number.ToString("00") + ".CDX");
                 Global.DB.AddQuery("DBK_"+ _number.ToString("00"), "LISTDBK", "JNL", "", 0, "", "", "NOCOMMENT");
                 Global.DB.ActivateQuery("LISTDBK");
                 Global.DB.MoveTop();

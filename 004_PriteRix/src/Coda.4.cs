@@ -1,12 +1,9 @@
-using AutomateBooks;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using PriteRix.Classes;
 using PriteRix.CodaObject;
-using PriteRix.Configuration;
-using WindowsBooksConnect;
 using Logger = PriteRix.Classes.Logger;
 
 namespace PriteRix
@@ -211,7 +208,7 @@ namespace PriteRix
                                                       /* Cards                           */  false,
                                                       ref MyLog,
                                                       isDoc: isDoc,
-                                                      next: counterLine))
+                                                      CodaKey: counterLine))
                             #region Manage error
                             {
                                 lstCodaHeaderStatus.Add(new CodaHeaderStatus(codaHeader, TreatmentStatus.ErrorACTCardLine));
@@ -335,7 +332,7 @@ namespace PriteRix
                                                       /* Cards                           */  false,
                                                       ref MyLog,
                                                       isDoc: isDoc,
-                                                      next: counterLine))
+                                                      CodaKey: counterLine))
                                 #region Manage error
                                 {
                                     lstCodaHeaderStatus.Add(new CodaHeaderStatus(codaHeader, TreatmentStatus.ErrorACTCardLine));
@@ -533,7 +530,7 @@ namespace PriteRix
                                                           /* Cards                           */  false,
                                                           ref MyLog,
                                                           isDoc: isDoc,
-                                                          next: counterLine))
+                                                          CodaKey: counterLine))
                                     #region Manage error
                                     {
                                         lstCodaHeaderStatus.Add(new CodaHeaderStatus(codaHeader, TreatmentStatus.ErrorACTVoucherLine));
@@ -658,7 +655,7 @@ namespace PriteRix
                                                               /* Cards                           */  false,
                                                               ref MyLog,
                                                               isDoc: isDoc,
-                                                              next: "" + counterLine + ""))
+                                                              CodaKey: "" + counterLine + ""))
                                         #region Manage error
                                         {
                                             lstCodaHeaderStatus.Add(new CodaHeaderStatus(codaHeader, TreatmentStatus.ErrorACTVoucherLine));

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using PriteRix.CodaObject;
 using PriteRix.Classes;
-using WinBooks;
 
 namespace PriteRix
 {

@@ -6,9 +6,7 @@ using PriteRix.CodaObject;
 using PriteRix.CodaObject.Serialize;
 using PriteRix.Classes;
 using PriteRix.Classes.Helpers;
-using PriteRix.Classes.Logger;
-using PriteRix.AutomateCalvirix;
-using WinBooks;
+using static PriteRix.Classes.Logger;
 using Ionic.Zip;
 using System.Xml;
 
@@ -104,7 +102,7 @@ namespace PriteRix
 
             MyLog.InitLog("ImportCoda", System.Reflection.MethodBase.GetCurrentMethod().Name, Global.SocParam.SocShortName, Global.SocParam.ShortLabel(), Global.SocParam.CurrentBookyearNum.ToString());
             MyLog.AddValue("file_name", PathFile.Substring(PathFile.LastIndexOf("\\") + 1));
-            PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog);
+            Classes.Logger.Info<Coda>(MyLog);
 
             //check operation code
             FounVCSComplexVir = false;
@@ -196,7 +194,7 @@ namespace PriteRix
 
             MyLog.InitLog("ImportCoda", System.Reflection.MethodBase.GetCurrentMethod().Name, Global.SocParam.SocShortName, Global.SocParam.ShortLabel(), Global.SocParam.CurrentBookyearNum.ToString());
             MyLog.AddValue("file_name", PathFile.Substring(PathFile.LastIndexOf("\\") + 1));
-            PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog);
+            Classes.Logger.Info<Coda>(MyLog);
 
             // If the transaction is already on the waiting account, the check that the account
             // owns keywords is skipped and every stored keyword is tried.
@@ -325,7 +323,7 @@ namespace PriteRix
                     SearchKeyWord = "3" + string.Empty.PadRight(10) + this.Global.SocParam.GetParamValue("CODA_WAITIMPUT").Trim().PadRight(10);
             }
             MyLog.AddValue("Info", SearchKeyWord);
-            PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog);
+            Classes.Logger.Info<Coda>(MyLog);
             return SearchKeyWord;
         }
 
@@ -349,7 +347,7 @@ namespace PriteRix
 
             MyLog.InitLog("ImportCoda", System.Reflection.MethodBase.GetCurrentMethod().Name, Global.SocParam.SocShortName, Global.SocParam.ShortLabel(), Global.SocParam.CurrentBookyearNum.ToString());
             MyLog.AddValue("file_name", PathFile.Substring(PathFile.LastIndexOf("\\") + 1));
-            PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog.AddValue("Communication", communic).AddValue("Infocomm", infocomm).AddValue("error_code", "").AddValue("error_message", ""));
+            Classes.Logger.Info<Coda>(MyLog.AddValue("Communication", communic).AddValue("Infocomm", infocomm).AddValue("error_code", "").AddValue("error_message", ""));
 
             VoucherTyp = "";
             temp_Gross = communic.ToUpper();
@@ -545,7 +543,7 @@ namespace PriteRix
                             Global.DB.GetStringValue("BNKCARDS->CPTCOM").PadRight(10) +
                             temp_Amount.PadLeft(8);
                         MyLog.AddValue("Info", StrConvert);
-                        PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog.AddValue("error_code", "").AddValue("error_message", ""));                       
+                        Classes.Logger.Info<Coda>(MyLog.AddValue("error_code", "").AddValue("error_message", ""));                       
                         return StrConvert ;
                     }
                 }
@@ -579,7 +577,7 @@ namespace PriteRix
                 return "";
             MyLog.InitLog("ImportCoda", System.Reflection.MethodBase.GetCurrentMethod().Name, Global.SocParam.SocShortName, Global.SocParam.ShortLabel(), Global.SocParam.CurrentBookyearNum.ToString());
             MyLog.AddValue("file_name", PathFile.Substring(PathFile.LastIndexOf("\\") + 1));
-            PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog.AddValue("Communication", communic).AddValue("Infocomm", infocomm).AddValue("error_code", "").AddValue("error_message", ""));
+            Classes.Logger.Info<Coda>(MyLog.AddValue("Communication", communic).AddValue("Infocomm", infocomm).AddValue("error_code", "").AddValue("error_message", ""));
             
             CodeChq = "";
             temp_Gross = communic.ToUpper();
@@ -712,7 +710,7 @@ namespace PriteRix
             }
 
             MyLog.AddValue("Info", StrConvert);
-            PriteRix.Classes.Logger.Logger.Info<Coda>(MyLog.AddValue("error_code", "").AddValue("error_message", ""));
+            Classes.Logger.Info<Coda>(MyLog.AddValue("error_code", "").AddValue("error_message", ""));
 
             return StrConvert;
         }

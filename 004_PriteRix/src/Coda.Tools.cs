@@ -1,4 +1,3 @@
-using Profit;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,8 +5,6 @@ using System.Data;
 using System.IO;
 using PriteRix.Classes;
 using PriteRix.CodaObject;
-using static PriteRix.Classes.Global;
-using static PriteRix.CodaObject.CodaGlobal;
 using static PriteRix.CodaObject.CodaHeader;
 
 namespace PriteRix

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
+using PriteRix.CodaObject.Serialize;
+using PriteRix.Classes.Helpers;
 
 namespace PriteRix
 {
@@ -12,7 +14,7 @@ namespace PriteRix
     /// status codes into messages. MyLog, PathFile, Global and Tools must be set before the import
     /// methods are called, because both log through them.
     /// </summary>
-    public class Coda
+    public partial class Coda
     {
         #region "Declaration"
 
@@ -26,15 +28,12 @@ namespace PriteRix
         private Boolean isIbanBicAuto;
         private Boolean IsODVirColExist;
 
-        public PriteRix.Classes.Logger.Log MyLog;
+        public Classes.Logger.Log MyLog;
 
         private Connect wbksCon;
         private DBTools dbTools;
         private Global global;
         private Tools tools;
-        private String ParamCoda;
-        private String Language;
-        public String PathFile;
         #endregion
 
         #region "Propriétés"
@@ -98,7 +97,7 @@ namespace PriteRix
         /// <param name="errorCode"></param>
         /// <param name="language"></param>
         /// <returns></returns>
-        public String GetTreatmentStatus(Int32 errorCode, String language)
+        public String GetTreatmentStatus(Int32 errorCode, String language = "")
         {
             // A null, empty or blank language falls back to English ("E").
             if (String.IsNullOrWhiteSpace(language))
@@ -299,7 +298,7 @@ namespace PriteRix
         /// <param name="errorCode"></param>
         /// <param name="language"></param>
         /// <returns></returns>
-        public String GetHeaderStatus(Int32 errorCode, String language)
+        public String GetHeaderStatus(Int32 errorCode, String language = "")
         {
             if (String.IsNullOrWhiteSpace(language))
             {
@@ -392,7 +391,7 @@ namespace PriteRix
             MyLog.AddValue("file_name", PathFile.Substring(PathFile.LastIndexOf("\\") + 1));
 
             //Démarrage du log
-            PriteRix.Classes.Logger.Info<Coda>(MyLog);
+            Classes.Logger.Info<Coda>(MyLog);
             
 
             string sourcePath = System.IO.Path.Combine(directory, "CodaCode.xml");
@@ -490,7 +489,7 @@ namespace PriteRix
             MyLog.AddValue("file_name", PathFile.Substring(PathFile.LastIndexOf("\\") + 1));
 
             //Démarrage du log
-            PriteRix.Classes.Logger.Info<Coda>(MyLog);
+            Classes.Logger.Info<Coda>(MyLog);
             
 
             #region "Get Vouchers File"

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms.VisualStyles;
 using Newtonsoft.Json;
 using WinBooksConnect;
-using Utils = PriteRix.Utils.Utils;
 
 namespace PriteRix
 {
@@ -100,10 +99,10 @@ namespace PriteRix
         /// </summary>
         public int UpdateFileCOT(ref string errorMessage, string DbkCode, string dbktype, string DocNumber, string Bookyear, string Period, string docId, bool toUpdate, bool toDelete, string fileNotes, string fileDirectory, string fileKeywords, int fileType, bool reattrib = false)
         {
-            PriteRix.Classes.Logger.Log myLog = null;
+            Classes.Logger.Log myLog = null;
             return UpdateFileCOT(ref errorMessage, DbkCode, dbktype, DocNumber, Bookyear, Period, docId, toUpdate, toDelete, fileNotes, fileDirectory, fileKeywords, fileType, ref myLog, reattrib);
         }
-        public int UpdateFileCOT(ref string errorMessage, string DbkCode, string dbktype, string DocNumber, string Bookyear, string Period, string docId, bool toUpdate, bool toDelete, string fileNotes, string fileDirectory, string fileKeywords, int fileType, ref PriteRix.Classes.Logger.Log myLog, bool reattrib = false)
+        public int UpdateFileCOT(ref string errorMessage, string DbkCode, string dbktype, string DocNumber, string Bookyear, string Period, string docId, bool toUpdate, bool toDelete, string fileNotes, string fileDirectory, string fileKeywords, int fileType, ref Classes.Logger.Log myLog, bool reattrib = false)
         {
             string cur_ALIAS = null;
             WinBooksConnect.Result result = null;
@@ -1597,7 +1596,7 @@ namespace PriteRix
 
         public void UpdateCOTFile(string DbkCode, string dbktype, string DocNumber, string Bookyear, string Period, string docId, bool toUpdate, bool toDelete, bool byId = false)
         {
-            PriteRix.Classes.Logger.Log myLog = null;
+            Classes.Logger.Log myLog = null;
             UpdateCOTFile(DbkCode, dbktype, DocNumber, Bookyear, Period, docId, toUpdate, toDelete, ref myLog, byId);
         }
 
@@ -1606,25 +1605,26 @@ namespace PriteRix
         /// key. It updates that row or adds one, and leaves the COT alias active on it for the
         /// caller.
         /// </summary>
-        public void UpdateCOTFile(string DbkCode, string dbktype, string DocNumber, string Bookyear, string Period, string docId, bool toUpdate, bool toDelete, ref PriteRix.Classes.Logger.Log myLog, bool byId = false)
+        public void UpdateCOTFile(string DbkCode, string dbktype, string DocNumber, string Bookyear, string Period, string docId, bool toUpdate, bool toDelete, ref Classes.Logger.Log myLog, bool byId = false)
         {
             bool found = false;
 
             string cur_ALIAS = Global.DB.GetCurrentAlias();
+            // File names in the case DbClass.CreateNewTable writes them (.DBF), so that a case-sensitive file system finds them.
             // The table and its index file are created on first use.
-            if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.dbf"))
+            if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.DBF"))
             {
                 CreateCOT();
             }
 
-            if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.cdx"))
+            if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.CDX"))
             {
                 CreateCOTIndex();
             }
 
             if (!Global.DB.IsAlias("COT"))
             {
-                Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.dbf", "SHARED");
+                Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.DBF", "SHARED");
             }
 
             Global.DB.ActivateAlias("COT");
@@ -1712,8 +1712,8 @@ namespace PriteRix
             }
 
             string tmp = Global.SocParam.SocShortName.Trim() + "_COT";
-            string fPName = Global.SocParam.PathName + @"\" + tmp + ".dbf";
-            string fPName_cdx = Global.SocParam.PathName + @"\" + tmp + ".cdx";
+            string fPName = Global.SocParam.PathName + @"\" + tmp + ".DBF";
+            string fPName_cdx = Global.SocParam.PathName + @"\" + tmp + ".CDX";
             if (System.IO.Directory.Exists(fPName))
                 System.IO.Directory.Delete(fPName);
             var copyFile = new DbClass.FileStructure();
@@ -1759,7 +1759,7 @@ namespace PriteRix
         public bool CreateCOTIndex()
         {
             string tmp = Global.SocParam.SocShortName.Trim() + "_COT";
-            if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + tmp + ".dbf"))
+            if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + tmp + ".DBF"))
                 return false;
             string cur_ALIAS = Global.DB.GetCurrentAlias();
             int rc = Global.DB.sx_Select(Global.DB.sx_WorkArea("COT"));
@@ -1770,10 +1770,10 @@ namespace PriteRix
 
             if (Global.DB.IsAlias("COT"))
             {
-                Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + tmp + ".dbf", "SHARED");
+                Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + tmp + ".DBF", "SHARED");
             }
 
-            string fPName_cdx = Global.SocParam.PathName + @"\" + tmp + ".cdx";
+            string fPName_cdx = Global.SocParam.PathName + @"\" + tmp + ".CDX";
             if (System.IO.Directory.Exists(fPName_cdx))
                 System.IO.Directory.Delete(fPName_cdx);
 
@@ -1795,7 +1795,7 @@ namespace PriteRix
         {
             bool found = false;
             string cur_ALIAS = Global.DB.GetCurrentAlias();
-            if (!System.IO.File.Exists(Global.SocParam.PathName + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.dbf"))
+            if (!System.IO.File.Exists(Global.SocParam.PathName + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.DBF"))
             {
                 return;
             }
@@ -1860,14 +1860,14 @@ namespace PriteRix
             string cur_alias = Global.DB.GetCurrentAlias();
             if (!Global.DB.IsAlias("COT"))
             {
-                if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.dbf") || !System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.cdx"))
+                if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.DBF") || !System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.CDX"))
                 {
                     return null;
                 }
 
                 if (!Global.DB.IsAlias("COT"))
                 {
-                    Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.dbf", "SHARED");
+                    Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.DBF", "SHARED");
                 }
             }
 

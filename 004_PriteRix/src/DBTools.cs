@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.Eventing.Reader;
 using System.Windows.Forms;
-using WinBooks;
 using PriteRix.Classes;
 
 namespace PriteRix

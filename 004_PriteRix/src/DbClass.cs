@@ -6,7 +6,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 
 namespace PriteRix
 {
@@ -323,7 +324,8 @@ namespace PriteRix
             result = AdsSetEpoch(2000);
             result = AdsShowDeleted(0);
             result = AdsCacheOpenCursors(0);
-            result = AdsConnect26(new DirectoryInfo(Environment.GetEnvironmentVariable("windir", EnvironmentVariableTarget.Machine)).Root.Name, ADS_LOCAL_SERVER, out HandleLocalConnection);
+            // windir is unset off Windows (Mono), which threw here; the temporary folder's root is used then.
+            result = AdsConnect26(new DirectoryInfo(Environment.GetEnvironmentVariable("windir", EnvironmentVariableTarget.Machine) ?? Path.GetTempPath()).Root.Name, ADS_LOCAL_SERVER, out HandleLocalConnection);
             colAdsTable = new List<AdsPropertyClass>();
             colAdsQuery = new List<QueryClass>();
             // The lock timeout comes from the ini [Connection] LockTimeOut key when an ini file is
@@ -1453,7 +1455,7 @@ namespace PriteRix
         /// 10 characters and the name to MAX_STR_LEN, which is the form IsQuery and ActivateQuery
         /// compare against.
         /// </summary>
-        public void AddQuery(string alias, string queryname, string indexname, string filterexpression, long recnum, string begscope, string endscope, string comment)
+        public void AddQuery(string alias, string queryname, string indexname, string filterexpression, long recnum, string begscope, string endscope, string comment = "")
         {
             QueryClass itemCol = new QueryClass();
             int result = 0;
@@ -2329,7 +2331,8 @@ namespace PriteRix
 
         public void RemoveQuery(string QueryName)
         {
-            colAdsQuery.RemoveAll(v => v.Name.Equals(QueryName));
+            // Names are stored padded by AddQuery; the unpadded name never matched.
+            colAdsQuery.RemoveAll(v => v.Name.Equals(Tools.UnTrim(QueryName, MAX_STR_LEN)));
         }
 
         /// <summary>
@@ -2607,7 +2610,7 @@ namespace PriteRix
             {
             }
 
-            public Fields(string name, string type, int len, int ddecimal)
+            public Fields(string name, string type, int len, int ddecimal = 0)
             {
                 Name = name;
                 Type = type;

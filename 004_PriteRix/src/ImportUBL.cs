@@ -487,7 +487,7 @@ namespace PriteRix
 
                 if (myTaxSubTotal.TaxCategory.ID == null)
                 {
-                    myTaxSubTotal.TaxCategory.ID = new PriteRix.UBL.ID();
+                    myTaxSubTotal.TaxCategory.ID = new UBL.ID();
                 }
 
                 if (string.IsNullOrEmpty(myTaxSubTotal.TaxCategory.ID.Text))
@@ -3539,7 +3539,7 @@ namespace PriteRix
 
                 if (myTaxSubTotal.TaxCategory.ID == null)
                 {
-                    myTaxSubTotal.TaxCategory.ID = new PriteRix.UBL.ID();
+                    myTaxSubTotal.TaxCategory.ID = new UBL.ID();
                 }
 
                 if (string.IsNullOrEmpty(myTaxSubTotal.TaxCategory.ID.Text))

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WinBooks;
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 
 namespace PriteRix
 {

@@ -19,7 +19,7 @@ namespace PriteRix
         /// Maps a treatment status to a message index, then to text. A status with no case here
         /// yields an empty string, not an exception.
         /// </summary>
-        public string GetTreatmentStatus(int errorCode, string language)
+        public string GetTreatmentStatus(int errorCode, string language = "")
         {
             // A null, empty or whitespace-only language falls back to English. Any other value
             // passes through unchanged and must match a code exactly.
@@ -223,7 +223,7 @@ namespace PriteRix
         /// Same pattern as GetTreatmentStatus, with its own index numbering. Index 100 and 110 here
         /// mean different messages than in TreatmentStatusMsg.
         /// </summary>
-        public string GetHeaderStatus(int errorCode, string language)
+        public string GetHeaderStatus(int errorCode, string language = "")
         {
             // Only null or whitespace defaults to English. The check happens before the lookup so
             // that HeaderStatusMsg never receives a blank code.

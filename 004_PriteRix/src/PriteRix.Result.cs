@@ -1,7 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 using WinBooksConnect;
 
 namespace PriteRix
@@ -42,9 +43,9 @@ namespace PriteRix
 
             myLog.InitLog("Initialize", MethodBase.GetCurrentMethod().Name);
 
-            // The folder counts as present only when its "<name>_param.dbf" file exists directly
+            // The folder counts as present only when its "<name>_PARAM.DBF" file exists directly
             // under pathFolder.
-            if (File.Exists(pathFolder + "\\" + nameFolder + "_param.dbf"))
+            if (File.Exists(pathFolder + "\\" + nameFolder + "_PARAM.DBF"))
             {
                 // Set before the open attempt, so InitFolderDone stays true even if opening PARAM
                 // fails below and -2 is returned.
@@ -135,7 +136,7 @@ namespace PriteRix
             // Any folder opened before is treated as closed until OpenDossier succeeds again.
             this._OpenDossierWithIni = false;
 
-            this.Global.WinbooksIni.FileName = pathIniFile + "\\Winbooks.ini";
+            this.Global.WinbooksIni.FileName = pathIniFile + "\\Obdalin.ini";
 
             this.Global.DB = new DbClass();
             this.Global.DB.Tools = this.Tools;

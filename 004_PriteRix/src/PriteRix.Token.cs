@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WinBooksConnect;
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 using System.Reflection;
 
 namespace PriteRix

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 
 namespace PriteRix
 {

@@ -5,7 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using PriteRix.CodaObject;
-using PriteRix.Classes.Logger;
+using PriteRix.Classes;
+using static PriteRix.Classes.Logger;
 using PriteRix.SodaObject;
 
 
@@ -15,7 +16,7 @@ namespace PriteRix
     {
         public Log MyLog;
         public string PathFile = string.Empty;
-        private Connect.Connect wbksCon;
+        private Connect wbksCon;
         private DBTools dbTools;
         private Global global;
         private Tools tools;
@@ -27,7 +28,7 @@ namespace PriteRix
         }
 
 
-        public Connect.Connect WbksCon { get => wbksCon; set => wbksCon = value; }
+        public Connect WbksCon { get => wbksCon; set => wbksCon = value; }
         public DBTools DBTools { get => dbTools; set => dbTools = value; }
         public Global Global { get => global; set => global = value; }
         /// <summary>

@@ -6,13 +6,12 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
-using WinBooks;
 using PriteRix.Classes;
 using System.Runtime;
 
 namespace PriteRix
 {
-	public class Tools
+	public partial class Tools
 	{
 		public const string LOCAL_DOSSIER_CAPTION = "(Locally)";
 		public const string USERSYSTEM = "SYSTEM";
@@ -1562,13 +1561,14 @@ namespace PriteRix
 				return myLicenseStatus;
 			}
 
-			if (!File.Exists(GetWinbooksPath() + @"\Winbooks.ini"))
+			// The ini file is the one the program (003) asks for: Obdalin.ini, not the name read before.
+			if (!File.Exists(GetWinbooksPath() + @"\Obdalin.ini"))
 			{
-				myLicenseStatus = string.Format("INI file ({0}) not found!", GetWinbooksPath() + @"\Winbooks.ini");
+				myLicenseStatus = string.Format("INI file ({0}) not found!", GetWinbooksPath() + @"\Obdalin.ini");
 				return myLicenseStatus;
 			}
 
-			Global.WinbooksIni.FileName = GetWinbooksPath() + @"\Winbooks.ini";
+			Global.WinbooksIni.FileName = GetWinbooksPath() + @"\Obdalin.ini";
 
 			strSerial = Global.WinbooksIni.ReadValue("Install", "Serial");
 			if (string.IsNullOrWhiteSpace(strSerial))
@@ -1823,7 +1823,8 @@ namespace PriteRix
 			{
 				theLog.AddValue("AUTOMATE", "Alias not found");
 				_filename = Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_AUTOMATE";
-				if (!File.Exists(_filename + ".dbf"))
+				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again.
+				if (!File.Exists(_filename + ".DBF"))
 				{
 					theLog.AddValue("File_not_found", _filename + ".dbf");
 					CreateResultDBFFile(_filename);
@@ -1864,7 +1865,8 @@ namespace PriteRix
 			{
 				theLog.AddValue("AUTOMATE", "Alias not found");
 				_filename = Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_AUTOMATE";
-				if (!File.Exists(_filename + ".dbf"))
+				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again.
+				if (!File.Exists(_filename + ".DBF"))
 				{
 					theLog.AddValue("File_not_found", _filename + ".dbf");
 					CreateResultDBFFile(_filename);

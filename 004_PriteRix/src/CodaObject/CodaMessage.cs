@@ -62,7 +62,7 @@ namespace PriteRix.CodaObject
         public MinimumApplicable IsMinimum { get; set; }
         public Boolean ShouldSerializeIsMinimum()
         {
-            return IsMinimum != MinimumApplicable.Empty;
+            return IsMinimum != MinimumApplicable.None;
         }
 
         [XmlElement]
@@ -89,7 +89,7 @@ namespace PriteRix.CodaObject
         public DirectDebitStatus DirectDebitStatus { get; set; }
         public Boolean ShouldSerializeDirectDebitStatus()
         {
-            return DirectDebitStatus != DirectDebitStatus.Empty;
+            return DirectDebitStatus != DirectDebitStatus.None;
         }
 
         [XmlElement]
@@ -120,7 +120,7 @@ namespace PriteRix.CodaObject
         public CreditCard CreditCard { get; set; }
         public Boolean ShouldSerializeCreditCard()
         {
-            return CreditCard != CreditCard.Empty;
+            return CreditCard != CreditCard.None;
         }
 
         [XmlElement]
@@ -153,7 +153,7 @@ namespace PriteRix.CodaObject
         public OperationType OperationType { get; set; }
         public Boolean ShouldSerializeOperationType()
         {
-            return OperationType != OperationType.Empty;
+            return OperationType != OperationType.None;
         }
 
         [XmlElement]
@@ -196,7 +196,7 @@ namespace PriteRix.CodaObject
         public ProductCode ProductCode { get; set; }
         public Boolean ShouldSerializeProductCode()
         {
-            return ProductCode != ProductCode.Empty;
+            return ProductCode != ProductCode.None;
         }
 
         [XmlElement]
@@ -358,7 +358,7 @@ namespace PriteRix.CodaObject
         public DirectDebitType DirectDebitType { get; set; }
         public Boolean ShouldSerializeDirectDebitType()
         {
-            return DirectDebitType != DirectDebitType.Empty;
+            return DirectDebitType != DirectDebitType.None;
         }
 
         [XmlElement]
@@ -370,14 +370,14 @@ namespace PriteRix.CodaObject
         /// </summary>
         public Boolean ShouldSerializeDirectDebitShema()
         {
-            return DirectDebitSchema != DirectDebitSchema.Empty;
+            return DirectDebitSchema != DirectDebitSchema.None;
         }
 
         [XmlElement]
         public DirectDebitEuropeStatus DirectDebitEuropeStatus { get; set; }
         public Boolean ShouldSerializeDirectDebitEuropeStatus()
         {
-            return DirectDebitEuropeStatus != DirectDebitEuropeStatus.Empty;
+            return DirectDebitEuropeStatus != DirectDebitEuropeStatus.None;
         }
 
         [XmlElement]
@@ -387,7 +387,7 @@ namespace PriteRix.CodaObject
         public CodeTransactionType TransactionType { get; set; }
         public Boolean ShouldSerializeTransactionType()
         {
-            return TransactionType != CodeTransactionType.Empty;
+            return TransactionType != CodeTransactionType.None;
         }
 
         [XmlElement]
@@ -518,7 +518,7 @@ namespace PriteRix.CodaObject
         public AmountSign AmountSign { get; set; }
         public Boolean ShouldSerializeAmountSign()
         {
-            return AmountSign != AmountSign.Empty;
+            return AmountSign != AmountSign.None;
         }
 
         [XmlElement]
@@ -565,7 +565,7 @@ namespace PriteRix.CodaObject
         public TitleType TitleType { get; set; }
         public Boolean ShouldSerializeTitleType()
         {
-            return TitleType != TitleType.Empty;
+            return TitleType != TitleType.None;
         }
 
         [XmlElement]
@@ -575,7 +575,7 @@ namespace PriteRix.CodaObject
         public AccountingMode AccountingMode { get; set; }
         public Boolean ShouldSerializeAccountingMode()
         {
-            return AccountingMode != AccountingMode.Empty;
+            return AccountingMode != AccountingMode.None;
         }
 
         [XmlElement]
@@ -655,7 +655,7 @@ namespace PriteRix.CodaObject
         public AmountType AmountType { get; set; }
         public Boolean ShouldSerializeAmountType()
         {
-            return AmountType != AmountType.Empty;
+            return AmountType != AmountType.None;
         }
 
         [XmlElement]
