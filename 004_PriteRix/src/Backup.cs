@@ -532,7 +532,8 @@ namespace PriteRix
                         {
                             System.IO.File.Copy(fileName, targetDirectory + Path.GetFileName(fileName));
                         }
-                        else if (withDocument && sourceDirectory.ToUpper().Contains(this.Global.SocParam.SocShortName.ToUpper() + "\\DOCUMENT\\"))
+                        // Mono gives "/" separators (and "DEMO\/Document"); compared in the backslash form, the Document files were never copied.
+                        else if (withDocument && sourceDirectory.Replace('/', '\\').Replace("\\\\", "\\").ToUpper().Contains(this.Global.SocParam.SocShortName.ToUpper() + "\\DOCUMENT\\"))
                         {
                             System.IO.File.Copy(fileName, targetDirectory + Path.GetFileName(fileName));
                         }

@@ -430,7 +430,8 @@ namespace PriteRix
 			string outPath = string.Empty;
 
 			string sWinbooksLabel2019 = Global.SocParam.ShortLabel(bookyear).Replace("/", string.Empty).Replace("\\", string.Empty).Replace(":", string.Empty).Replace("*", string.Empty).Replace("?", string.Empty).Replace("\"", string.Empty).Replace("<", string.Empty).Replace(">", string.Empty).Replace("|", string.Empty);
-			dirArchive = Global.SocParam.PathName + @"\document\" + sWinbooksLabel2019;
+			// "Document" as the archive folder is named (Backup.cs); "document" made a second folder on a case-sensitive file system.
+			dirArchive = Global.SocParam.PathName + @"\Document\" + sWinbooksLabel2019;
 			outPath = dirArchive + @"\" + dbkCode.Trim() + @"\";
 
 			if (createDirIfNoExist && !Directory.Exists(Path.GetFullPath(outPath)))
@@ -1823,13 +1824,13 @@ namespace PriteRix
 			{
 				theLog.AddValue("AUTOMATE", "Alias not found");
 				_filename = Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_AUTOMATE";
-				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again.
+				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again and never opened.
 				if (!File.Exists(_filename + ".DBF"))
 				{
 					theLog.AddValue("File_not_found", _filename + ".dbf");
 					CreateResultDBFFile(_filename);
 				}
-				if (Global.DB.OpenFileExternal("AUTOMATE", _filename + ".dbf", "SHARED"))
+				if (Global.DB.OpenFileExternal("AUTOMATE", _filename + ".DBF", "SHARED"))
 				{
 					theLog.AddValue("OpenFile", _filename + ".dbf - Success");
 				}
@@ -1865,13 +1866,13 @@ namespace PriteRix
 			{
 				theLog.AddValue("AUTOMATE", "Alias not found");
 				_filename = Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_AUTOMATE";
-				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again.
+				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again and never opened.
 				if (!File.Exists(_filename + ".DBF"))
 				{
 					theLog.AddValue("File_not_found", _filename + ".dbf");
 					CreateResultDBFFile(_filename);
 				}
-				if (Global.DB.OpenFileExternal("AUTOMATE", _filename + ".dbf", "SHARED"))
+				if (Global.DB.OpenFileExternal("AUTOMATE", _filename + ".DBF", "SHARED"))
 				{
 					theLog.AddValue("OpenFile", _filename + ".dbf - Success");
 				}
