@@ -377,7 +377,7 @@ namespace PriteRix
             this.Global.DB.ActivateAlias("DBK");
             this.Global.DB.MoveTop();
             this.Global.DB.AddQuery("DBK", "FNDBKPNUM", "ID", "", 0, "4", "4", "NOCOMMENT");
-            this.Global.DB.ActivateQuery("FINDBKPNUM");
+            this.Global.DB.ActivateQuery("FNDBKPNUM");
             this.Global.DB.MoveTop();
             nQuery = 1;
             recnoBicb=0;

@@ -306,10 +306,11 @@ namespace PriteRix
             }
 
             // Only three header statuses have a message. Every other value gives an empty string.
+            // A missing file takes its header text; the other two fit the treatment texts 110/120.
             switch ((CodaObject.HeaderStatus)errorCode)
             {
                 case CodaObject.HeaderStatus.FileNotFound:
-                    return TreatmentStatusMsg(100, language);
+                    return HeaderStatusMsg(100, language);
                 case CodaObject.HeaderStatus.ErrorFileInfo:
                     return TreatmentStatusMsg(110, language);
                 case CodaObject.HeaderStatus.BadFormat:

@@ -366,6 +366,7 @@ namespace PriteRix
                     }
                 }
 
+                efffHeader.Journal = payrollJournal;
                 if (efffHeader.EfffLines.Count > 0)
                 {
                     if (efffHeader.DocNumber < 1)
@@ -403,7 +404,7 @@ namespace PriteRix
 
                     if (montant != decimal.Zero)
                     {
-                        anaPos = "001";
+                        anaPos = Tools.GetNextDocOrder(anaPos);
                         imputType = efffHeader.EfffLines[cptLine].ImputationType;
 
                         glAccount = string.Empty;
@@ -778,14 +779,14 @@ namespace PriteRix
             }
 
             string previousAlias = Global.DB.GetCurrentAlias();
-            // Any open MEFFFSOC work area is closed, because the file has to be opened exclusively
+            // Any open MEFFF work area is closed, because the file has to be opened exclusively
             // to build indexes.
-            if (Global.DB.sx_Select(Global.DB.sx_WorkArea("MEFFFSOC")) != 0)
+            if (Global.DB.sx_Select(Global.DB.sx_WorkArea("MEFFF")) != 0)
             {
                 Global.DB.CloseAlias(Global.DB.GetCurrentAlias());
             }
 
-            string sourceFile = tools.GetOrgPath() + "EFFFSOC.ORG";
+            string sourceFile = Path.Combine(tools.GetOrgPath(), "EFFFSOC.ORG");
             // The template is copied only when no mapping file exists yet, so an existing mapping
             // is never overwritten.
             if (File.Exists(sourceFile) && !File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + @"_MEFFFSOC.DBF"))

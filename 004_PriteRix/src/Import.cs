@@ -322,8 +322,7 @@ namespace PriteRix
 
         /// <summary>
         /// Tests the file first and imports only if the test passes; on a failed test the single
-        /// result has StatusOK false with no code or message, and the reason is in
-        /// LastErrorMessage.
+        /// result has StatusOK false, the file name, and the code and text of LastErrorMessage.
         /// </summary>
         public List<ImportResult> ImportPeppol(string pathInvoice, string journalCode)
         {
@@ -333,8 +332,8 @@ namespace PriteRix
             if (!TestImportPEPPOL(pathInvoice))
             {
                 listResult = new List<ImportResult>();
-                listResult.Add(new ImportResult());
-                listResult[0].StatusOK = false;
+                string[] split = LastErrorMessage.Split('#');
+                listResult.Add(new ImportResult(pathInvoice, false, split[0], split[1]) { ErrorType = ErrorType.Error });
                 return listResult;
             }
 

@@ -1378,6 +1378,8 @@ namespace PriteRix
         {
             ImportResult result = new ImportResult();
             string thirdpartyEFacture;
+            // The names below are cut at backslashes; a path with "/" separators (Mono) had none, and Substring threw.
+            pathDocument = pathDocument.Replace('/', '\\');
             // The batch id is the name of the folder that holds the file.
             string temp = pathDocument.Substring(0, pathDocument.LastIndexOf("\\"));
             temp = temp.Substring(temp.LastIndexOf("\\") + 1);

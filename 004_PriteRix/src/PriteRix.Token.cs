@@ -1557,10 +1557,12 @@ namespace PriteRix
             this.Coda.Tools = this.Tools;
             this.Coda.DBTools = this.DBTools;
 
-            // The paths are upper-cased, and null or empty ones become null.
+            // Null or empty paths become null. The coda path is upper-cased (it is only compared with
+            // the upper-cased folder of the file); the processed and PDF paths name folders, so they
+            // keep their case for a case-sensitive file system.
             this.Coda.PathCoda = string.IsNullOrEmpty(codaPath) ? null : codaPath.ToUpper();
-            this.Coda.PathProcess = string.IsNullOrEmpty(codaProcessPath) ? null : codaProcessPath.ToUpper();
-            this.Coda.PathPDF = string.IsNullOrEmpty(codaPDFPath) ? null : codaPDFPath.ToUpper();
+            this.Coda.PathProcess = string.IsNullOrEmpty(codaProcessPath) ? null : codaProcessPath;
+            this.Coda.PathPDF = string.IsNullOrEmpty(codaPDFPath) ? null : codaPDFPath;
 
             IList <CodaObject.CodaHeader> lstCodaHeader = this.Coda.ReadCodaFile(filePath);
             PriteRixResult rsltCoda = null;
@@ -1587,9 +1589,8 @@ namespace PriteRix
                         // with Status false, even Treated, so ErrType shows the outcome.
                         switch (itemStatus.Status) {
                             case CodaObject.TreatmentStatus.ErrorPeriod:
-                                // The format "{0:1000}" is a custom numeric format with no digit
-                                // placeholder, so it puts the literal "1000" in the result for
-                                // every status instead of the number.
+                                // The custom format "{0:1000}" keeps the leading 1 and pads the
+                                // status to three digits: Treated (1) gives "1001".
                                 rsltCoda = new PriteRixResult("ImportCoda", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), this.Coda.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)), itemStatus.Info, accountingInformation, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.Coda);
                                 Logger.Error<PriteRix>(myLog.AddValue("error_code", string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status))).AddValue("error_message", this.Coda.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status))).AddValue("file_name", filePath));
                                 myReturn= false; 
@@ -1737,7 +1738,7 @@ namespace PriteRix
             this.Soda.Tools = this.Tools;
             this.Soda.DBTools = this.DBTools;
 
-            this.Soda.PathFile = string.IsNullOrEmpty(filePath) ? null : filePath.ToUpper();
+            this.Soda.PathFile = string.IsNullOrEmpty(filePath) ? null : filePath;
 
             IList<SodaObject.SodaHeader> lstSodaHeader = this.Soda.ReadSodaFile(filePath);
             PriteRixResult rsltCoda = null;
@@ -1890,7 +1891,7 @@ namespace PriteRix
             this.EfffSoc.Tools = this.Tools;
             this.EfffSoc.DBTools = this.DBTools;
 
-            this.EfffSoc.PathFile = string.IsNullOrEmpty(filePath) ? null : filePath.ToUpper();
+            this.EfffSoc.PathFile = string.IsNullOrEmpty(filePath) ? null : filePath;
 
             IList<EfffSocObject.EfffHeader> lstEfffHeader = this.EfffSoc.ReadEfffSocFile(filePath);
             PriteRixResult rsltCoda = null;
@@ -1914,9 +1915,7 @@ namespace PriteRix
                         switch (itemStatus.Status)
                         {
                             case CodaObject.TreatmentStatus.ErrorPeriod:
-                                // The EfffSoc results are stored with ResultType.Soda, so
-                                // filtering by EfffSoc in the saved results does not find them.
-                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)), itemStatus.Info, accountingInformation, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.Soda);
+                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)), itemStatus.Info, accountingInformation, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.EfffSoc);
                                 Logger.Error<PriteRix>(myLog.AddValue("error_code", string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status))).AddValue("error_message", myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status))).AddValue("file_name", filePath));
                                 myReturn = false;
                                 break;
@@ -1928,20 +1927,20 @@ namespace PriteRix
                             case CodaObject.TreatmentStatus.ErrorArchive:
                             case CodaObject.TreatmentStatus.ErrorEmpty:
                             case CodaObject.TreatmentStatus.ErrorWaitingAccount:
-                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), String.IsNullOrWhiteSpace(itemStatus.Info) ? myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)) : itemStatus.Info, "", accountingInformation, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.Soda);
+                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), String.IsNullOrWhiteSpace(itemStatus.Info) ? myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)) : itemStatus.Info, "", accountingInformation, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.EfffSoc);
                                 Logger.Error<PriteRix>(myLog.AddValue("error_code", string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status))).AddValue("error_message", myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status))).AddValue("file_name", filePath));
                                 myReturn = false;
                                 break;
                             case CodaObject.TreatmentStatus.ErrorMoveFile:
                             case CodaObject.TreatmentStatus.ErrorConnect:
                             case CodaObject.TreatmentStatus.AlreadyTreated:
-                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), String.IsNullOrWhiteSpace(itemStatus.Info) ? myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)) : itemStatus.Info, "", accountingInformation, filePath, "", ErrorType.Warning, "", ResultType.Soda);
+                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), String.IsNullOrWhiteSpace(itemStatus.Info) ? myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)) : itemStatus.Info, "", accountingInformation, filePath, "", ErrorType.Warning, "", ResultType.EfffSoc);
                                 break;
                             case CodaObject.TreatmentStatus.ErrorBalanceJournal:
-                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), itemStatus.Info, "", accountingInformation, filePath, "", ErrorType.Warning, "", ResultType.Soda);
+                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), itemStatus.Info, "", accountingInformation, filePath, "", ErrorType.Warning, "", ResultType.EfffSoc);
                                 break;
                             case CodaObject.TreatmentStatus.Treated:
-                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)), "", accountingInformation, filePath, "", ErrorType.None, "", ResultType.Soda);
+                                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(itemStatus.Status)), myMO.GetTreatmentStatus(Convert.ToInt16(itemStatus.Status)), "", accountingInformation, filePath, "", ErrorType.None, "", ResultType.EfffSoc);
                                 break;
                         }
 
@@ -1953,7 +1952,7 @@ namespace PriteRix
             {
                 PayrollMO myMO = new PayrollMO();
 
-                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(CodaObject.HeaderStatus.ErrorFileInfo)), myMO.GetHeaderStatus(Convert.ToInt16(CodaObject.HeaderStatus.ErrorFileInfo)), "", null, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.Soda);
+                rsltCoda = new PriteRixResult("ImportEfffSoc", false, string.Format("{0:1000}", Convert.ToInt16(CodaObject.HeaderStatus.ErrorFileInfo)), myMO.GetHeaderStatus(Convert.ToInt16(CodaObject.HeaderStatus.ErrorFileInfo)), "", null, filePath, "", ErrorType.Error, this.Global.SocParam.ShortLabel(), ResultType.EfffSoc);
 
                 this._Result.Add(rsltCoda);
             }
@@ -2106,9 +2105,8 @@ namespace PriteRix
 
             if (type.HasValue)
             {
-                // type.ToString() gives the enum member name, not its number, and it is aligned to
-                // 2 characters.
-                myKeyMin += this.Tools.RAligne(type.ToString(), 2);
+                // The number of the type, aligned to 2 characters as str(type, 2) stores it.
+                myKeyMin += this.Tools.RAligne(((int)type.Value).ToString(), 2);
                 myNomKey += "TYPE";
             }
 
@@ -2165,7 +2163,8 @@ namespace PriteRix
                 results[results.Count() - 1].ErrorCode = this.Global.DB.GetStringValue("AUTOMATE->ERRCODE");
                 results[results.Count() - 1].ErrorInfo = this.Global.DB.GetStringValue("AUTOMATE->ERRINFO");
                 results[results.Count() - 1].ErrorMessage = this.Global.DB.GetStringValue("AUTOMATE->ERRMESS");
-                results[results.Count() - 1].ErrType = (ErrorType)this.Global.DB.GetDecimalValue("AUTOMATE->ERRTYPE");
+                // ERRTYPE holds the letter SaveResultToDBF writes: E, W or blank.
+                results[results.Count() - 1].ErrType = this.Global.DB.GetStringValue("AUTOMATE->ERRTYPE") == "E" ? ErrorType.Error : this.Global.DB.GetStringValue("AUTOMATE->ERRTYPE") == "W" ? ErrorType.Warning : ErrorType.None;
                 results[results.Count() - 1].InputFile = this.Global.DB.GetStringValue("AUTOMATE->INFILE");
                 results[results.Count() - 1].Key = this.Global.DB.GetStringValue("AUTOMATE->KEY");
                 results[results.Count() - 1].OutputFile = this.Global.DB.GetStringValue("AUTOMATE->OUTFILE");

@@ -413,7 +413,7 @@ namespace PriteRix
                         // later lines of the header reuse it.
                         if (sodaHeader.DocNumber < 1)
                         {
-                            if (PathFile.Contains("ACERTA"))
+                            if (PathFile.ToUpper().Contains("ACERTA"))
                             {
                                 // For ACERTA paths the number follows on from the last document in
                                 // this journal, book year and period. With no earlier document it

@@ -1118,7 +1118,7 @@ namespace PriteRix
 			}
 
 			if (nPos2 < 0)
-				return ListItemValues.Substring(0, nPos1 - 1);
+				return ListItemValues.Substring(0, nPos1);
 			else if (nPos1 == 0)
 				return ListItemValues.Substring(0, nPos1) + ListItemValues.Substring(nPos2 + 1);
 			else

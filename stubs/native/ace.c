@@ -59,8 +59,10 @@ static int newobj(int kind)
 static obj *tab(intptr_t h)
 {
     obj *o = get(h, 0);
-    if (o && o->kind == K_INDEX) return &H[o->tab];
-    return o && o->kind == K_TABLE ? o : NULL;
+    if (o && o->kind == K_INDEX) o = &H[o->tab];
+    if (!o || o->kind != K_TABLE) return NULL;
+    if (o->rec > o->d->nrec) { o->rec = 0; o->eof = 1; }    /* table shrank on disk */
+    return o;
 }
 
 /* Length of a byte array handed over without a terminator: the runtime's own array header when
@@ -141,12 +143,7 @@ static int savetags(dbf *d)
     return fclose(f);
 }
 
-static void unload(dbf *d)
-{
-    free(d->f); free(d->data); d->f = NULL; d->data = NULL;
-    for (int i = 0; i < d->ntags; i++) freetag(d->tags[i]);
-    free(d->tags); d->tags = NULL; d->ntags = 0;
-}
+static void unload(dbf *d) { free(d->f); free(d->data); d->f = NULL; d->data = NULL; }
 
 static int load(dbf *d)
 {
@@ -170,7 +167,8 @@ static int load(dbf *d)
     d->data = malloc((size_t)d->nrec * d->reclen + 1);
     if (pread(d->fd, d->data, (size_t)d->nrec * d->reclen, d->hdrlen) < 0) return -1;
     d->mt = st.st_mtime; d->sz = st.st_size; d->gen++;
-    loadtags(d);
+    if (!d->tags) loadtags(d);
+    else for (int i = 0; i < d->ntags; i++) { xfree(d->tags[i]->k); xfree(d->tags[i]->c); d->tags[i]->k = xparse(d->tags[i]->expr, d); d->tags[i]->c = *d->tags[i]->cond ? xparse(d->tags[i]->cond, d) : NULL; }
     return 0;
 }
 
@@ -187,7 +185,7 @@ static dbf *dopen(const char *path)
     snprintf(d->path, sizeof d->path, "%s", path);
     d->fd = open(path, O_RDWR);
     if (d->fd < 0) { d->fd = open(path, O_RDONLY); d->ro = 1; }
-    if (d->fd < 0 || load(d)) { if (d->fd >= 0) close(d->fd); unload(d); free(d); return NULL; }
+    if (d->fd < 0 || load(d)) { if (d->fd >= 0) close(d->fd); unload(d); free(d->tags); free(d); return NULL; }
     d->refs = 1; d->next = files; files = d;
     return d;
 }
@@ -198,7 +196,9 @@ static void dclose(dbf *d)
     if (--d->refs > 0) return;
     for (pp = &files; *pp != d; pp = &(*pp)->next) ;
     *pp = d->next;
-    close(d->fd); unload(d); free(d);
+    close(d->fd); unload(d);
+    for (int i = 0; i < d->ntags; i++) freetag(d->tags[i]);
+    free(d->tags); free(d);
 }
 
 static unsigned char *recp(dbf *d, int r) { return d->data + (size_t)(r - 1) * d->reclen; }
@@ -954,10 +954,10 @@ int AdsGetScope(intptr_t h, int which, char *buf, int32_t *len)
 
 int AdsExtractKey(intptr_t h, char *buf, int32_t *len)
 {
-    obj *ix = get(h, K_INDEX); char k[VMAX + 32]; int n;
+    obj *ix = get(h, K_INDEX), *t = tab(h); char k[VMAX + 32]; int n;
     if (!ix) return err(E_HANDLE);
-    if (!H[ix->tab].rec) return err(E_NOREC);
-    n = reckey(ix, H[ix->tab].rec, k);
+    if (!t->rec) return err(E_NOREC);
+    n = reckey(ix, t->rec, k);
     if (n > *len) return err(E_BUF);
     copyout(buf, k, n, len);
     return 0;

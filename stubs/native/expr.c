@@ -239,7 +239,7 @@ void xeval(node *n, dbf *d, const unsigned char *rec, val *o)
     if (!n) return;
     switch (n->op) {
     case N_LIT: *o = n->v; return;
-    case N_FLD: getfield(d, rec, n->fld, o); return;
+    case N_FLD: if (n->fld < d->nf) getfield(d, rec, n->fld, o); else o->t = 'C'; return;
     case N_NOT: o->l = !xtrue(n->a[0], d, rec); return;
     case N_AND: o->l = xtrue(n->a[0], d, rec) && xtrue(n->a[1], d, rec); return;
     case N_OR: o->l = xtrue(n->a[0], d, rec) || xtrue(n->a[1], d, rec); return;

@@ -1,0 +1,100 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using PriteRix;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// UBL invoice import, ReadData/AddInvoice and the result log on the sample company DEMO, book year 2025.
+    /// The library reads and writes dates as dd/MM/yyyy through the current culture (PARAM period dates, result dates), so these tests run under en-GB.
+    /// </summary>
+    public class UblImportTests : IDisposable
+    {
+        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../tests/data/ubl/");
+        private readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
+        public UblImportTests() => CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+
+        public void Dispose() => CultureInfo.CurrentCulture = culture;
+
+        private static PriteRix.PriteRix Open(out string root)
+        {
+            var priteRix = Sample.Open(out root);
+            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            return priteRix;
+        }
+
+        [Fact]
+        public void ImportInvoiceBooksTheInvoiceMatchesThePaymentAndSavesItsFiles()
+        {
+            var priteRix = Open(out var root);
+            Assert.Equal("", priteRix.ImportInvoice(Data + "invoice.xml", "VEN"));
+            var accounting = priteRix.Result.Last().Accounting;
+            Assert.Equal("VEN 2 03 250010", string.Join(" ", accounting.Journal, accounting.Bookyear, accounting.Period, accounting.DocNr));
+            var info = priteRix.GetAccountingInformation("VEN", "250010", "2", "03");
+            Assert.Equal(("CLIENT1", "Alpha Retail", "18150", 1), (info.ThirdCode.Trim(), info.RefAccountName, info.Amount.Split('.')[0], info.PaymentStatus));
+            Assert.StartsWith("%PDF", File.ReadAllText(root + "/DEMO/Document/VEN_03_250010.PDF"));
+            Assert.Equal(File.ReadAllText(Data + "invoice.xml"), File.ReadAllText(root + "/DEMO/Document/VEN_03_250010.XML"));
+
+            // The same file again: refused as already booked, reported with its code, and not sent to the processed folder.
+            Assert.EndsWith("2007#Document already exists#VEN#250010#2#03", priteRix.importinvoice(Data + "invoice.xml", root + @"\processed", root + @"\originals"));
+            Assert.Equal(("2007", Data + "invoice.xml"), (priteRix.Result.Last().ErrorCode, priteRix.Result.Last().InputFile));
+            Assert.False(Directory.Exists(root + "/processed"));
+        }
+
+        [Fact]
+        public void ImportInvoicesBooksAFolderWithANewCustomerAndACreditNote()
+        {
+            var priteRix = Open(out _);
+            Assert.Equal("", priteRix.ImportInvoices(Data + "batch", ""));
+            Assert.Equal(new[] { "VEN 250012", "VNC 250013" }, priteRix.Result.Select(r => r.Accounting.Journal + " " + r.Accounting.DocNr).OrderBy(s => s));
+            var created = priteRix.GetAccountingInformation("VEN", "250012", "2", "03");
+            Assert.Equal(("EPSILON TR", "Epsilon Trading", "0123.456.749"), (created.ThirdCode.Trim(), created.RefAccountName, created.VATNo));
+            Assert.Equal("Journal: VNC   , Document: 250013  , Compte: 400000  , Tiers: CLIENT2   ; Montant: -121", priteRix.ReadData("VNC", "03", "250013"));
+        }
+
+        [Fact]
+        public void ReadDataAndAddInvoice()
+        {
+            var priteRix = Open(out _);
+            Assert.Equal("Journal: VEN   , Document: 250001  , Compte: 400000  , Tiers: CLIENT1   ; Montant: 242", priteRix.ReadData("VEN", "01", "250001"));
+            Assert.Equal("No data found", priteRix.ReadData("OD", "04", "250060"));
+            Assert.Equal("Invoice Added", priteRix.AddInvoice("OD", "04", "250060"));
+            Assert.Equal("Journal: OD    , Document: 250060  , Compte: 400000  , Tiers: TESTXS    ; Montant: 9875.23", priteRix.ReadData("OD", "04", "250060"));
+            Assert.Equal("Document AlreadyExist", priteRix.AddInvoice("OD", "04", "250060"));
+        }
+
+        [Fact]
+        public void ReturnErrorAndGetAutomateResultFilterTheResultLog()
+        {
+            var priteRix = Sample.Open(out _);
+            priteRix.ReturnError(ResultType.Invoice);
+            Assert.Equal(("ImportInvoices", "0003"), (priteRix.Result.Single().Key, priteRix.Result.Single().ErrorCode));
+            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            priteRix.ImportInvoices(Data + "batch");
+
+            var failed = Assert.Single(priteRix.GetAutomateResult(ResultType.Invoice, "KO"));
+            Assert.Equal(("0003", ErrorType.Error), (failed.ErrorCode.Trim(), failed.ErrType));
+            var imported = priteRix.GetAutomateResult(ResultType.Invoice, "OK", DateTime.Today, DateTime.Today);
+            Assert.Equal(new[] { "250012", "250013" }, imported.Select(r => r.Accounting.DocNr.Trim()).OrderBy(s => s));
+            Assert.Equal(3, priteRix.GetAutomateResult(ResultType.Invoice, read: false).Count);
+            Assert.Empty(priteRix.GetAutomateResult(ResultType.Coda));
+            Assert.Empty(priteRix.GetAutomateResult(ResultType.Invoice, "OK", DateTime.Today.AddDays(1), DateTime.Today.AddDays(1)));
+        }
+
+        [Fact]
+        public void ANonUblXmlFileIsReportedWithItsCodeAndCopiedToTheProcessedFolder()
+        {
+            var priteRix = Open(out var root);
+            Directory.CreateDirectory(root + "/in");
+            File.Copy(Data + "not-ubl.xml", root + "/in/not-ubl.xml");
+            Assert.StartsWith("Error during the Import of invoice : 1002#", priteRix.ImportInvoices(root + "/in", root + @"\processed", root + @"\originals"));
+            Assert.Equal(("1002", false), (priteRix.Result.Single().ErrorCode, priteRix.Result.Single().Status));
+            Assert.True(File.Exists(root + "/processed/not-ubl.xml"));
+            Assert.Contains("<ErrorCode>1002</ErrorCode>", File.ReadAllText(root + "/processed/not-ubl.PDF.XML"));
+        }
+    }
+}
