@@ -11,6 +11,7 @@ using ObdaLin.Library.DP.Connect.ArchiveSync.OM;
 using ObdaLin.Library.DP.Connect.ArchiveSync.Obdalin;
 using ObdaLin.Library.DP.UIHelper.Controls.GridView;
 using ObdaLin.Library.DP.UIHelper.Tools;
+using ObdaLin.Library.DP.Pdf.Tools;
 using ObdaLin.Tools.Connect.ArchiveSync.Controls;
 using ObdaLin.Tools.Connect.ArchiveSync.Forms;
 

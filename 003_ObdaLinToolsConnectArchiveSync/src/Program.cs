@@ -1,9 +1,7 @@
 using ObdaLin.Connect.SDK.Client;
 
 using ObdaLin.Library.DP.Connect.ArchiveSync.DAO;
-using ObdaLin.Library.DP.Connect.ArchiveSync.Exceptions;
 using ObdaLin.Library.DP.Connect.ArchiveSync.OM;
-using ObdaLin.Library.DP.Connect.ArchiveSync.Tasks;
 using ObdaLin.Library.DP.Connect.ArchiveSync.Obdalin;
 using ObdaLin.Tools.Connect.ArchiveSync.Forms;
 using System;

@@ -160,7 +160,8 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
         {
             // The pattern is a prefix match, so any file whose name starts with NameClean is
             // included.
-            string[] result = Directory.GetFiles(root, name.NameClean + "*");
+            // Mended: on Mono the names came back joined with '/', which FSTools does not split.
+            string[] result = Directory.GetFiles(root, name.NameClean + "*").Select(f => FSTools.AddBackSlash(root) + Path.GetFileName(f)).ToArray();
             Array.Sort(result);
             return result.ToList();
         }

@@ -70,7 +70,8 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
                 }
 
                 // Get all splitted files
-                string[] splittedFiles = System.IO.Directory.GetFiles(FSTools.AddBackSlash(FSTools.GetRoot(path)), nameInfo.NameClean + "_*");
+                // Mended: on Mono the names came back joined with '/', which FSTools does not split.
+                string[] splittedFiles = System.Array.ConvertAll(System.IO.Directory.GetFiles(FSTools.AddBackSlash(FSTools.GetRoot(path)), nameInfo.NameClean + "_*"), f => FSTools.AddBackSlash(FSTools.GetRoot(path)) + System.IO.Path.GetFileName(f));
                 System.Array.Sort(splittedFiles);
 
                 Synchronizer synchornizer = new Synchronizer(classicWrapper, tempDirectory);

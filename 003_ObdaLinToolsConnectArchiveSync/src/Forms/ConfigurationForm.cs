@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using ObdaLin.Library.DP.UIHelper.Tools;
+using ObdaLin.Library.DP.Pdf.Tools;
 using ObdaLin.Tools.Connect.ArchiveSync.Properties;
 
 namespace ObdaLin.Tools.Connect.ArchiveSync.Forms
