@@ -317,20 +317,20 @@ static int nav(intptr_t h, obj **pt, obj **pix)
 
 /* ---- handles and settings ---- */
 
-int AdsSetDateFormat(const unsigned char *fmt) { bstr(fmt, 20, datefmt); return 0; }
-int AdsSetEpoch(int c) { epoch = c; return 0; }
-int AdsShowDeleted(int b) { showdel = b != 0; delgen++; return 0; }
-int AdsCacheOpenCursors(int n) { (void)n; return 0; }
-int AdsEnableEncryption(intptr_t h, const char *pw) { (void)pw; return tab(h) ? 0 : err(E_HANDLE); }
-int AdsIsTableEncrypted(intptr_t h, unsigned char *b) { if (!tab(h)) return err(E_HANDLE); *b = 0; return 0; }
-int AdsGetVersion(unsigned char *maj, unsigned char *min, unsigned char *letter, unsigned char *desc, unsigned char *dlen)
+EXPORT int AdsSetDateFormat(const unsigned char *fmt) { bstr(fmt, 20, datefmt); return 0; }
+EXPORT int AdsSetEpoch(int c) { epoch = c; return 0; }
+EXPORT int AdsShowDeleted(int b) { showdel = b != 0; delgen++; return 0; }
+EXPORT int AdsCacheOpenCursors(int n) { (void)n; return 0; }
+EXPORT int AdsEnableEncryption(intptr_t h, const char *pw) { (void)pw; return tab(h) ? 0 : err(E_HANDLE); }
+EXPORT int AdsIsTableEncrypted(intptr_t h, unsigned char *b) { if (!tab(h)) return err(E_HANDLE); *b = 0; return 0; }
+EXPORT int AdsGetVersion(unsigned char *maj, unsigned char *min, unsigned char *letter, unsigned char *desc, unsigned char *dlen)
 {
     (void)desc; (void)dlen;
     *maj = 11; *min = 10; *letter = ' ';
     return 0;
 }
-int AdsGetErrorString(intptr_t code, char *buf, intptr_t len) { (void)code; (void)buf; (void)len; return 0; }
-int AdsGetLastError(intptr_t *code, char *buf, int32_t *len)
+EXPORT int64_t AdsGetErrorString(intptr_t code, char *buf, intptr_t len) { (void)code; (void)buf; (void)len; return 0; }
+EXPORT int AdsGetLastError(intptr_t *code, char *buf, int32_t *len)
 {
     char m[64]; int n = snprintf(m, sizeof m, lasterr ? "Error %d" : "", lasterr);
     if (*len < n) return E_BUF;
@@ -338,15 +338,15 @@ int AdsGetLastError(intptr_t *code, char *buf, int32_t *len)
     return 0;
 }
 
-int AdsConnect26(const char *server, int types, intptr_t *ph)
+EXPORT int AdsConnect26(const char *server, int types, intptr_t *ph)
 {
     (void)server; (void)types;
     *ph = hval(newobj(K_CONN));
     return 0;
 }
 
-int AdsSetHandleLong(intptr_t h, int v) { obj *o = get(h, 0); if (!o) return err(E_HANDLE); o->user = v; return 0; }
-int AdsGetHandleLong(intptr_t h, intptr_t *v) { obj *o = get(h, 0); if (!o) return err(E_HANDLE); *v = o->user; return 0; }
+EXPORT int AdsSetHandleLong(intptr_t h, int v) { obj *o = get(h, 0); if (!o) return err(E_HANDLE); o->user = v; return 0; }
+EXPORT int AdsGetHandleLong(intptr_t h, intptr_t *v) { obj *o = get(h, 0); if (!o) return err(E_HANDLE); *v = o->user; return 0; }
 
 static int opentable(const char *path, const char *alias, int opts, intptr_t *ph)
 {
@@ -366,7 +366,7 @@ static int opentable(const char *path, const char *alias, int opts, intptr_t *ph
     return 0;
 }
 
-int AdsOpenTable(intptr_t hc, const char *name, const char *alias, int type, int chr, int lock, int rights, int opts, intptr_t *ph)
+EXPORT int AdsOpenTable(intptr_t hc, const char *name, const char *alias, int type, int chr, int lock, int rights, int opts, intptr_t *ph)
 {
     (void)type; (void)chr; (void)lock; (void)rights;
     if (hc && !get(hc, K_CONN)) return err(E_HANDLE);
@@ -381,7 +381,7 @@ static void closeindex(int i)
     H[i].kind = 0;
 }
 
-int AdsCloseTable(intptr_t h)
+EXPORT int AdsCloseTable(intptr_t h)
 {
     obj *t = get(h, K_TABLE);
     int ti;
@@ -394,7 +394,7 @@ int AdsCloseTable(intptr_t h)
     return 0;
 }
 
-int AdsGetTableAlias(intptr_t h, char *buf, int32_t *len)
+EXPORT int AdsGetTableAlias(intptr_t h, char *buf, int32_t *len)
 {
     obj *t = get(h, K_TABLE);
     int n;
@@ -405,7 +405,7 @@ int AdsGetTableAlias(intptr_t h, char *buf, int32_t *len)
     return 0;
 }
 
-int AdsGetTableFilename(intptr_t h, int opt, char *buf, int32_t *len)
+EXPORT int AdsGetTableFilename(intptr_t h, int opt, char *buf, int32_t *len)
 {
     obj *t = tab(h);
     char name[4096], *s;
@@ -420,12 +420,12 @@ int AdsGetTableFilename(intptr_t h, int opt, char *buf, int32_t *len)
     return 0;
 }
 
-int AdsGetTableOpenOptions(intptr_t h, int32_t *o) { obj *t = tab(h); if (!t) return err(E_HANDLE); *o = t->opts; return 0; }
-int AdsLockTable(intptr_t h) { return tab(h) ? 0 : err(E_HANDLE); }
-int AdsLockRecord(intptr_t h, int r) { (void)r; return tab(h) ? 0 : err(E_HANDLE); }
-int AdsUnlockTable(intptr_t h) { return tab(h) ? 0 : err(E_HANDLE); }
-int AdsGetNumLocks(intptr_t h, int32_t *n) { if (!tab(h)) return err(E_HANDLE); *n = 0; return 0; }
-int AdsFlushFileBuffers(intptr_t h) { obj *t = tab(h); if (!t) return err(E_HANDLE); if (!t->d->ro) fsync(t->d->fd); return 0; }
+EXPORT int AdsGetTableOpenOptions(intptr_t h, int32_t *o) { obj *t = tab(h); if (!t) return err(E_HANDLE); *o = t->opts; return 0; }
+EXPORT int AdsLockTable(intptr_t h) { return tab(h) ? 0 : err(E_HANDLE); }
+EXPORT int AdsLockRecord(intptr_t h, int r) { (void)r; return tab(h) ? 0 : err(E_HANDLE); }
+EXPORT int AdsUnlockTable(intptr_t h) { return tab(h) ? 0 : err(E_HANDLE); }
+EXPORT int AdsGetNumLocks(intptr_t h, int32_t *n) { if (!tab(h)) return err(E_HANDLE); *n = 0; return 0; }
+EXPORT int AdsFlushFileBuffers(intptr_t h) { obj *t = tab(h); if (!t) return err(E_HANDLE); if (!t->d->ro) fsync(t->d->fd); return 0; }
 
 /* ---- fields ---- */
 
@@ -443,9 +443,9 @@ static int field(intptr_t h, const void *name, obj **pt)
 #define FIELD(h, nm) obj *t; int fi = field(h, nm, &t); if (fi == -2) return E_HANDLE; if (fi < 0) return E_NAME
 #define CUR() if (!t->rec) return err(E_NOREC)
 
-int AdsGetNumFields(intptr_t h, intptr_t *n) { obj *t = tab(h); if (!t) return err(E_HANDLE); *n = t->d->nf; return 0; }
-int AdsGetFieldNum(intptr_t h, const void *name, intptr_t *n) { FIELD(h, name); *n = fi + 1; return 0; }
-int AdsGetFieldName(intptr_t h, int i, char *buf, int32_t *len)
+EXPORT int AdsGetNumFields(intptr_t h, intptr_t *n) { obj *t = tab(h); if (!t) return err(E_HANDLE); *n = t->d->nf; return 0; }
+EXPORT int AdsGetFieldNum(intptr_t h, const void *name, intptr_t *n) { FIELD(h, name); *n = fi + 1; return 0; }
+EXPORT int AdsGetFieldName(intptr_t h, int i, char *buf, int32_t *len)
 {
     obj *t = tab(h); int n;
     if (!t) return err(E_HANDLE);
@@ -455,7 +455,7 @@ int AdsGetFieldName(intptr_t h, int i, char *buf, int32_t *len)
     copyout(buf, t->d->f[i - 1].name, n, len);
     return 0;
 }
-int AdsGetFieldType(intptr_t h, const void *name, intptr_t *type)
+EXPORT int AdsGetFieldType(intptr_t h, const void *name, intptr_t *type)
 {
     FIELD(h, name);
     switch (t->d->f[fi].type) {
@@ -467,8 +467,8 @@ int AdsGetFieldType(intptr_t h, const void *name, intptr_t *type)
     }
     return 0;
 }
-int AdsGetFieldLength(intptr_t h, const void *name, intptr_t *len) { FIELD(h, name); *len = t->d->f[fi].len; return 0; }
-int AdsGetRecordLength(intptr_t h, int32_t *len) { obj *t = tab(h); if (!t) return err(E_HANDLE); *len = t->d->reclen; return 0; }
+EXPORT int AdsGetFieldLength(intptr_t h, const void *name, intptr_t *len) { FIELD(h, name); *len = t->d->f[fi].len; return 0; }
+EXPORT int AdsGetRecordLength(intptr_t h, int32_t *len) { obj *t = tab(h); if (!t) return err(E_HANDLE); *len = t->d->reclen; return 0; }
 
 static int fmtdate(const char *ymd, char *out)
 {
@@ -510,7 +510,7 @@ static int parsedate(const char *s, int len, char *ymd)
     return 0;
 }
 
-int AdsGetString(intptr_t h, const void *name, char *buf, int32_t *len, int opt)
+EXPORT int AdsGetString(intptr_t h, const void *name, char *buf, int32_t *len, int opt)
 {
     char out[VMAX]; int n; fld *f;
     FIELD(h, name); CUR();
@@ -523,7 +523,7 @@ int AdsGetString(intptr_t h, const void *name, char *buf, int32_t *len, int opt)
     return 0;
 }
 
-int AdsGetDouble(intptr_t h, const void *name, double *v)
+EXPORT int AdsGetDouble(intptr_t h, const void *name, double *v)
 {
     val x;
     FIELD(h, name); CUR();
@@ -533,7 +533,7 @@ int AdsGetDouble(intptr_t h, const void *name, double *v)
     return 0;
 }
 
-int AdsGetLogical(intptr_t h, const void *name, intptr_t *v)
+EXPORT int AdsGetLogical(intptr_t h, const void *name, intptr_t *v)
 {
     val x;
     FIELD(h, name); CUR();
@@ -542,7 +542,7 @@ int AdsGetLogical(intptr_t h, const void *name, intptr_t *v)
     return 0;
 }
 
-int AdsGetDate(intptr_t h, const void *name, char *buf, intptr_t *len)
+EXPORT int AdsGetDate(intptr_t h, const void *name, char *buf, intptr_t *len)
 {
     char out[64]; int n, cap = *len > 0 && *len < 256 ? (int)*len : (int)strlen(datefmt);
     FIELD(h, name); CUR();
@@ -608,7 +608,7 @@ static int settext(obj *t, int fi, const char *s, int n)
     return putrec(t->d, t->rec);
 }
 
-int AdsSetString(intptr_t h, const void *name, const char *buf, int len)
+EXPORT int AdsSetString(intptr_t h, const void *name, const char *buf, int len)
 {
     FIELD(h, name); CUR();
     if (writable(t)) return E_RO;
@@ -621,7 +621,7 @@ int AdsSetString(intptr_t h, const void *name, const char *buf, int len)
     return settext(t, fi, buf ? buf : "", buf ? len : 0);
 }
 
-int AdsSetDate(intptr_t h, const void *name, const char *buf, int len)
+EXPORT int AdsSetDate(intptr_t h, const void *name, const char *buf, int len)
 {
     char ymd[8];
     FIELD(h, name); CUR();
@@ -632,7 +632,7 @@ int AdsSetDate(intptr_t h, const void *name, const char *buf, int len)
     return putrec(t->d, t->rec);
 }
 
-int AdsSetDouble(intptr_t h, const void *name, double v)
+EXPORT int AdsSetDouble(intptr_t h, const void *name, double v)
 {
     char s[64]; int n;
     FIELD(h, name); CUR();
@@ -642,14 +642,14 @@ int AdsSetDouble(intptr_t h, const void *name, double v)
     return settext(t, fi, s, n);
 }
 
-int AdsSetLogical(intptr_t h, const void *name, int b)
+EXPORT int AdsSetLogical(intptr_t h, const void *name, int b)
 {
     FIELD(h, name); CUR();
     if (writable(t)) return E_RO;
     return settext(t, fi, b ? "T" : "F", 1);
 }
 
-int AdsSetBinary(intptr_t h, const void *name, int type, int total, int offset, const char *buf, int len)
+EXPORT int AdsSetBinary(intptr_t h, const void *name, int type, int total, int offset, const char *buf, int len)
 {
     FIELD(h, name); CUR();
     (void)type; (void)total;
@@ -658,7 +658,7 @@ int AdsSetBinary(intptr_t h, const void *name, int type, int total, int offset, 
     return settext(t, fi, buf ? buf : "", buf ? len : 0);
 }
 
-int AdsGetRecord(intptr_t h, unsigned char *buf, int32_t *len)
+EXPORT int AdsGetRecord(intptr_t h, unsigned char *buf, int32_t *len)
 {
     obj *t = tab(h);
     if (!t) return err(E_HANDLE);
@@ -668,7 +668,7 @@ int AdsGetRecord(intptr_t h, unsigned char *buf, int32_t *len)
     return 0;
 }
 
-int AdsSetRecord(intptr_t h, const unsigned char *buf, int32_t *len)
+EXPORT int AdsSetRecord(intptr_t h, const unsigned char *buf, int32_t *len)
 {
     obj *t = tab(h);
     if (!t) return err(E_HANDLE);
@@ -679,7 +679,7 @@ int AdsSetRecord(intptr_t h, const unsigned char *buf, int32_t *len)
     return putrec(t->d, t->rec);
 }
 
-int AdsAppendRecord(intptr_t h)
+EXPORT int AdsAppendRecord(intptr_t h)
 {
     obj *t = tab(h); dbf *d; unsigned char hd[8]; time_t now = time(NULL); struct tm *tm = localtime(&now);
     if (!t) return err(E_HANDLE);
@@ -698,7 +698,7 @@ int AdsAppendRecord(intptr_t h)
     return 0;
 }
 
-int AdsDeleteRecord(intptr_t h)
+EXPORT int AdsDeleteRecord(intptr_t h)
 {
     obj *t = tab(h);
     if (!t) return err(E_HANDLE);
@@ -710,10 +710,10 @@ int AdsDeleteRecord(intptr_t h)
 
 /* ---- navigation ---- */
 
-int AdsGotoTop(intptr_t h) { obj *t, *ix; if (nav(h, &t, &ix)) return E_HANDLE; place(t, order(t, ix), 0); return 0; }
-int AdsGotoBottom(intptr_t h) { obj *t, *ix; ord *o; if (nav(h, &t, &ix)) return E_HANDLE; o = order(t, ix); place(t, o, o->n ? o->n - 1 : 0); return 0; }
+EXPORT int AdsGotoTop(intptr_t h) { obj *t, *ix; if (nav(h, &t, &ix)) return E_HANDLE; place(t, order(t, ix), 0); return 0; }
+EXPORT int AdsGotoBottom(intptr_t h) { obj *t, *ix; ord *o; if (nav(h, &t, &ix)) return E_HANDLE; o = order(t, ix); place(t, o, o->n ? o->n - 1 : 0); return 0; }
 
-int AdsSkip(intptr_t h, int n)
+EXPORT int AdsSkip(intptr_t h, int n)
 {
     obj *t, *ix; ord *o; int ex, p;
     if (nav(h, &t, &ix)) return E_HANDLE;
@@ -726,7 +726,7 @@ int AdsSkip(intptr_t h, int n)
     return 0;
 }
 
-int AdsGotoRecord(intptr_t h, int r)
+EXPORT int AdsGotoRecord(intptr_t h, int r)
 {
     obj *t = tab(h);
     if (!t) return err(E_HANDLE);
@@ -736,11 +736,11 @@ int AdsGotoRecord(intptr_t h, int r)
     return 0;
 }
 
-int AdsAtEOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return err(E_HANDLE); *b = t->eof; return 0; }
-int AdsAtBOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return err(E_HANDLE); *b = t->bof; return 0; }
-int AdsGetRecordNum(intptr_t h, int opt, intptr_t *r) { obj *t = tab(h); (void)opt; if (!t) return err(E_HANDLE); *r = t->rec; return 0; }
+EXPORT int AdsAtEOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return err(E_HANDLE); *b = t->eof; return 0; }
+EXPORT int AdsAtBOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return err(E_HANDLE); *b = t->bof; return 0; }
+EXPORT int AdsGetRecordNum(intptr_t h, int opt, intptr_t *r) { obj *t = tab(h); (void)opt; if (!t) return err(E_HANDLE); *r = t->rec; return 0; }
 
-int AdsGetRecordCount(intptr_t h, int opt, intptr_t *n)
+EXPORT int AdsGetRecordCount(intptr_t h, int opt, intptr_t *n)
 {
     obj *t, *ix;
     if (nav(h, &t, &ix)) return E_HANDLE;
@@ -748,7 +748,7 @@ int AdsGetRecordCount(intptr_t h, int opt, intptr_t *n)
     return 0;
 }
 
-int AdsSetAOF(intptr_t h, const char *filter, int res)
+EXPORT int AdsSetAOF(intptr_t h, const char *filter, int res)
 {
     obj *t = tab(h); node *n;
     (void)res;
@@ -757,7 +757,7 @@ int AdsSetAOF(intptr_t h, const char *filter, int res)
     xfree(t->aof); t->aof = n; t->aofgen++;
     return 0;
 }
-int AdsClearAOF(intptr_t h) { obj *t = tab(h); if (!t) return err(E_HANDLE); xfree(t->aof); t->aof = NULL; t->aofgen++; return 0; }
+EXPORT int AdsClearAOF(intptr_t h) { obj *t = tab(h); if (!t) return err(E_HANDLE); xfree(t->aof); t->aof = NULL; t->aofgen++; return 0; }
 
 static int locate(obj *t, int from, int fwd, intptr_t *found)
 {
@@ -769,7 +769,7 @@ static int locate(obj *t, int from, int fwd, intptr_t *found)
     return 0;
 }
 
-int AdsLocate(intptr_t h, const char *expr, int fwd, intptr_t *found)
+EXPORT int AdsLocate(intptr_t h, const char *expr, int fwd, intptr_t *found)
 {
     obj *t = tab(h); node *n;
     if (!t) return err(E_HANDLE);
@@ -778,7 +778,7 @@ int AdsLocate(intptr_t h, const char *expr, int fwd, intptr_t *found)
     return locate(t, fwd ? 0 : order(t, NULL)->n - 1, t->locfwd, found);
 }
 
-int AdsContinue(intptr_t h, intptr_t *found)
+EXPORT int AdsContinue(intptr_t h, intptr_t *found)
 {
     obj *t = tab(h); ord *o; int ex, p;
     if (!t) return err(E_HANDLE);
@@ -806,7 +806,7 @@ static int indexes(obj *t, int *out, int max)
     return n;
 }
 
-int AdsGetAllIndexes(intptr_t h, intptr_t *out, int32_t *len)
+EXPORT int AdsGetAllIndexes(intptr_t h, intptr_t *out, int32_t *len)
 {
     obj *t = get(h, K_TABLE); int ids[256], n;
     if (!t) return err(E_HANDLE);
@@ -833,14 +833,14 @@ static int findindex(obj *t, char *nm, intptr_t *ph)
     return 0;
 }
 
-int AdsGetIndexHandle(intptr_t h, const void *name, intptr_t *ph)
+EXPORT int AdsGetIndexHandle(intptr_t h, const void *name, intptr_t *ph)
 {
     obj *t = get(h, K_TABLE); char nm[128];
     if (!t) return err(E_HANDLE);
     return findindex(t, bstr(name, 127, nm), ph);
 }
 
-int AdsGetIndexHandleByOrder(intptr_t h, int order, intptr_t *ph)
+EXPORT int AdsGetIndexHandleByOrder(intptr_t h, int order, intptr_t *ph)
 {
     obj *t = get(h, K_TABLE); int ids[256], n;
     if (!t) return err(E_HANDLE);
@@ -850,7 +850,7 @@ int AdsGetIndexHandleByOrder(intptr_t h, int order, intptr_t *ph)
     return 0;
 }
 
-int AdsGetIndexOrderByHandle(intptr_t h, intptr_t *order)
+EXPORT int AdsGetIndexOrderByHandle(intptr_t h, intptr_t *order)
 {
     obj *ix = get(h, K_INDEX); int ids[256], n;
     if (!ix) return err(E_HANDLE);
@@ -869,13 +869,13 @@ static int idxtext(intptr_t h, int which, char *buf, int32_t *len)
     copyout(buf, s, n, len);
     return 0;
 }
-int AdsGetIndexName(intptr_t h, char *buf, int32_t *len) { return idxtext(h, 0, buf, len); }
-int AdsGetIndexExpr(intptr_t h, char *buf, int32_t *len) { return idxtext(h, 1, buf, len); }
-int AdsIsIndexCompound(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return err(E_HANDLE); *b = !ix->t->temp; return 0; }
-int AdsIsIndexDescending(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return err(E_HANDLE); *b = (ix->t->opts & 8) != 0; return 0; }
+EXPORT int AdsGetIndexName(intptr_t h, char *buf, int32_t *len) { return idxtext(h, 0, buf, len); }
+EXPORT int AdsGetIndexExpr(intptr_t h, char *buf, int32_t *len) { return idxtext(h, 1, buf, len); }
+EXPORT int AdsIsIndexCompound(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return err(E_HANDLE); *b = !ix->t->temp; return 0; }
+EXPORT int AdsIsIndexDescending(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return err(E_HANDLE); *b = (ix->t->opts & 8) != 0; return 0; }
 
 /* A tag of the table's own definition stays open with its table; temporary indexes close. */
-int AdsCloseIndex(intptr_t h)
+EXPORT int AdsCloseIndex(intptr_t h)
 {
     obj *ix = get(h, K_INDEX);
     if (!ix) return err(E_HANDLE);
@@ -884,7 +884,7 @@ int AdsCloseIndex(intptr_t h)
     return 0;
 }
 
-int AdsCreateIndex(intptr_t h, const void *file, const void *tag, const void *expr, const void *cond, const void *whl, int opts, intptr_t *ph)
+EXPORT int AdsCreateIndex(intptr_t h, const void *file, const void *tag, const void *expr, const void *cond, const void *whl, int opts, intptr_t *ph)
 {
     obj *t = get(h, K_TABLE); tagdef *td = NULL;
     char fn[4096], tg[64], ex[4096], cd[4096], real[4200], *s;
@@ -931,7 +931,7 @@ int AdsCreateIndex(intptr_t h, const void *file, const void *tag, const void *ex
     return findindex(&H[ti], tg, ph);
 }
 
-int AdsSetScope(intptr_t h, int which, const void *key, int len, int type)
+EXPORT int AdsSetScope(intptr_t h, int which, const void *key, int len, int type)
 {
     obj *ix = get(h, K_INDEX); int w = which == 2;
     (void)type;
@@ -943,7 +943,7 @@ int AdsSetScope(intptr_t h, int which, const void *key, int len, int type)
     return 0;
 }
 
-int AdsGetScope(intptr_t h, int which, char *buf, int32_t *len)
+EXPORT int AdsGetScope(intptr_t h, int which, char *buf, int32_t *len)
 {
     obj *ix = get(h, K_INDEX); int w = which == 2;
     if (!ix) return err(E_HANDLE);
@@ -952,7 +952,7 @@ int AdsGetScope(intptr_t h, int which, char *buf, int32_t *len)
     return 0;
 }
 
-int AdsExtractKey(intptr_t h, char *buf, int32_t *len)
+EXPORT int AdsExtractKey(intptr_t h, char *buf, int32_t *len)
 {
     obj *ix = get(h, K_INDEX), *t = tab(h); char k[VMAX + 32]; int n;
     if (!ix) return err(E_HANDLE);
@@ -963,7 +963,7 @@ int AdsExtractKey(intptr_t h, char *buf, int32_t *len)
     return 0;
 }
 
-int AdsSeek(intptr_t h, const unsigned char *key, int len, int type, int how, intptr_t *found)
+EXPORT int AdsSeek(intptr_t h, const unsigned char *key, int len, int type, int how, intptr_t *found)
 {
     obj *ix = get(h, K_INDEX), *t; ord *o; char k[VMAX + 32]; int i, desc;
     (void)type;
@@ -991,7 +991,7 @@ int AdsSeek(intptr_t h, const unsigned char *key, int len, int type, int how, in
 
 /* ---- table creation ---- */
 
-int AdsCreateTable(intptr_t hc, const void *name, const void *alias, int type, int chr, int lock, int rights, int memosize, const void *fields, intptr_t *ph)
+EXPORT int AdsCreateTable(intptr_t hc, const void *name, const void *alias, int type, int chr, int lock, int rights, int memosize, const void *fields, intptr_t *ph)
 {
     char fn[4096], real[4200], al[64], spec[8192], *s, *e;
     fld f[255]; int nf = 0, reclen = 1, memo = 0, fd;

@@ -6,6 +6,7 @@
 #include <sys/types.h>
 #include <time.h>
 
+#define EXPORT __attribute__((visibility("default")))
 #define VMAX 512                     /* longest string value an expression handles */
 
 typedef struct { char t; double n; int l, len; char s[VMAX]; } val;   /* t: C N D L */

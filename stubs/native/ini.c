@@ -15,7 +15,7 @@ static char *trim(char *s)
     return s;
 }
 
-int GetPrivateProfileString(const char *sec, const char *key, const char *def, char *buf, int size, const char *file)
+EXPORT int GetPrivateProfileString(const char *sec, const char *key, const char *def, char *buf, int size, const char *file)
 {
     char path[4096], line[4096], val[4096], *v = NULL;
     int in = 0, n;
