@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SplitFallsBackToItsOwnSplitterWhenDebenuRefuses()
+        public void SplitFallsBackToItsOwnSplitterWhenTheLibraryRefuses()
         {
             var folder = TempFolder();
             var pages = Document.Split(TwoPagePdf(), "inv.pdf", folder);
@@ -47,10 +47,10 @@ namespace Tests
         }
 
         [Fact]
-        public void DebenuOnlyCallsEndInTheLicenceRefusal()
+        public void LibraryOnlyCallsEndInTheLicenceRefusal()
         {
             var error = Assert.Throws<Exception>(() => Document.Merge(new[] { "a.pdf", "b.pdf" }, "out.pdf"));
-            Assert.Equal("The debenu key is not valid.", error.Message);
+            Assert.EndsWith("key is not valid.", error.Message);
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace ObdaLin.Library.DP.Pdf.Tools
     public class PdfTools
     {
         /// <summary>
-        /// Wraps a JPEG in a one-page PDF without Debenu. The page size in points is pixels × 72 /
+        /// Wraps a JPEG in a one-page PDF without the PDF library. The page size in points is pixels × 72 /
         /// the image's resolution (96 dpi when the JPEG gives none).
         /// </summary>
         public static byte[] FromImageStream(byte[] jpeg)

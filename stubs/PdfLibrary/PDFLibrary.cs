@@ -1,5 +1,5 @@
 // Stand-in for the commercial PDF library's .NET wrapper. It loads, but refuses every licence key:
-// Unlocked() is always 0, so the caller's check ends in "The debenu key is not valid." and no
+// Unlocked() is always 0, so the caller's licence check refuses the library and no
 // operation past that check is ever reached. Those members exist only so that the caller compiles.
 namespace DebenuPDFLibraryDLL1312
 {
