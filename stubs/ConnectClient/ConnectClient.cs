@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -225,48 +223,20 @@ namespace WinBooksConnect
         private Result Call(string method, string path, object body, out JToken reply)
         {
             var result = new Result();
+            var sent = ObdaLin.Connect.SDK.Client.Tools.Result.Send(method, new Uri(baseUrl.TrimEnd('/') + "/" + path), accessToken, body);
             reply = null;
-            try
+            result.IsSuccess = sent.status != 0 && (int)sent.status < 400;
+            if (sent.status == 0)
             {
-                var request = (HttpWebRequest)WebRequest.Create(baseUrl.TrimEnd('/') + "/" + path);
-                request.Method = method;
-                request.Proxy = null;
-                if (!string.IsNullOrEmpty(accessToken))
-                    request.Headers["Authorization"] = "Bearer " + accessToken;
-                if (body != null || method == "POST" || method == "PUT")
-                {
-                    var data = body as byte[] ?? Encoding.UTF8.GetBytes(body == null ? "" : ((JToken)body).ToString(Formatting.None));
-                    request.ContentType = body is byte[] ? "application/octet-stream" : "application/json";
-                    request.ContentLength = data.Length;
-                    using (var stream = request.GetRequestStream())
-                        stream.Write(data, 0, data.Length);
-                }
-                HttpWebResponse response;
-                try
-                {
-                    response = (HttpWebResponse)request.GetResponse();
-                }
-                catch (WebException e) when (e.Response != null)
-                {
-                    response = (HttpWebResponse)e.Response;
-                }
-                string text;
-                using (response)
-                using (var reader = new StreamReader(response.GetResponseStream()))
-                    text = reader.ReadToEnd();
-                reply = text == "" ? null : JToken.Parse(text);
-                result.IsSuccess = (int)response.StatusCode < 400;
-                if (!result.IsSuccess)
-                {
-                    result.ErrorCode = (int?)reply?["code"] ?? (int)response.StatusCode;
-                    result.ErrorMessage = (string)reply?["message"] ?? response.StatusDescription;
-                }
-            }
-            catch (Exception e)
-            {
-                result.IsSuccess = false;
                 result.ErrorCode = 503;
-                result.ErrorMessage = e.Message;
+                result.ErrorMessage = sent.result;
+                return result;
+            }
+            reply = string.IsNullOrEmpty(sent.result) ? null : JToken.Parse(sent.result);
+            if (!result.IsSuccess)
+            {
+                result.ErrorCode = (int?)reply?["code"] ?? (int)sent.status;
+                result.ErrorMessage = (string)reply?["message"] ?? sent.status.ToString();
             }
             return result;
         }
