@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using PriteRix;
@@ -9,16 +8,10 @@ namespace Tests
 {
     /// <summary>
     /// UBL invoice import, ReadData/AddInvoice and the result log on the sample company DEMO, book year 2025.
-    /// The library reads and writes dates as dd/MM/yyyy through the current culture (PARAM period dates, result dates), so these tests run under en-GB.
     /// </summary>
-    public class UblImportTests : IDisposable
+    public class UblImportTests
     {
         private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../tests/data/ubl/");
-        private readonly CultureInfo culture = CultureInfo.CurrentCulture;
-
-        public UblImportTests() => CultureInfo.CurrentCulture = new CultureInfo("en-GB");
-
-        public void Dispose() => CultureInfo.CurrentCulture = culture;
 
         private static PriteRix.PriteRix Open(out string root)
         {
