@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -14,26 +12,11 @@ namespace Tests
     {
         private static PriteRix.PriteRix OpenWithStatement(string name, out string file, out string root)
         {
-            var priteRix = Sample.Open(out root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out root, "2025");
             Directory.CreateDirectory(root + "/in");
             file = root + "/in/" + name;
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../tests/data/coda/" + name), file);
+            File.Copy(Sample.Data + "coda/" + name, file);
             return priteRix;
-        }
-
-        /// <summary>Lines of a journal as "document order account third amount matchno".</summary>
-        private static List<string> Lines(PriteRix.PriteRix priteRix, string journal)
-        {
-            var db = priteRix.Global.DB;
-            var lines = new List<string>();
-            db.ActivateAlias("ACT");
-            for (db.MoveTop(); !db.SelectionEof(); db.MoveNext())
-                if (db.GetStringValue("DBKCODE").Trim() == journal)
-                    lines.Add(string.Join(" ", new[] { "DOCNUMBER", "DOCORDER", "ACCOUNTGL", "ACCOUNTRP" }.Select(f => db.GetStringValue(f).Trim())
-                        .Append(db.GetDecimalValue("AMOUNTEUR").ToString("0.00", System.Globalization.CultureInfo.InvariantCulture))
-                        .Append(db.GetStringValue("MATCHNO").Trim()).Where(v => v != "")));
-            return lines;
         }
 
         [Fact]
@@ -52,9 +35,9 @@ namespace Tests
                 "250002 001 400000 CLIENT2 -605.00 20000002", "250002 002 499000 12.50", "250002 998 550000 -12.50", "250002 999 550000 605.00",
                 // Statement 003: the supplier found by the counterparty's IBAN and matched by the communication.
                 "250003 001 440000 SUPPL1 121.00 20000003", "250003 998 550000 -121.00",
-            }, Lines(priteRix, "BNK"));
-            Assert.Contains("250002 001 400000 CLIENT2 605.00 20000002", Lines(priteRix, "VEN"));
-            Assert.Contains("250001 001 440000 SUPPL1 -121.00 20000003", Lines(priteRix, "ACH"));
+            }, Sample.Lines(priteRix, "BNK"));
+            Assert.Contains("250002 001 400000 CLIENT2 605.00 20000002", Sample.Lines(priteRix, "VEN"));
+            Assert.Contains("250001 001 440000 SUPPL1 -121.00 20000003", Sample.Lines(priteRix, "ACH"));
 
             Assert.False(File.Exists(file));
             Assert.True(File.Exists(root + "/processed/statements.cod"));
@@ -69,7 +52,7 @@ namespace Tests
             Assert.True(priteRix.AddCoda(file));
             var result = Assert.Single(priteRix.Result);
             Assert.Equal(("1019", "Pending injection", PriteRix.ErrorType.Warning), (result.ErrorCode, result.ErrorMessage, result.ErrType));
-            Assert.DoesNotContain(Lines(priteRix, "BNK"), l => l.StartsWith("250002"));
+            Assert.DoesNotContain(Sample.Lines(priteRix, "BNK"), l => l.StartsWith("250002"));
             Assert.True(File.Exists(file));
         }
 

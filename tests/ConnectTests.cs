@@ -10,7 +10,7 @@ namespace Tests
     public class ConnectTests : IDisposable
     {
         readonly ConnectServer.Server server = new ConnectServer.Server();
-        readonly string data = Path.Combine(Path.GetTempPath(), "connect-" + Guid.NewGuid().ToString("N"));
+        readonly string data = PdfTests.TempFolder();
         readonly PriteRix.PriteRix priteRix;
         readonly string root;
 

@@ -31,8 +31,7 @@ namespace Tests
         [Fact]
         public void AccountingInformationAndBankNameOfAPostedDocument()
         {
-            var priteRix = Sample.Open(out _);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out _, "2025");
             var info = priteRix.GetAccountingInformation("ACH", "250001", "2", "01");
             Assert.Equal("12100", info.Amount.Split('.')[0]);
             Assert.Equal("Gamma Supplies", info.RefAccountName);
@@ -47,8 +46,7 @@ namespace Tests
         [Fact]
         public void COTToSynchroniseListsTheRowWrittenByUpdateCOTFile()
         {
-            var priteRix = Sample.Open(out var root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out _, "2025");
             priteRix.Connect.UpdateCOTFile("ACH", "0", "250002", "2", "2", "", true, false);
             var row = Assert.Single(priteRix.COTToSynchronise());
             Assert.Equal("250002", row.EntryInformation.DocNr.Trim());

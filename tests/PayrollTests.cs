@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using PriteRix;
 using Xunit;
@@ -15,27 +13,14 @@ namespace Tests
         static string Drop(string root, string name)
         {
             Directory.CreateDirectory(root + "/payroll");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../tests/data/payroll", name), root + "/payroll/" + name);
+            File.Copy(Sample.Data + "payroll/" + name, root + "/payroll/" + name);
             return (root + "/payroll/" + name).Replace('/', '\\');
-        }
-
-        // "account amount" of each SAL line of the document, in ACT.
-        static List<string> Booked(PriteRix.PriteRix priteRix, string docNumber)
-        {
-            var lines = new List<string>();
-            var db = priteRix.Global.DB;
-            db.ActivateAlias("ACT");
-            for (db.MoveTop(); !db.SelectionEof(); db.MoveNext())
-                if (db.GetStringValue("DBKCODE").Trim() == "SAL" && db.GetStringValue("DOCNUMBER").Trim() == docNumber)
-                    lines.Add(db.GetStringValue("ACCOUNTGL").Trim() + " " + db.GetDecimalValue("AMOUNTEUR").ToString("0.##"));
-            return lines;
         }
 
         [Fact]
         public void AddSodaBooksTheLinesAndMovesTheFile()
         {
-            var priteRix = Sample.Open(out var root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out var root, "2025");
 
             Assert.True(priteRix.AddSoda(Drop(root, "0001_soda.xml")));
 
@@ -44,15 +29,14 @@ namespace Tests
             Assert.Equal(ErrorType.None, result.ErrType);
             Assert.Equal("SAL 20250001 03", result.Accounting.Journal.Trim() + " " + result.Accounting.DocNr + " " + result.Accounting.Period);
             // 6200 mapped by MSODA, 455000 to itself, 4530 unmapped to the waiting account; credit minus debit.
-            Assert.Equal(new[] { "620200 -2500", "455000 1800", "499000 700" }, Booked(priteRix, "20250001"));
+            Assert.Equal(new[] { "20250001 001 620200 -2500.00", "20250001 002 455000 1800.00", "20250001 003 499000 700.00" }, Sample.Lines(priteRix, "SAL"));
             Assert.True(File.Exists(root + "/payroll/PROCESSED/0001_soda.xml"));
         }
 
         [Fact]
         public void AddSodaReportsAFileWithoutTransactions()
         {
-            var priteRix = Sample.Open(out var root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out var root, "2025");
 
             priteRix.AddSoda(Drop(root, "0002_soda.xml"));
 
@@ -65,8 +49,7 @@ namespace Tests
         [Fact]
         public void AddEfffSocBooksThroughTheMapping()
         {
-            var priteRix = Sample.Open(out var root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out var root, "2025");
             Assert.True(new EfffSoc { Global = priteRix.Global, Tools = priteRix.Tools }.CreateMapping());
             var db = priteRix.Global.DB;
             Assert.True(db.FileOpenExternal("MEFFF", root + "/DEMO/DEMO_MEFFFSOC.DBF", "SHARED"));
@@ -84,15 +67,14 @@ namespace Tests
             Assert.Equal(ResultType.EfffSoc, result.Type);
             Assert.Equal("SAL 25000042 03", result.Accounting.Journal.Trim() + " " + result.Accounting.DocNr + " " + result.Accounting.Period);
             // GROSS mapped, NET unmapped to the waiting account; amounts with their sign reversed.
-            Assert.Equal(new[] { "620200 2500", "499000 -2500" }, Booked(priteRix, "25000042"));
+            Assert.Equal(new[] { "25000042 001 620200 2500.00", "25000042 002 499000 -2500.00" }, Sample.Lines(priteRix, "SAL"));
             Assert.True(File.Exists(root + "/payroll/PROCESSED/efff_0325.xml"));
         }
 
         [Fact]
         public void AddEfffSocRefusesEntriesWithoutDate()
         {
-            var priteRix = Sample.Open(out var root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
+            var priteRix = Sample.Open(out var root, "2025");
 
             Assert.False(priteRix.AddEfffSoc(Drop(root, "efff_nodate.xml")));
 

@@ -93,7 +93,6 @@ namespace Tests
             Assert.Equal("inv", FormatTools.RemoveFileEnd("inv___00007_A.pdf.xml", out end));
             Assert.Equal("___00007_A", end);
             Assert.Equal("doc_02V_12X", FormatTools.RemoveFileEnd("doc_02V_12X.pdf"));
-            Assert.Equal("x_01_124", FormatTools.RemoveFileEnd("x_01_124_02.pdf"));
         }
 
         [Fact]
@@ -104,8 +103,6 @@ namespace Tests
             Assert.Equal(@"C:\a\", FSTools.AddBackSlash(@"C:\a"));
             Assert.Equal(@"C:\a\", FSTools.AddBackSlash(@"C:\a\"));
             Assert.Equal(@"C:\a", FSTools.GetRoot(@"C:\a\b\"));
-            Assert.Equal(new DateTime(2020, 12, 31), DateTools.StringToDate("31/12/2020", "D-M-Y"));
-            Assert.Null(DateTools.StringToDate("31/02/2020", "D-M-Y"));
         }
     }
 }

@@ -82,17 +82,6 @@ namespace Tests
             return server;
         }
 
-        /// <summary>
-        /// DEMO opened behind the licence check, as SyncTests does.
-        /// </summary>
-        static Classic OpenDemo(string root, out Company demo)
-        {
-            var classic = new Classic(root + "/ini", root + "/ini/Resources/Org/", root + "/temp/");
-            Assert.Equal(1, classic.Connection.InitFolder("", "DEMO", root + "/DEMO", root + "/ini/Resources/Org/", root + "/ini/", root + "/temp/"));
-            demo = new Company { id = 1, name = "Demo company", identifier = "DEMO", Informations = classic.Connection.GetFolderInformation() };
-            return classic;
-        }
-
         [Fact]
         public void SignInDialogNeedsAPasswordValidCredentialsAndTheRole()
         {
@@ -168,7 +157,7 @@ namespace Tests
             var server = Start(out var root);
             try
             {
-                var classic = OpenDemo(root, out var demo);
+                var classic = Sample.OpenClassic(root, out var demo);
                 var connection = ConnectionForm.GetConnection("accountant", "secret", out _);
                 var texts = Answering(() =>
                 {
@@ -215,7 +204,7 @@ namespace Tests
             var server = Start(out var root);
             try
             {
-                var classic = OpenDemo(root, out var demo);
+                var classic = Sample.OpenClassic(root, out var demo);
                 demo.IsSelected = true;
                 var connection = ConnectionForm.GetConnection("accountant", "secret", out _);
                 var form = new ProgressForm(connection, demo, classic);

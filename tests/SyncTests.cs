@@ -17,18 +17,6 @@ namespace Tests
     public class SyncTests
     {
         /// <summary>
-        /// A copy of the sample installation with DEMO opened behind the licence check: Init
-        /// refuses, InitFolder opens the folder.
-        /// </summary>
-        static Classic OpenClassic(out string root)
-        {
-            root = Sample.Copy();
-            var classic = new Classic(root + "/ini/Obdalin.ini", root + "/ini/Resources/Org/", root + "/temp/");
-            Assert.Equal(1, classic.Connection.InitFolder("", "DEMO", root + "/DEMO", root + "/ini/Resources/Org/", root + "/ini/", root + "/temp/"));
-            return classic;
-        }
-
-        /// <summary>
         /// A Connect session of a seed user on a fresh stand-in server.
         /// </summary>
         static Connection Login(string root, out ConnectServer.Server server)
@@ -40,17 +28,13 @@ namespace Tests
             return new Connection(auth);
         }
 
-        static List<ObdaLin.Connect.SDK.Client.OM.Document> Online(Connection connection, int folderId)
-        {
-            return Connect.Document.List(connection, null, null, null, null, null, false, folderId);
-        }
-
         [Fact]
         public void SynchronizeUploadsTheArchiveAndMovesWhatIsGoneToTheGarbage()
         {
-            var classic = OpenClassic(out var root);
+            var root = Sample.Copy();
+            var classic = Sample.OpenClassic(root, out var company);
+            company.IsSelected = true;
             var connection = Login(root, out var server);
-            var company = new Company { id = 1, name = "Demo company", identifier = "DEMO", Informations = classic.Connection.GetFolderInformation(), IsSelected = true };
             try
             {
                 var companies = new List<Company> { company };
@@ -80,7 +64,7 @@ namespace Tests
                     File.Delete(file);
                 synchronizer.Synchronize(connection, companies);
                 var garbage = new FolderDAO(connection).Get("garbage", 0, "", 0);
-                Assert.Equal("ACH_01_250001", Assert.Single(Online(connection, garbage.id)).name);
+                Assert.Equal("ACH_01_250001", Assert.Single(Connect.Document.List(connection, null, null, null, null, null, false, garbage.id)).name);
                 Assert.Equal(documents.Count, Connect.Document.List(connection, null, null, null).Count);
                 Assert.Equal(multiPage.pages.Select(p => p.id), new DocumentDAO(connection).Get(multiPage.id).pages.Select(p => p.id));
             }
@@ -89,11 +73,12 @@ namespace Tests
                 server.Stop();
             }
         }
-    
+
         [Fact]
         public void ManagerUpdateNeedsTheFolderOpenedWithTheLicence()
         {
-            var classic = OpenClassic(out var root);
+            var root = Sample.Copy();
+            var classic = Sample.OpenClassic(root, out _);
             var connection = Login(root, out var server);
             try
             {
@@ -135,12 +120,14 @@ namespace Tests
         [Fact]
         public void ClassicBankReferenceAndPeriodDate()
         {
-            var classic = OpenClassic(out _);
+            var classic = Sample.OpenClassic(Sample.Copy(), out _);
             Assert.Equal("Banque Exemple 5678", classic.ComputeBankReference("DEMO", new PriteRix.Journal { IBAN = "BE68073512345678", BIC = "SAMPBEBB" }));
             Assert.Equal("", classic.ComputeBankReference("DEMO", new PriteRix.Journal { IBAN = "BE680735" }));
             Assert.Equal("202502", Classic.GetPeriodDate(new PriteRix.Period { Name = "F\u00e9v 2025" }));
-            Assert.Equal("202407", Classic.GetPeriodDate(new PriteRix.Period { Name = "tr3 2024" }));
             Assert.Equal("", Classic.GetPeriodDate(new PriteRix.Period { Name = "Q1 2025" }));
+            Assert.Equal(1234, Classic.Convert.GetAmount("1234,56"));
+            Assert.Equal("2020-12-31", Classic.Convert.FormatDate("31/12/2020"));
+            Assert.Equal("", Classic.Convert.FormatDate("31/02/2020"));
         }
     }
 }

@@ -11,19 +11,12 @@ namespace Tests
     /// </summary>
     public class UblImportTests
     {
-        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../tests/data/ubl/");
-
-        private static PriteRix.PriteRix Open(out string root)
-        {
-            var priteRix = Sample.Open(out root);
-            Assert.Equal(1, priteRix.OpenBookYear("2025"));
-            return priteRix;
-        }
+        private static readonly string Data = Sample.Data + "ubl/";
 
         [Fact]
         public void ImportInvoiceBooksTheInvoiceMatchesThePaymentAndSavesItsFiles()
         {
-            var priteRix = Open(out var root);
+            var priteRix = Sample.Open(out var root, "2025");
             Assert.Equal("", priteRix.ImportInvoice(Data + "invoice.xml", "VEN"));
             var accounting = priteRix.Result.Last().Accounting;
             Assert.Equal("VEN 2 03 250010", string.Join(" ", accounting.Journal, accounting.Bookyear, accounting.Period, accounting.DocNr));
@@ -41,7 +34,7 @@ namespace Tests
         [Fact]
         public void ImportInvoicesBooksAFolderWithANewCustomerAndACreditNote()
         {
-            var priteRix = Open(out _);
+            var priteRix = Sample.Open(out _, "2025");
             Assert.Equal("", priteRix.ImportInvoices(Data + "batch", ""));
             Assert.Equal(new[] { "VEN 250012", "VNC 250013" }, priteRix.Result.Select(r => r.Accounting.Journal + " " + r.Accounting.DocNr).OrderBy(s => s));
             var created = priteRix.GetAccountingInformation("VEN", "250012", "2", "03");
@@ -52,7 +45,7 @@ namespace Tests
         [Fact]
         public void ReadDataAndAddInvoice()
         {
-            var priteRix = Open(out _);
+            var priteRix = Sample.Open(out _, "2025");
             Assert.Equal("Journal: VEN   , Document: 250001  , Compte: 400000  , Tiers: CLIENT1   ; Montant: 242", priteRix.ReadData("VEN", "01", "250001"));
             Assert.Equal("No data found", priteRix.ReadData("OD", "04", "250060"));
             Assert.Equal("Invoice Added", priteRix.AddInvoice("OD", "04", "250060"));
@@ -81,7 +74,7 @@ namespace Tests
         [Fact]
         public void ANonUblXmlFileIsReportedWithItsCodeAndCopiedToTheProcessedFolder()
         {
-            var priteRix = Open(out var root);
+            var priteRix = Sample.Open(out var root, "2025");
             Directory.CreateDirectory(root + "/in");
             File.Copy(Data + "not-ubl.xml", root + "/in/not-ubl.xml");
             Assert.StartsWith("Error during the Import of invoice : 1002#", priteRix.ImportInvoices(root + "/in", root + @"\processed", root + @"\originals"));

@@ -532,7 +532,7 @@ namespace PriteRix
                         {
                             System.IO.File.Copy(fileName, targetDirectory + Path.GetFileName(fileName));
                         }
-                        // Mono gives "/" separators (and "DEMO\/Document"); compared in the backslash form, the Document files were never copied.
+                        // Compared in the backslash form: Mono gives "/" separators (and "DEMO\/Document").
                         else if (withDocument && sourceDirectory.Replace('/', '\\').Replace("\\\\", "\\").ToUpper().Contains(this.Global.SocParam.SocShortName.ToUpper() + "\\DOCUMENT\\"))
                         {
                             System.IO.File.Copy(fileName, targetDirectory + Path.GetFileName(fileName));

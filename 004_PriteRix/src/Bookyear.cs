@@ -212,10 +212,9 @@ namespace PriteRix
             journals.Clear();
             // Only the current bookyear's journal table is open as DBK; other years are opened
             // from the file named after the short name and the two-digit year, e.g. year 3 opens
-            // SocShortName_DBK_03.dbf with its .cdx index.
+            // SocShortName_DBK_03.DBF with its .CDX index, named as FilesOpenAll names them.
             if (_number != Global.SocParam.CurrentBookyearNum )
             {
-                // .DBF/.CDX as FilesOpenAll names the DBK files, for case-sensitive file systems.
                 Global.DB.FileOpenExternal("DBK_"+_number.ToString("00"), Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_DBK_" + _number.ToString("00") + ".DBF", "SHARED", Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_DBK_" + _number.ToString("00") + ".CDX");
                 Global.DB.AddQuery("DBK_"+ _number.ToString("00"), "LISTDBK", "JNL", "", 0, "", "", "NOCOMMENT");
                 Global.DB.ActivateQuery("LISTDBK");

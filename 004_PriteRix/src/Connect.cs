@@ -1610,7 +1610,7 @@ namespace PriteRix
             bool found = false;
 
             string cur_ALIAS = Global.DB.GetCurrentAlias();
-            // File names in the case DbClass.CreateNewTable writes them (.DBF), so that a case-sensitive file system finds them.
+            // .DBF/.CDX, as DbClass.CreateNewTable writes them (case-sensitive file systems).
             // The table and its index file are created on first use.
             if (!System.IO.File.Exists(Global.SocParam.PathName.Trim() + @"\" + Global.SocParam.SocShortName.Trim() + "_COT.DBF"))
             {

@@ -324,7 +324,7 @@ namespace PriteRix
             result = AdsSetEpoch(2000);
             result = AdsShowDeleted(0);
             result = AdsCacheOpenCursors(0);
-            // windir is unset off Windows (Mono), which threw here; the temporary folder's root is used then.
+            // windir is unset off Windows; the temporary folder's root is used then.
             result = AdsConnect26(new DirectoryInfo(Environment.GetEnvironmentVariable("windir", EnvironmentVariableTarget.Machine) ?? Path.GetTempPath()).Root.Name, ADS_LOCAL_SERVER, out HandleLocalConnection);
             colAdsTable = new List<AdsPropertyClass>();
             colAdsQuery = new List<QueryClass>();

@@ -430,7 +430,7 @@ namespace PriteRix
 			string outPath = string.Empty;
 
 			string sWinbooksLabel2019 = Global.SocParam.ShortLabel(bookyear).Replace("/", string.Empty).Replace("\\", string.Empty).Replace(":", string.Empty).Replace("*", string.Empty).Replace("?", string.Empty).Replace("\"", string.Empty).Replace("<", string.Empty).Replace(">", string.Empty).Replace("|", string.Empty);
-			// "Document" as the archive folder is named (Backup.cs); "document" made a second folder on a case-sensitive file system.
+			// "Document", as Backup.cs names the archive folder (case-sensitive file systems).
 			dirArchive = Global.SocParam.PathName + @"\Document\" + sWinbooksLabel2019;
 			outPath = dirArchive + @"\" + dbkCode.Trim() + @"\";
 
@@ -1562,7 +1562,7 @@ namespace PriteRix
 				return myLicenseStatus;
 			}
 
-			// The ini file is the one the program (003) asks for: Obdalin.ini, not the name read before.
+			// Obdalin.ini, the ini file the program (003) asks for.
 			if (!File.Exists(GetWinbooksPath() + @"\Obdalin.ini"))
 			{
 				myLicenseStatus = string.Format("INI file ({0}) not found!", GetWinbooksPath() + @"\Obdalin.ini");
@@ -1824,7 +1824,7 @@ namespace PriteRix
 			{
 				theLog.AddValue("AUTOMATE", "Alias not found");
 				_filename = Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_AUTOMATE";
-				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again and never opened.
+				// .DBF, as CreateNewTable writes it (case-sensitive file systems).
 				if (!File.Exists(_filename + ".DBF"))
 				{
 					theLog.AddValue("File_not_found", _filename + ".dbf");
@@ -1866,7 +1866,7 @@ namespace PriteRix
 			{
 				theLog.AddValue("AUTOMATE", "Alias not found");
 				_filename = Global.SocParam.PathName + "\\" + Global.SocParam.SocShortName + "_AUTOMATE";
-				// .DBF as CreateNewTable writes it; ".dbf" was never found on a case-sensitive file system, so the table was made again and never opened.
+				// .DBF, as CreateNewTable writes it (case-sensitive file systems).
 				if (!File.Exists(_filename + ".DBF"))
 				{
 					theLog.AddValue("File_not_found", _filename + ".dbf");

@@ -24,10 +24,8 @@ namespace PriteRixExample
             // Opens the folder behind the licence check, the way the library's tries begin.
             int opened = priteRix.InitFolder("", company, Path.Combine(root, company), Path.Combine(root, "ini/Resources/Org/"), Path.Combine(root, "ini/"), Path.Combine(root, "temp/"));
             if (opened == 1)
-                priteRix.OpenBookYear();
-
-            if (opened == 1)
             {
+                priteRix.OpenBookYear();
                 switch (args[0])
                 {
                     case "folder":

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace WinBooksConnect
@@ -40,20 +39,15 @@ namespace WinBooksConnect
 
         // The Connect host of the program's configuration, used when no base url is given.
         private string baseUrl = "http://127.0.0.1:8123/";
-        private string clientId = "";
-        private string clientSecret = "";
-        private int application;
         private string accessToken = "";
-
-        public WinBooksConnect() { }
-        public WinBooksConnect(string baseUrl) { this.baseUrl = baseUrl; }
 
         public string GetDefaultLogin() { return ""; }
         public string GetDefaultPassword() { return ""; }
         public string GetDefaultCompanyId() { return ""; }
-        public void SetApplication(int application) { this.application = application; }
-        public void SetClientId(string clientId) { this.clientId = clientId; }
-        public void SetClientSecret(string clientSecret) { this.clientSecret = clientSecret; }
+        // The service checks neither the application nor the client id and secret.
+        public void SetApplication(int application) { }
+        public void SetClientId(string clientId) { }
+        public void SetClientSecret(string clientSecret) { }
 
         /// <summary>
         /// The token is checked by reading the user's profile with it.
@@ -72,7 +66,7 @@ namespace WinBooksConnect
 
         public Result Login(string login, string password)
         {
-            var result = Call("POST", "auth/login", new JObject { ["username"] = login, ["password"] = password, ["client_id"] = clientId }, out var reply);
+            var result = Call("POST", "auth/login", new JObject { ["username"] = login, ["password"] = password }, out var reply);
             if (result.IsSuccess)
                 accessToken = (string)reply["access_token"];
             return result;

@@ -25,7 +25,7 @@ namespace ObdaLin.Connect.SDK.Client
     /// </summary>
     public class AuthResponse
     {
-        public string access_token, token_type;
+        public string access_token;
         public int expires_in;
     }
 

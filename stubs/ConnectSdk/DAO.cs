@@ -38,13 +38,12 @@ namespace ObdaLin.Connect.SDK.Client.DAO
         {
         }
 
+        /// <summary>
+        /// All the companies by name; search, sort and order are not applied.
+        /// </summary>
         public List<Company> List(string search, string sort, string order)
         {
-            var url = new Url(connection, "v1/companies");
-            url.Add("search", search);
-            url.Add("sort", sort);
-            url.Add("order", order);
-            return Send<List<Company>>("GET", url);
+            return Send<List<Company>>("GET", new Url(connection, "v1/companies"));
         }
 
         public Company Get(string identifier)
@@ -83,7 +82,7 @@ namespace ObdaLin.Connect.SDK.Client.DAO
 
         public Folder Create(string name, int type, string group, int system)
         {
-            return Send<Folder>("POST", new Url(connection, "v1/folders"), new Folder { name = name, type = type, group = group ?? "", system = system });
+            return Send<Folder>("POST", new Url(connection, "v1/folders"), new { name, type, group = group ?? "", system });
         }
     }
 
@@ -120,12 +119,6 @@ namespace ObdaLin.Connect.SDK.Client.DAO
             var url = new Url(connection, "v1/documents/" + document_id + "/pages");
             url.Add("name", Path.GetFileName(path));
             return Send<Page>("POST", url, File.ReadAllBytes(path));
-        }
-
-        public bool DeletePage(int document_id, int page_id)
-        {
-            Send<object>("DELETE", new Url(connection, "v1/documents/" + document_id + "/pages/" + page_id));
-            return Error == null;
         }
     }
 }

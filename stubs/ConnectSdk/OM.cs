@@ -12,14 +12,12 @@ namespace ObdaLin.Connect.SDK.Client.OM
 
     public class Folder
     {
-        public int id, type, system;
-        public string name, group;
+        public int id;
     }
 
     public class Document
     {
         public int id, type, status, folder_id;
-        public int? dep_status;
         public bool unread;
         public string name;
         public Accounting accounting;
@@ -64,7 +62,7 @@ namespace ObdaLin.Connect.SDK.Client.OM
 
     public class Page
     {
-        public int id, position;
+        public int id;
         public PageFile file;
     }
 
@@ -73,7 +71,6 @@ namespace ObdaLin.Connect.SDK.Client.OM
     /// </summary>
     public class PageFile
     {
-        public string name, hash;
-        public long size;
+        public string hash;
     }
 }

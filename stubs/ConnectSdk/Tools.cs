@@ -63,18 +63,15 @@ namespace ObdaLin.Connect.SDK.Client.Tools
         }
 
         /// <summary>
-        /// Reads a plain JSON array, or a page {"data": [...], "cursor": {"next": …}}; null when
-        /// the body is neither.
+        /// Reads a page {"data": [...], "cursor": {"next": …}}; null when the body is not one.
         /// </summary>
         public Array<T> Array<T>()
         {
             try
             {
-                var token = JToken.Parse(result);
-                var array = new Array<T>();
-                array.AddRange((token is JArray ? token : token["data"]).ToObject<List<T>>());
-                if (token is JObject && token["cursor"] is JObject)
-                    array.Cursor = token["cursor"].ToObject<Cursor>();
+                var token = JObject.Parse(result);
+                var array = new Array<T> { Cursor = token["cursor"].ToObject<Cursor>() };
+                array.AddRange(token["data"].ToObject<List<T>>());
                 return array;
             }
             catch (Exception)
@@ -128,7 +125,7 @@ namespace ObdaLin.Connect.SDK.Client.Tools
 
     public class Cursor
     {
-        public int? current, next;
+        public int? next;
     }
 
     /// <summary>
@@ -136,7 +133,7 @@ namespace ObdaLin.Connect.SDK.Client.Tools
     /// </summary>
     public class Array<T> : List<T>
     {
-        public Cursor Cursor = new Cursor();
+        public Cursor Cursor;
     }
 
     /// <summary>

@@ -109,13 +109,11 @@ namespace ObdaLin.DEP.SDK.DotNet.Client.OM
         public class ProfileUser
         {
             public int id, level;
-            public string name;
         }
     }
 
     public class Role
     {
-        public int id;
         public string name;
     }
 }
@@ -152,11 +150,11 @@ namespace ObdaLin.DEP.SDK.DotNet.Client.DAO
 
         /// <summary>
         /// The user's roles named name (all of them when name is empty), at most limit; null when
-        /// the service refuses the call. The other filters are sent or dropped but not applied.
+        /// the service refuses the call. The other filters are not applied.
         /// </summary>
         public List<Role> List(string search, int user_id, string group, ROLE_TAG_ID tag_id, int limit, string name, string sort, string order, bool active, bool deleted)
         {
-            var result = connection.Query("GET", new Uri(connection.Auth.host + "roles?user_id=" + user_id + "&tag_id=" + (int)tag_id + "&limit=" + limit + "&name=" + Uri.EscapeDataString(name ?? "")));
+            var result = connection.Query("GET", new Uri(connection.Auth.host + "roles?user_id=" + user_id + "&limit=" + limit + "&name=" + Uri.EscapeDataString(name ?? "")));
             return result.status == HttpStatusCode.OK ? result.Value<List<Role>>() : null;
         }
     }

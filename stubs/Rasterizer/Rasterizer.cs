@@ -12,7 +12,7 @@ namespace ceTe.DynamicPDF.Rasterizer
 {
     public enum BitmapColorFormat { Color }
 
-    public enum UnitType { Pixel, Point }
+    public enum UnitType { Pixel }
 
     public class ImageFormat
     {
@@ -30,16 +30,14 @@ namespace ceTe.DynamicPDF.Rasterizer
         public static readonly ImageSize Dpi150 = new ImageSize(150);
         public static readonly ImageSize Dpi300 = new ImageSize(300);
 
-        protected readonly float dpi;
+        internal readonly float Dpi;
 
-        protected ImageSize(float dpi) { this.dpi = dpi; }
+        protected ImageSize(float dpi) { Dpi = dpi; }
 
         internal virtual Size PixelSize(InputPdfPage page)
         {
-            return new Size((int)Math.Round(page.Width * dpi / 72), (int)Math.Round(page.Height * dpi / 72));
+            return new Size((int)Math.Round(page.Width * Dpi / 72), (int)Math.Round(page.Height * Dpi / 72));
         }
-
-        internal float Dpi { get { return dpi; } }
     }
 
     public class FixedImageSize : ImageSize
@@ -48,8 +46,7 @@ namespace ceTe.DynamicPDF.Rasterizer
 
         public FixedImageSize(int width, int height, float horizontalDpi, float verticalDpi, UnitType unit) : base(horizontalDpi)
         {
-            size = unit == UnitType.Pixel ? new Size(width, height)
-                : new Size((int)Math.Round(width * horizontalDpi / 72), (int)Math.Round(height * verticalDpi / 72));
+            size = new Size(width, height);
         }
 
         internal override Size PixelSize(InputPdfPage page) { return size; }

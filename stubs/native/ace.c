@@ -1,11 +1,9 @@
 /* Stand-in for the accounting application's database engine (the native library DbClass
-   P/Invokes): dBase III tables (.dbf, memo .dbt), index tags whose key expressions live in a
+   P/Invokes): dBase III tables (.dbf), index tags whose key expressions live in a
    "<table>.tags" text file beside the table (TAG<TAB>KEY<TAB>FOR<TAB>OPTIONS per line; keys are
    computed from the live rows when used), navigation, seek, scopes, filters and Locate.
    Error codes are this stand-in's own except 5072 (table read-only), which DbClass tests. */
 #include <ctype.h>
-#include <dirent.h>
-#include <errno.h>
 #include <fcntl.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -28,17 +26,16 @@
 enum { K_CONN = 1, K_TABLE, K_INDEX };
 typedef struct { int n, gen[4], *rec; char **key; int *kl; } ord;
 typedef struct {
-    int kind, tab, rec, eof, bof, opts, aofgen, locfwd, scl[2], scgen;
-    intptr_t user; dbf *d; char alias[64]; node *aof, *loc; tagdef *t; char sc[2][256]; ord o;
+    int kind, tab, rec, eof, bof, opts, aofgen, scl[2], scgen;
+    intptr_t user; dbf *d; char alias[64]; node *aof; tagdef *t; char sc[2][256]; ord o;
 } obj;
 
 static obj *H; static int nH;
 static dbf *files;
 static char datefmt[32] = "MM/DD/YYYY";
-static int epoch = 1900, showdel = 1, delgen, lasterr;
+static int epoch = 1900, showdel = 1, delgen;
 
 #define HBASE 0x1000
-static int err(int e) { lasterr = e; return e; }
 static intptr_t hval(int i) { return HBASE + i; }
 static obj *get(intptr_t h, int kind)
 {
@@ -65,8 +62,11 @@ static obj *tab(intptr_t h)
     return o;
 }
 
-/* Length of a byte array handed over without a terminator: the runtime's own array header when
-   it is there (bounds NULL, then the 32-bit length), otherwise up to the first NUL. */
+/* Length of a byte array handed over without a terminator, from the runtime's array header just
+   before the bytes (bounds NULL, then the length), otherwise up to the first NUL. Field and tag
+   names would not need it (they match on the longest name the bytes start with), but an array whose
+   length is a multiple of 8 (or is empty) runs straight into the next object's header, and file
+   names, key expressions, field lists and conditions would take those bytes in. */
 static int blen(const void *v, int max)
 {
     const unsigned char *p = v; int n = 0;
@@ -86,33 +86,29 @@ static void copyout(void *dst, const void *src, int n, int32_t *len) { memcpy(ds
 
 /* ---- files ---- */
 
-static void sibling(const char *path, const char *ext, char *out, size_t n)
+/* The index definition file of a table: its path with ".tags" for the extension. */
+static void tagsfile(const char *path, char *out, size_t n)
 {
-    char dir[4096], base[1024], want[1100], *s;
-    DIR *dd; struct dirent *de;
-    snprintf(dir, sizeof dir, "%s", path);
-    s = strrchr(dir, '/');
-    if (s) { *s = 0; snprintf(base, sizeof base, "%s", s + 1); } else { snprintf(base, sizeof base, "%s", dir); strcpy(dir, "."); }
-    if ((s = strrchr(base, '.'))) *s = 0;
-    snprintf(want, sizeof want, "%s%s", base, ext);
-    if (s && isupper((unsigned char)s[1]) && strcmp(ext, ".tags")) for (char *c = want + strlen(base); *c; c++) *c = toupper(*c);
-    snprintf(out, n, "%s/%s", dir, want);
-    if ((dd = opendir(dir))) {
-        while ((de = readdir(dd)))
-            if (!strcasecmp(de->d_name, want)) { snprintf(out, n, "%s/%s", dir, de->d_name); break; }
-        closedir(dd);
-    }
+    char *s;
+    snprintf(out, n, "%s", path);
+    if ((s = strrchr(out, '.')) && !strchr(s, '/')) *s = 0;
+    strncat(out, ".tags", n - strlen(out) - 1);
 }
 
 static void stamp(dbf *d) { struct stat st; if (!fstat(d->fd, &st)) { d->mt = st.st_mtime; d->sz = st.st_size; } d->gen++; }
 
+static void parsetag(dbf *d, tagdef *t)
+{
+    xfree(t->k); xfree(t->c);
+    t->k = xparse(t->expr, d);
+    t->c = *t->cond ? xparse(t->cond, d) : NULL;
+}
 static tagdef *mktag(dbf *d, const char *name, const char *expr, const char *cond, unsigned opts)
 {
     tagdef *t = calloc(1, sizeof *t);
     snprintf(t->name, sizeof t->name, "%s", name);
     t->expr = strdup(expr); t->cond = strdup(cond ? cond : ""); t->opts = opts;
-    t->k = xparse(expr, d);
-    t->c = *t->cond ? xparse(t->cond, d) : NULL;
+    parsetag(d, t);
     if (!t->k || (*t->cond && !t->c)) fprintf(stderr, "ace stand-in: tag %s of %s: expression not understood\n", name, d->path);
     return t;
 }
@@ -121,7 +117,7 @@ static void freetag(tagdef *t) { if (t) { xfree(t->k); xfree(t->c); free(t->expr
 static void loadtags(dbf *d)
 {
     char p[4200], line[4096]; FILE *f;
-    sibling(d->path, ".tags", p, sizeof p);
+    tagsfile(d->path, p, sizeof p);
     if (!(f = fopen(p, "r"))) return;
     while (fgets(line, sizeof line, f)) {
         char *c[4] = { line, "", "", "0" }, *s = line;
@@ -137,7 +133,7 @@ static void loadtags(dbf *d)
 static int savetags(dbf *d)
 {
     char p[4200]; FILE *f;
-    sibling(d->path, ".tags", p, sizeof p);
+    tagsfile(d->path, p, sizeof p);
     if (!(f = fopen(p, "w"))) return -1;
     for (int i = 0; i < d->ntags; i++) fprintf(f, "%s\t%s\t%s\t%u\n", d->tags[i]->name, d->tags[i]->expr, d->tags[i]->cond, d->tags[i]->opts);
     return fclose(f);
@@ -168,7 +164,7 @@ static int load(dbf *d)
     if (pread(d->fd, d->data, (size_t)d->nrec * d->reclen, d->hdrlen) < 0) return -1;
     d->mt = st.st_mtime; d->sz = st.st_size; d->gen++;
     if (!d->tags) loadtags(d);
-    else for (int i = 0; i < d->ntags; i++) { xfree(d->tags[i]->k); xfree(d->tags[i]->c); d->tags[i]->k = xparse(d->tags[i]->expr, d); d->tags[i]->c = *d->tags[i]->cond ? xparse(d->tags[i]->cond, d) : NULL; }
+    else for (int i = 0; i < d->ntags; i++) parsetag(d, d->tags[i]);
     return 0;
 }
 
@@ -204,7 +200,7 @@ static void dclose(dbf *d)
 static unsigned char *recp(dbf *d, int r) { return d->data + (size_t)(r - 1) * d->reclen; }
 static int putrec(dbf *d, int r)
 {
-    if (pwrite(d->fd, recp(d, r), d->reclen, d->hdrlen + (off_t)(r - 1) * d->reclen) != d->reclen) return err(E_FILE);
+    if (pwrite(d->fd, recp(d, r), d->reclen, d->hdrlen + (off_t)(r - 1) * d->reclen) != d->reclen) return E_FILE;
     stamp(d);
     return 0;
 }
@@ -229,11 +225,10 @@ static int kcmp(const char *a, int al, const char *b, int bl, int n) /* a padded
     }
     return 0;
 }
-static ord *sorting; static int sortdesc;
+static ord *sorting;
 static int ecmp(int i, const char *k, int kl, int r)   /* entry i against (key, recno) in index order */
 {
     int c = kcmp(sorting->key[i], sorting->kl[i], k, kl, sorting->kl[i] > kl ? sorting->kl[i] : kl);
-    if (sortdesc) c = -c;
     return c ? c : sorting->rec[i] - r;
 }
 static int qcmp(const void *a, const void *b)
@@ -268,7 +263,7 @@ static ord *order(obj *t, obj *ix)
     if (ix && n) {
         int *idx = malloc(n * sizeof *idx), *rec = malloc(n * sizeof *rec), *kl = malloc(n * sizeof *kl), m = 0;
         char **key = malloc(n * sizeof *key);
-        sorting = o; sortdesc = (ix->t->opts & 8) != 0;
+        sorting = o;
         for (int i = 0; i < n; i++) idx[i] = i;
         qsort(idx, n, sizeof *idx, qcmp);
         for (int i = 0; i < n; i++) {
@@ -292,7 +287,7 @@ static int findpos(obj *t, obj *ix, ord *o, int *exact)
     for (i = 0; i < o->n; i++) if (o->rec[i] == t->rec) { *exact = 1; return i; }
     if (!ix) { for (i = 0; i < o->n && o->rec[i] < t->rec; i++) ; return i; }
     kl = reckey(ix, t->rec, k);
-    sorting = o; sortdesc = (ix->t->opts & 8) != 0;
+    sorting = o;
     for (i = 0; i < o->n && ecmp(i, k, kl, t->rec) < 0; i++) ;
     return i;
 }
@@ -309,7 +304,7 @@ static void place(obj *t, ord *o, int i)
 static int nav(intptr_t h, obj **pt, obj **pix)
 {
     obj *o = get(h, 0);
-    if (!o || o->kind == K_CONN) return err(E_HANDLE);
+    if (!o || o->kind == K_CONN) return E_HANDLE;
     *pix = o->kind == K_INDEX ? o : NULL;
     *pt = tab(h);
     return 0;
@@ -321,8 +316,8 @@ EXPORT int AdsSetDateFormat(const unsigned char *fmt) { bstr(fmt, 20, datefmt); 
 EXPORT int AdsSetEpoch(int c) { epoch = c; return 0; }
 EXPORT int AdsShowDeleted(int b) { showdel = b != 0; delgen++; return 0; }
 EXPORT int AdsCacheOpenCursors(int n) { (void)n; return 0; }
-EXPORT int AdsEnableEncryption(intptr_t h, const char *pw) { (void)pw; return tab(h) ? 0 : err(E_HANDLE); }
-EXPORT int AdsIsTableEncrypted(intptr_t h, unsigned char *b) { if (!tab(h)) return err(E_HANDLE); *b = 0; return 0; }
+EXPORT int AdsEnableEncryption(intptr_t h, const char *pw) { (void)pw; return tab(h) ? 0 : E_HANDLE; }
+EXPORT int AdsIsTableEncrypted(intptr_t h, unsigned char *b) { if (!tab(h)) return E_HANDLE; *b = 0; return 0; }
 EXPORT int AdsGetVersion(unsigned char *maj, unsigned char *min, unsigned char *letter, unsigned char *desc, unsigned char *dlen)
 {
     (void)desc; (void)dlen;
@@ -330,13 +325,6 @@ EXPORT int AdsGetVersion(unsigned char *maj, unsigned char *min, unsigned char *
     return 0;
 }
 EXPORT int64_t AdsGetErrorString(intptr_t code, char *buf, intptr_t len) { (void)code; (void)buf; (void)len; return 0; }
-EXPORT int AdsGetLastError(intptr_t *code, char *buf, int32_t *len)
-{
-    char m[64]; int n = snprintf(m, sizeof m, lasterr ? "Error %d" : "", lasterr);
-    if (*len < n) return E_BUF;
-    *code = lasterr; copyout(buf, m, n, len);
-    return 0;
-}
 
 EXPORT int AdsConnect26(const char *server, int types, intptr_t *ph)
 {
@@ -345,14 +333,14 @@ EXPORT int AdsConnect26(const char *server, int types, intptr_t *ph)
     return 0;
 }
 
-EXPORT int AdsSetHandleLong(intptr_t h, int v) { obj *o = get(h, 0); if (!o) return err(E_HANDLE); o->user = v; return 0; }
-EXPORT int AdsGetHandleLong(intptr_t h, intptr_t *v) { obj *o = get(h, 0); if (!o) return err(E_HANDLE); *v = o->user; return 0; }
+EXPORT int AdsSetHandleLong(intptr_t h, int v) { obj *o = get(h, 0); if (!o) return E_HANDLE; o->user = v; return 0; }
+EXPORT int AdsGetHandleLong(intptr_t h, intptr_t *v) { obj *o = get(h, 0); if (!o) return E_HANDLE; *v = o->user; return 0; }
 
 static int opentable(const char *path, const char *alias, int opts, intptr_t *ph)
 {
     char real[4096], *s;
     int i; dbf *d;
-    if (!mappath(path, real, sizeof real) || !(d = dopen(real))) return err(E_FILE);
+    if (!mappath(path, real, sizeof real) || !(d = dopen(real))) return E_FILE;
     i = newobj(K_TABLE);
     H[i].d = d; H[i].opts = opts | (d->ro ? 2 : 0); H[i].aofgen = 1;
     if (alias && *alias) snprintf(H[i].alias, sizeof H[i].alias, "%s", alias);
@@ -369,7 +357,7 @@ static int opentable(const char *path, const char *alias, int opts, intptr_t *ph
 EXPORT int AdsOpenTable(intptr_t hc, const char *name, const char *alias, int type, int chr, int lock, int rights, int opts, intptr_t *ph)
 {
     (void)type; (void)chr; (void)lock; (void)rights;
-    if (hc && !get(hc, K_CONN)) return err(E_HANDLE);
+    if (hc && !get(hc, K_CONN)) return E_HANDLE;
     return opentable(name, alias, opts, ph);
 }
 
@@ -385,10 +373,10 @@ EXPORT int AdsCloseTable(intptr_t h)
 {
     obj *t = get(h, K_TABLE);
     int ti;
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     ti = t - H;
     for (int i = 0; i < nH; i++) if (H[i].kind == K_INDEX && H[i].tab == ti) closeindex(i);
-    xfree(t->aof); xfree(t->loc); free(t->o.rec);
+    xfree(t->aof); free(t->o.rec);
     dclose(t->d);
     t->kind = 0;
     return 0;
@@ -398,63 +386,43 @@ EXPORT int AdsGetTableAlias(intptr_t h, char *buf, int32_t *len)
 {
     obj *t = get(h, K_TABLE);
     int n;
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     n = strlen(t->alias);
     if (n > *len) n = *len;
     copyout(buf, t->alias, n, len);
     return 0;
 }
 
+/* The full path (the only option DbClass asks for). */
 EXPORT int AdsGetTableFilename(intptr_t h, int opt, char *buf, int32_t *len)
 {
-    obj *t = tab(h);
-    char name[4096], *s;
-    int n;
-    if (!t) return err(E_HANDLE);
-    s = strrchr(t->d->path, '/');
-    snprintf(name, sizeof name, "%s", opt == 3 || !s ? t->d->path : s + 1);
-    if (opt == 1 && (s = strrchr(name, '.'))) *s = 0;
-    n = strlen(name);
-    if (n > *len) return err(E_BUF);
-    copyout(buf, name, n, len);
+    obj *t = tab(h); int n;
+    (void)opt;
+    if (!t) return E_HANDLE;
+    n = strlen(t->d->path);
+    if (n > *len) return E_BUF;
+    copyout(buf, t->d->path, n, len);
     return 0;
 }
 
-EXPORT int AdsGetTableOpenOptions(intptr_t h, int32_t *o) { obj *t = tab(h); if (!t) return err(E_HANDLE); *o = t->opts; return 0; }
-EXPORT int AdsLockTable(intptr_t h) { return tab(h) ? 0 : err(E_HANDLE); }
-EXPORT int AdsLockRecord(intptr_t h, int r) { (void)r; return tab(h) ? 0 : err(E_HANDLE); }
-EXPORT int AdsUnlockTable(intptr_t h) { return tab(h) ? 0 : err(E_HANDLE); }
-EXPORT int AdsGetNumLocks(intptr_t h, int32_t *n) { if (!tab(h)) return err(E_HANDLE); *n = 0; return 0; }
-EXPORT int AdsFlushFileBuffers(intptr_t h) { obj *t = tab(h); if (!t) return err(E_HANDLE); if (!t->d->ro) fsync(t->d->fd); return 0; }
+EXPORT int AdsGetTableOpenOptions(intptr_t h, int32_t *o) { obj *t = tab(h); if (!t) return E_HANDLE; *o = t->opts; return 0; }
+EXPORT int AdsLockRecord(intptr_t h, int r) { (void)r; return tab(h) ? 0 : E_HANDLE; }
+EXPORT int AdsUnlockTable(intptr_t h) { return tab(h) ? 0 : E_HANDLE; }
+EXPORT int AdsGetNumLocks(intptr_t h, int32_t *n) { if (!tab(h)) return E_HANDLE; *n = 0; return 0; }
+EXPORT int AdsFlushFileBuffers(intptr_t h) { obj *t = tab(h); if (!t) return E_HANDLE; if (!t->d->ro) fsync(t->d->fd); return 0; }
 
 /* ---- fields ---- */
 
+/* The field a name given as bytes starts with (the longest such), -1 if none, -2 for a bad handle. */
 static int field(intptr_t h, const void *name, obj **pt)
 {
-    char nm[64]; int n, i;
-    if (!(*pt = tab(h))) return err(E_HANDLE), -2;
-    bstr(name, 63, nm);
-    n = strlen(nm);
-    while (n && nm[n - 1] == ' ') nm[--n] = 0;
-    for (i = 0; i < (*pt)->d->nf; i++) if (!strcasecmp((*pt)->d->f[i].name, nm)) return i;
-    if ((i = fieldnum((*pt)->d, nm, n)) < 0) err(E_NAME);
-    return i;
+    if (!(*pt = tab(h))) return -2;
+    return fieldnum((*pt)->d, name, blen(name, 63));
 }
 #define FIELD(h, nm) obj *t; int fi = field(h, nm, &t); if (fi == -2) return E_HANDLE; if (fi < 0) return E_NAME
-#define CUR() if (!t->rec) return err(E_NOREC)
+#define CUR() if (!t->rec) return E_NOREC
 
-EXPORT int AdsGetNumFields(intptr_t h, intptr_t *n) { obj *t = tab(h); if (!t) return err(E_HANDLE); *n = t->d->nf; return 0; }
 EXPORT int AdsGetFieldNum(intptr_t h, const void *name, intptr_t *n) { FIELD(h, name); *n = fi + 1; return 0; }
-EXPORT int AdsGetFieldName(intptr_t h, int i, char *buf, int32_t *len)
-{
-    obj *t = tab(h); int n;
-    if (!t) return err(E_HANDLE);
-    if (i < 1 || i > t->d->nf) return err(E_NAME);
-    n = strlen(t->d->f[i - 1].name);
-    if (n > *len) return err(E_BUF);
-    copyout(buf, t->d->f[i - 1].name, n, len);
-    return 0;
-}
 EXPORT int AdsGetFieldType(intptr_t h, const void *name, intptr_t *type)
 {
     FIELD(h, name);
@@ -462,13 +430,12 @@ EXPORT int AdsGetFieldType(intptr_t h, const void *name, intptr_t *type)
     case 'L': *type = 1; break;
     case 'N': case 'F': *type = 2; break;
     case 'D': *type = 3; break;
-    case 'M': *type = 5; break;
     default: *type = 4;
     }
     return 0;
 }
 EXPORT int AdsGetFieldLength(intptr_t h, const void *name, intptr_t *len) { FIELD(h, name); *len = t->d->f[fi].len; return 0; }
-EXPORT int AdsGetRecordLength(intptr_t h, int32_t *len) { obj *t = tab(h); if (!t) return err(E_HANDLE); *len = t->d->reclen; return 0; }
+EXPORT int AdsGetRecordLength(intptr_t h, int32_t *len) { obj *t = tab(h); if (!t) return E_HANDLE; *len = t->d->reclen; return 0; }
 
 static int fmtdate(const char *ymd, char *out)
 {
@@ -518,7 +485,7 @@ EXPORT int AdsGetString(intptr_t h, const void *name, char *buf, int32_t *len, i
     f = &t->d->f[fi];
     if (f->type == 'D') n = fmtdate((char *)recp(t->d, t->rec) + f->off, out);
     else { n = f->len; if (n > VMAX) n = VMAX; memcpy(out, recp(t->d, t->rec) + f->off, n); }
-    if (n > *len) return err(E_BUF);
+    if (n > *len) return E_BUF;
     copyout(buf, out, n, len);
     return 0;
 }
@@ -546,60 +513,23 @@ EXPORT int AdsGetDate(intptr_t h, const void *name, char *buf, intptr_t *len)
 {
     char out[64]; int n, cap = *len > 0 && *len < 256 ? (int)*len : (int)strlen(datefmt);
     FIELD(h, name); CUR();
-    if (t->d->f[fi].type != 'D') return err(E_NAME);
+    if (t->d->f[fi].type != 'D') return E_NAME;
     n = fmtdate((char *)recp(t->d, t->rec) + t->d->f[fi].off, out);
-    if (n > cap) return err(E_BUF);
+    if (n > cap) return E_BUF;
     memcpy(buf, out, n); *len = n;
     return 0;
 }
 
 /* ---- writes ---- */
 
-static int writable(obj *t) { return t->opts & 2 || t->d->ro ? err(E_RO) : 0; }
-
-static int memo(obj *t, int fi, const char *s, int n)
-{
-    char path[4200], hb[4] = { 0 }; unsigned blk; int fd, r;
-    unsigned char *p = recp(t->d, t->rec) + t->d->f[fi].off;
-    sibling(t->d->path, ".dbt", path, sizeof path);
-    if ((fd = open(path, O_RDWR | O_CREAT, 0644)) < 0) return err(E_FILE);
-    if (pread(fd, hb, 4, 0) != 4) { char z[512] = { 1 }; if (pwrite(fd, z, 512, 0) != 512) { close(fd); return err(E_FILE); } hb[0] = 1; }
-    blk = (unsigned char)hb[0] | (unsigned char)hb[1] << 8 | (unsigned char)hb[2] << 16 | (unsigned)(unsigned char)hb[3] << 24;
-    if (!blk) blk = 1;
-    size_t sz = ((size_t)n + 2 + 511) / 512 * 512;
-    char *b = calloc(1, sz);
-    memcpy(b, s, n); b[n] = b[n + 1] = 0x1a;
-    r = pwrite(fd, b, sz, (off_t)blk * 512) == (ssize_t)sz;
-    free(b);
-    unsigned nb = blk + sz / 512;
-    unsigned char nh[4] = { nb, nb >> 8, nb >> 16, nb >> 24 };
-    r = r && pwrite(fd, nh, 4, 0) == 4;
-    close(fd);
-    if (!r) return err(E_FILE);
-    char num[16]; snprintf(num, sizeof num, "%10u", blk);
-    memcpy(p, num + strlen(num) - 10, 10);
-    return putrec(t->d, t->rec);
-}
-
-static int setnum(obj *t, int fi, double v)
-{
-    fld *f = &t->d->f[fi]; char s[64];
-    if (snprintf(s, sizeof s, "%*.*f", f->len, f->dec, v) > f->len) return err(E_VALUE);
-    memcpy(recp(t->d, t->rec) + f->off, s, f->len);
-    return putrec(t->d, t->rec);
-}
+static int writable(obj *t) { return t->opts & 2 || t->d->ro ? E_RO : 0; }
 
 static int settext(obj *t, int fi, const char *s, int n)
 {
     fld *f = &t->d->f[fi]; unsigned char *p = recp(t->d, t->rec) + f->off;
-    char tmp[VMAX + 1];
     if (n < 0) n = 0;
     switch (f->type) {
-    case 'M': return memo(t, fi, s, n);
-    case 'N': case 'F':
-        memcpy(tmp, s, n < VMAX ? n : VMAX); tmp[n < VMAX ? n : VMAX] = 0;
-        return setnum(t, fi, atof(tmp));
-    case 'D': if (parsedate(s, n, (char *)p) < 0) return err(E_VALUE); break;
+    case 'D': if (parsedate(s, n, (char *)p) < 0) return E_VALUE; break;
     case 'L': *p = n && strchr("TtYy1", *s) ? 'T' : 'F'; break;
     default:
         if (n > f->len) n = f->len;
@@ -612,34 +542,26 @@ EXPORT int AdsSetString(intptr_t h, const void *name, const char *buf, int len)
 {
     FIELD(h, name); CUR();
     if (writable(t)) return E_RO;
-    if (t->d->f[fi].type == 'D') {
-        char ymd[8];
-        if (parsedate(buf, len, ymd) < 0) return err(E_VALUE);
-        memcpy(recp(t->d, t->rec) + t->d->f[fi].off, ymd, 8);
-        return putrec(t->d, t->rec);
-    }
     return settext(t, fi, buf ? buf : "", buf ? len : 0);
 }
 
 EXPORT int AdsSetDate(intptr_t h, const void *name, const char *buf, int len)
 {
-    char ymd[8];
     FIELD(h, name); CUR();
     if (writable(t)) return E_RO;
-    if (t->d->f[fi].type != 'D') return err(E_NAME);
-    if (parsedate(buf ? buf : "", buf ? blen(buf, len) : 0, ymd) < 0) return err(E_VALUE);
-    memcpy(recp(t->d, t->rec) + t->d->f[fi].off, ymd, 8);
-    return putrec(t->d, t->rec);
+    if (t->d->f[fi].type != 'D') return E_NAME;
+    return settext(t, fi, buf ? buf : "", buf ? blen(buf, len) : 0);
 }
 
 EXPORT int AdsSetDouble(intptr_t h, const void *name, double v)
 {
-    char s[64]; int n;
+    char s[64]; fld *f;
     FIELD(h, name); CUR();
     if (writable(t)) return E_RO;
-    if (t->d->f[fi].type == 'N' || t->d->f[fi].type == 'F') return setnum(t, fi, v);
-    n = snprintf(s, sizeof s, "%g", v);
-    return settext(t, fi, s, n);
+    f = &t->d->f[fi];
+    if (snprintf(s, sizeof s, "%*.*f", f->len, f->dec, v) > f->len) return E_VALUE;
+    memcpy(recp(t->d, t->rec) + f->off, s, f->len);
+    return putrec(t->d, t->rec);
 }
 
 EXPORT int AdsSetLogical(intptr_t h, const void *name, int b)
@@ -654,16 +576,16 @@ EXPORT int AdsSetBinary(intptr_t h, const void *name, int type, int total, int o
     FIELD(h, name); CUR();
     (void)type; (void)total;
     if (writable(t)) return E_RO;
-    if (offset) return err(E_VALUE);
+    if (offset) return E_VALUE;
     return settext(t, fi, buf ? buf : "", buf ? len : 0);
 }
 
 EXPORT int AdsGetRecord(intptr_t h, unsigned char *buf, int32_t *len)
 {
     obj *t = tab(h);
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     CUR();
-    if (*len < t->d->reclen) return err(E_BUF);
+    if (*len < t->d->reclen) return E_BUF;
     memcpy(buf, recp(t->d, t->rec), t->d->reclen); *len = t->d->reclen;
     return 0;
 }
@@ -671,10 +593,10 @@ EXPORT int AdsGetRecord(intptr_t h, unsigned char *buf, int32_t *len)
 EXPORT int AdsSetRecord(intptr_t h, const unsigned char *buf, int32_t *len)
 {
     obj *t = tab(h);
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     CUR();
     if (writable(t)) return E_RO;
-    if (*len != t->d->reclen) return err(E_VALUE);
+    if (*len != t->d->reclen) return E_VALUE;
     memcpy(recp(t->d, t->rec), buf, t->d->reclen);
     return putrec(t->d, t->rec);
 }
@@ -682,17 +604,17 @@ EXPORT int AdsSetRecord(intptr_t h, const unsigned char *buf, int32_t *len)
 EXPORT int AdsAppendRecord(intptr_t h)
 {
     obj *t = tab(h); dbf *d; unsigned char hd[8]; time_t now = time(NULL); struct tm *tm = localtime(&now);
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     if (writable(t)) return E_RO;
     d = t->d;
     d->data = realloc(d->data, (size_t)(d->nrec + 1) * d->reclen + 1);
     d->nrec++;
     memset(recp(d, d->nrec), ' ', d->reclen);
     recp(d, d->nrec)[d->reclen] = 0x1a;
-    if (pwrite(d->fd, recp(d, d->nrec), d->reclen + 1, d->hdrlen + (off_t)(d->nrec - 1) * d->reclen) != d->reclen + 1) return err(E_FILE);
+    if (pwrite(d->fd, recp(d, d->nrec), d->reclen + 1, d->hdrlen + (off_t)(d->nrec - 1) * d->reclen) != d->reclen + 1) return E_FILE;
     hd[0] = 0; hd[1] = tm->tm_year; hd[2] = tm->tm_mon + 1; hd[3] = tm->tm_mday;
     hd[4] = d->nrec; hd[5] = d->nrec >> 8; hd[6] = d->nrec >> 16; hd[7] = d->nrec >> 24;
-    if (pwrite(d->fd, hd + 1, 7, 1) != 7) return err(E_FILE);
+    if (pwrite(d->fd, hd + 1, 7, 1) != 7) return E_FILE;
     stamp(d);
     t->rec = d->nrec; t->eof = t->bof = 0;
     return 0;
@@ -701,7 +623,7 @@ EXPORT int AdsAppendRecord(intptr_t h)
 EXPORT int AdsDeleteRecord(intptr_t h)
 {
     obj *t = tab(h);
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     CUR();
     if (writable(t)) return E_RO;
     recp(t->d, t->rec)[0] = '*';
@@ -729,16 +651,16 @@ EXPORT int AdsSkip(intptr_t h, int n)
 EXPORT int AdsGotoRecord(intptr_t h, int r)
 {
     obj *t = tab(h);
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     t->bof = 0;
     if (r < 1 || r > t->d->nrec) { t->rec = 0; t->eof = 1; }
     else { t->rec = r; t->eof = 0; }
     return 0;
 }
 
-EXPORT int AdsAtEOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return err(E_HANDLE); *b = t->eof; return 0; }
-EXPORT int AdsAtBOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return err(E_HANDLE); *b = t->bof; return 0; }
-EXPORT int AdsGetRecordNum(intptr_t h, int opt, intptr_t *r) { obj *t = tab(h); (void)opt; if (!t) return err(E_HANDLE); *r = t->rec; return 0; }
+EXPORT int AdsAtEOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return E_HANDLE; *b = t->eof; return 0; }
+EXPORT int AdsAtBOF(intptr_t h, intptr_t *b) { obj *t = tab(h); if (!t) return E_HANDLE; *b = t->bof; return 0; }
+EXPORT int AdsGetRecordNum(intptr_t h, int opt, intptr_t *r) { obj *t = tab(h); (void)opt; if (!t) return E_HANDLE; *r = t->rec; return 0; }
 
 EXPORT int AdsGetRecordCount(intptr_t h, int opt, intptr_t *n)
 {
@@ -752,40 +674,26 @@ EXPORT int AdsSetAOF(intptr_t h, const char *filter, int res)
 {
     obj *t = tab(h); node *n;
     (void)res;
-    if (!t) return err(E_HANDLE);
-    if (!(n = xparse(filter, t->d))) return err(E_EXPR);
+    if (!t) return E_HANDLE;
+    if (!(n = xparse(filter, t->d))) return E_EXPR;
     xfree(t->aof); t->aof = n; t->aofgen++;
     return 0;
 }
-EXPORT int AdsClearAOF(intptr_t h) { obj *t = tab(h); if (!t) return err(E_HANDLE); xfree(t->aof); t->aof = NULL; t->aofgen++; return 0; }
+EXPORT int AdsClearAOF(intptr_t h) { obj *t = tab(h); if (!t) return E_HANDLE; xfree(t->aof); t->aof = NULL; t->aofgen++; return 0; }
 
-static int locate(obj *t, int from, int fwd, intptr_t *found)
-{
-    ord *o = order(t, NULL); int i;
-    if (fwd) { for (i = from; i < o->n && !xtrue(t->loc, t->d, recp(t->d, o->rec[i])); i++) ; }
-    else for (i = from; i >= 0 && !xtrue(t->loc, t->d, recp(t->d, o->rec[i])); i--) ;
-    *found = i >= 0 && i < o->n;
-    if (*found) place(t, o, i); else if (fwd) place(t, o, o->n); else { place(t, o, -1); }
-    return 0;
-}
-
+/* From the top, forward (the only way DbClass locates); EOF when nothing matches. */
 EXPORT int AdsLocate(intptr_t h, const char *expr, int fwd, intptr_t *found)
 {
-    obj *t = tab(h); node *n;
-    if (!t) return err(E_HANDLE);
-    if (!(n = xparse(expr, t->d))) return err(E_EXPR);
-    xfree(t->loc); t->loc = n; t->locfwd = fwd != 0;
-    return locate(t, fwd ? 0 : order(t, NULL)->n - 1, t->locfwd, found);
-}
-
-EXPORT int AdsContinue(intptr_t h, intptr_t *found)
-{
-    obj *t = tab(h); ord *o; int ex, p;
-    if (!t) return err(E_HANDLE);
-    if (!t->loc) return err(E_EXPR);
+    obj *t = tab(h); node *n; ord *o; int i;
+    (void)fwd;
+    if (!t) return E_HANDLE;
+    if (!(n = xparse(expr, t->d))) return E_EXPR;
     o = order(t, NULL);
-    p = findpos(t, NULL, o, &ex);
-    return locate(t, t->locfwd ? p + ex : p - 1, t->locfwd, found);
+    for (i = 0; i < o->n && !xtrue(n, t->d, recp(t->d, o->rec[i])); i++) ;
+    xfree(n);
+    *found = i < o->n;
+    place(t, o, i);
+    return 0;
 }
 
 /* ---- index tags ---- */
@@ -809,7 +717,7 @@ static int indexes(obj *t, int *out, int max)
 EXPORT int AdsGetAllIndexes(intptr_t h, intptr_t *out, int32_t *len)
 {
     obj *t = get(h, K_TABLE); int ids[256], n;
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     n = indexes(t, ids, 256);
     if (n > *len) n = *len;
     if (n > 256) n = 256;
@@ -818,34 +726,33 @@ EXPORT int AdsGetAllIndexes(intptr_t h, intptr_t *out, int32_t *len)
     return 0;
 }
 
-static int findindex(obj *t, char *nm, intptr_t *ph)
+/* The tag a name given as bytes starts with (the longest such), as for fields. */
+static int findindex(obj *t, const char *nm, int len, intptr_t *ph)
 {
-    int ids[256], n, best = -1, bl = 0, len = strlen(nm);
-    while (len && nm[len - 1] == ' ') nm[--len] = 0;
+    int ids[256], n, best = -1, bl = 0;
     n = indexes(t, ids, 256);
     for (int i = 0; i < n && i < 256; i++) {
         int l = strlen(H[ids[i]].t->name);
-        if (l == len && !strcasecmp(H[ids[i]].t->name, nm)) { best = ids[i]; break; }
-        if (l < len && l > bl && !strncasecmp(H[ids[i]].t->name, nm, l)) { best = ids[i]; bl = l; }
+        if (l <= len && l > bl && !strncasecmp(H[ids[i]].t->name, nm, l)) { best = ids[i]; bl = l; }
     }
-    if (best < 0) return err(E_NAME);
+    if (best < 0) return E_NAME;
     *ph = hval(best);
     return 0;
 }
 
 EXPORT int AdsGetIndexHandle(intptr_t h, const void *name, intptr_t *ph)
 {
-    obj *t = get(h, K_TABLE); char nm[128];
-    if (!t) return err(E_HANDLE);
-    return findindex(t, bstr(name, 127, nm), ph);
+    obj *t = get(h, K_TABLE);
+    if (!t) return E_HANDLE;
+    return findindex(t, name, blen(name, 127), ph);
 }
 
 EXPORT int AdsGetIndexHandleByOrder(intptr_t h, int order, intptr_t *ph)
 {
     obj *t = get(h, K_TABLE); int ids[256], n;
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     n = indexes(t, ids, 256);
-    if (order < 1 || order > n || order > 256) return err(E_NAME);
+    if (order < 1 || order > n || order > 256) return E_NAME;
     *ph = hval(ids[order - 1]);
     return 0;
 }
@@ -853,33 +760,33 @@ EXPORT int AdsGetIndexHandleByOrder(intptr_t h, int order, intptr_t *ph)
 EXPORT int AdsGetIndexOrderByHandle(intptr_t h, intptr_t *order)
 {
     obj *ix = get(h, K_INDEX); int ids[256], n;
-    if (!ix) return err(E_HANDLE);
+    if (!ix) return E_HANDLE;
     n = indexes(&H[ix->tab], ids, 256);
     for (int i = 0; i < n && i < 256; i++) if (hval(ids[i]) == h) { *order = i + 1; return 0; }
-    return err(E_HANDLE);
+    return E_HANDLE;
 }
 
 static int idxtext(intptr_t h, int which, char *buf, int32_t *len)
 {
     obj *ix = get(h, K_INDEX); const char *s; int n;
-    if (!ix) return err(E_HANDLE);
+    if (!ix) return E_HANDLE;
     s = which ? ix->t->expr : ix->t->name;
     n = strlen(s);
-    if (n > *len) return err(E_BUF);
+    if (n > *len) return E_BUF;
     copyout(buf, s, n, len);
     return 0;
 }
 EXPORT int AdsGetIndexName(intptr_t h, char *buf, int32_t *len) { return idxtext(h, 0, buf, len); }
 EXPORT int AdsGetIndexExpr(intptr_t h, char *buf, int32_t *len) { return idxtext(h, 1, buf, len); }
-EXPORT int AdsIsIndexCompound(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return err(E_HANDLE); *b = !ix->t->temp; return 0; }
-EXPORT int AdsIsIndexDescending(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return err(E_HANDLE); *b = (ix->t->opts & 8) != 0; return 0; }
+EXPORT int AdsIsIndexCompound(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return E_HANDLE; *b = !ix->t->temp; return 0; }
+EXPORT int AdsIsIndexDescending(intptr_t h, intptr_t *b) { obj *ix = get(h, K_INDEX); if (!ix) return E_HANDLE; *b = 0; return 0; }   /* no tag is made descending */
 
 /* A tag of the table's own definition stays open with its table; temporary indexes close. */
 EXPORT int AdsCloseIndex(intptr_t h)
 {
     obj *ix = get(h, K_INDEX);
-    if (!ix) return err(E_HANDLE);
-    if (!ix->t->temp) return err(E_VALUE);
+    if (!ix) return E_HANDLE;
+    if (!ix->t->temp) return E_VALUE;
     closeindex(ix - H);
     return 0;
 }
@@ -890,12 +797,12 @@ EXPORT int AdsCreateIndex(intptr_t h, const void *file, const void *tag, const v
     char fn[4096], tg[64], ex[4096], cd[4096], real[4200], *s;
     int i, ti, fd;
     (void)whl;
-    if (!t) return err(E_HANDLE);
+    if (!t) return E_HANDLE;
     ti = t - H;
     bstr(file, 4000, fn); bstr(tag, 63, tg); bstr(expr, 4000, ex); bstr(cond, 4000, cd);
     for (s = tg; *s; s++) *s = toupper(*s);
     td = mktag(t->d, *tg ? tg : "", ex, cd, opts);
-    if (!td->k || (*cd && !td->c)) { freetag(td); return err(E_EXPR); }
+    if (!td->k || (*cd && !td->c)) { freetag(td); return E_EXPR; }
     /* the index file: beside the table when no folder is given, ".cdx" when no extension */
     for (s = fn; *s; s++) if (*s == '\\') *s = '/';
     if (!strchr(fn, '/')) {
@@ -927,16 +834,16 @@ EXPORT int AdsCreateIndex(intptr_t h, const void *file, const void *tag, const v
         d->tags[d->ntags++] = td;
     }
     d->gen++;
-    if (savetags(d)) return err(E_FILE);
-    return findindex(&H[ti], tg, ph);
+    if (savetags(d)) return E_FILE;
+    return findindex(&H[ti], tg, strlen(tg), ph);
 }
 
 EXPORT int AdsSetScope(intptr_t h, int which, const void *key, int len, int type)
 {
     obj *ix = get(h, K_INDEX); int w = which == 2;
     (void)type;
-    if (!ix) return err(E_HANDLE);
-    if (which != 1 && which != 2) return err(E_VALUE);
+    if (!ix) return E_HANDLE;
+    if (which != 1 && which != 2) return E_VALUE;
     if (len < 0 || !key) len = 0;
     if (len > 255) len = 255;
     memcpy(ix->sc[w], key ? key : "", len); ix->scl[w] = len; ix->scgen++;
@@ -946,8 +853,8 @@ EXPORT int AdsSetScope(intptr_t h, int which, const void *key, int len, int type
 EXPORT int AdsGetScope(intptr_t h, int which, char *buf, int32_t *len)
 {
     obj *ix = get(h, K_INDEX); int w = which == 2;
-    if (!ix) return err(E_HANDLE);
-    if (ix->scl[w] > *len) return err(E_BUF);
+    if (!ix) return E_HANDLE;
+    if (ix->scl[w] > *len) return E_BUF;
     copyout(buf, ix->sc[w], ix->scl[w], len);
     return 0;
 }
@@ -955,32 +862,27 @@ EXPORT int AdsGetScope(intptr_t h, int which, char *buf, int32_t *len)
 EXPORT int AdsExtractKey(intptr_t h, char *buf, int32_t *len)
 {
     obj *ix = get(h, K_INDEX), *t = tab(h); char k[VMAX + 32]; int n;
-    if (!ix) return err(E_HANDLE);
-    if (!t->rec) return err(E_NOREC);
+    if (!ix) return E_HANDLE;
+    if (!t->rec) return E_NOREC;
     n = reckey(ix, t->rec, k);
-    if (n > *len) return err(E_BUF);
+    if (n > *len) return E_BUF;
     copyout(buf, k, n, len);
     return 0;
 }
 
 EXPORT int AdsSeek(intptr_t h, const unsigned char *key, int len, int type, int how, intptr_t *found)
 {
-    obj *ix = get(h, K_INDEX), *t; ord *o; char k[VMAX + 32]; int i, desc;
+    obj *ix = get(h, K_INDEX), *t; ord *o; char k[VMAX + 32]; int i;
     (void)type;
-    if (!ix) return err(E_HANDLE);
+    if (!ix) return E_HANDLE;
     t = &H[ix->tab];
     if (len < 0 || !key) len = 0;
     if (len > VMAX) len = VMAX;
     memcpy(k, key ? (const char *)key : "", len);
     o = order(t, ix);
-    if (o->n && o->kl[0] == 21 && len && len != 21 && isdigit((unsigned char)o->key[0][0])) {   /* numeric key */
-        char tmp[VMAX + 1]; val v = { 0 };
-        memcpy(tmp, k, len); tmp[len] = 0; v.t = 'N'; v.n = atof(tmp); len = keystr(&v, k);
-    }
-    desc = (ix->t->opts & 8) != 0;
     for (i = 0; i < o->n; i++) {
         int c = kcmp(o->key[i], o->kl[i], k, len, len);
-        if (c == 0 || (how & 1 && (desc ? c < 0 : c > 0))) break;
+        if (c == 0 || (how & 1 && c > 0)) break;
     }
     *found = i < o->n && !kcmp(o->key[i], o->kl[i], k, len, len);
     if (!*found && !(how & 1)) i = o->n;
@@ -994,10 +896,10 @@ EXPORT int AdsSeek(intptr_t h, const unsigned char *key, int len, int type, int 
 EXPORT int AdsCreateTable(intptr_t hc, const void *name, const void *alias, int type, int chr, int lock, int rights, int memosize, const void *fields, intptr_t *ph)
 {
     char fn[4096], real[4200], al[64], spec[8192], *s, *e;
-    fld f[255]; int nf = 0, reclen = 1, memo = 0, fd;
+    fld f[255]; int nf = 0, reclen = 1, fd;
     unsigned char hd[32] = { 0 };
     (void)type; (void)chr; (void)lock; (void)rights; (void)memosize;
-    if (hc && !get(hc, K_CONN)) return err(E_HANDLE);
+    if (hc && !get(hc, K_CONN)) return E_HANDLE;
     bstr(name, 4000, fn); bstr(alias, 63, al); bstr(fields, 8000, spec);
     for (s = spec; *s && nf < 255; s = e + 1) {      /* NAME,Type,Len,Dec; */
         char nm[64], ty[32]; int l = 0, dc = 0;
@@ -1010,16 +912,15 @@ EXPORT int AdsCreateTable(intptr_t hc, const void *name, const void *alias, int 
         f[nf].type = toupper(ty[0]);
         if (f[nf].type == 'D') l = 8;
         if (f[nf].type == 'L') l = 1;
-        if (f[nf].type == 'M') { l = 10; memo = 1; }
         f[nf].len = l; f[nf].dec = dc; f[nf].off = reclen; reclen += l;
         nf++;
     }
-    if (!nf) return err(E_VALUE);
+    if (!nf) return E_VALUE;
     mappath(fn, real, sizeof real);
-    if ((fd = open(real, O_RDWR | O_CREAT | O_TRUNC, 0644)) < 0) return err(E_FILE);
+    if ((fd = open(real, O_RDWR | O_CREAT | O_TRUNC, 0644)) < 0) return E_FILE;
     time_t now = time(NULL); struct tm *tm = localtime(&now);
     int hl = 32 + 32 * nf + 1;
-    hd[0] = memo ? 0x83 : 0x03; hd[1] = tm->tm_year; hd[2] = tm->tm_mon + 1; hd[3] = tm->tm_mday;
+    hd[0] = 0x03; hd[1] = tm->tm_year; hd[2] = tm->tm_mon + 1; hd[3] = tm->tm_mday;
     hd[8] = hl; hd[9] = hl >> 8; hd[10] = reclen; hd[11] = reclen >> 8;
     int ok = write(fd, hd, 32) == 32;
     for (int i = 0; i < nf; i++) {
@@ -1031,14 +932,7 @@ EXPORT int AdsCreateTable(intptr_t hc, const void *name, const void *alias, int 
     }
     ok = ok && write(fd, "\r\x1a", 2) == 2;
     close(fd);
-    if (!ok) return err(E_FILE);
-    if (memo) {
-        char mp[4200], z[512] = { 1 };
-        sibling(real, ".dbt", mp, sizeof mp);
-        if ((fd = open(mp, O_WRONLY | O_CREAT | O_TRUNC, 0644)) < 0) return err(E_FILE);
-        ok = write(fd, z, 512) == 512; close(fd);
-        if (!ok) return err(E_FILE);
-    }
+    if (!ok) return E_FILE;
     for (dbf *d = files; d; d = d->next) if (!strcmp(d->path, real)) d->mt = 0;   /* reload if open */
     return opentable(real, al, 0, ph);
 }

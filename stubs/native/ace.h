@@ -23,7 +23,7 @@ void xfree(node *n);
 void xeval(node *n, dbf *d, const unsigned char *rec, val *out);
 int xtrue(node *n, dbf *d, const unsigned char *rec);
 int keystr(const val *v, char *out);          /* key bytes of a value; returns length */
-int fieldnum(dbf *d, const char *name, int len);   /* 0-based, -1 if none */
+int fieldnum(dbf *d, const char *name, int len);   /* longest field name the first len bytes (all if len < 0) start with: 0-based, -1 if none */
 void getfield(dbf *d, const unsigned char *rec, int i, val *v);
 int mappath(const char *in, char *out, size_t n);  /* 1 when the mapped path exists */
 #endif

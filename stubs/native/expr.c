@@ -8,12 +8,9 @@
 #include <strings.h>
 #include "ace.h"
 
-enum { N_LIT, N_FLD, N_NOT, N_AND, N_OR, N_EQ, N_EEQ, N_NE, N_LT, N_GT, N_LE, N_GE, N_IN,
-       N_ADD, N_SUB, N_MUL, N_DIV, N_NEG, N_FN };
-static const char *fnames[] = { "IIF", "IF", "DELETED", "EMPTY", "UPPER", "STR", "VAL", "DTOS",
-       "SPACE", "LEFT", "RIGHT", "SUBSTR", "TRIM", "RTRIM", "LTRIM", "ALLTRIM", "ABS", NULL };
-enum { F_IIF, F_IF, F_DELETED, F_EMPTY, F_UPPER, F_STR, F_VAL, F_DTOS, F_SPACE, F_LEFT, F_RIGHT,
-       F_SUBSTR, F_TRIM, F_RTRIM, F_LTRIM, F_ALLTRIM, F_ABS };
+enum { N_LIT, N_FLD, N_NOT, N_AND, N_OR, N_EQ, N_ADD, N_FN };
+static const char *fnames[] = { "IIF", "DELETED", "EMPTY", "UPPER", "STR", "VAL", "DTOS", "SPACE", "ABS", NULL };
+enum { F_IIF, F_DELETED, F_EMPTY, F_UPPER, F_STR, F_VAL, F_DTOS, F_SPACE, F_ABS };
 
 struct node { int op, fn, na, fld; node *a[3]; val v; };
 typedef struct { const char *p; dbf *d; int err; } P;
@@ -62,12 +59,12 @@ static node *prim(P *s)
         if (*s->p) s->p++; else s->err = 1;
         return n;
     }
-    if (isdigit((unsigned char)*s->p) || (*s->p == '.' && isdigit((unsigned char)s->p[1]))) {
+    if (isdigit((unsigned char)*s->p)) {
         char *e; n = mk(N_LIT, 0, 0); n->v.t = 'N'; n->v.n = strtod(s->p, &e); s->p = e;
         return n;
     }
-    if (kw(s, ".T.") || kw(s, ".Y.") || kw(s, ".F.") || kw(s, ".N.")) {
-        n = mk(N_LIT, 0, 0); n->v.t = 'L'; n->v.l = toupper((unsigned char)s->p[-2]) == 'T' || toupper((unsigned char)s->p[-2]) == 'Y';
+    if (kw(s, ".T.") || kw(s, ".F.")) {
+        n = mk(N_LIT, 0, 0); n->v.t = 'L'; n->v.l = toupper((unsigned char)s->p[-2]) == 'T';
         return n;
     }
     if (!isalpha((unsigned char)*s->p) && *s->p != '_') { s->err = 1; return NULL; }
@@ -83,59 +80,28 @@ static node *prim(P *s)
         }
         return n;
     }
-    if (kw(s, "->")) {                                     /* ALIAS->FIELD: the alias is dropped */
-        ws(s); i = 0;
-        while ((isalnum((unsigned char)*s->p) || *s->p == '_') && i < 63) id[i++] = *s->p++;
-        id[i] = 0;
-    }
     n = mk(N_FLD, 0, 0);
     n->fld = fieldnum(s->d, id, -1);
     if (n->fld < 0) s->err = 1;
     return n;
 }
 
-static node *pun(P *s)
-{
-    ws(s);
-    if (*s->p == '-' && s->p[1] != '>') { s->p++; return mk(N_NEG, pun(s), 0); }
-    if (*s->p == '+') { s->p++; return pun(s); }
-    return prim(s);
-}
-
-static node *pmul(P *s)
-{
-    node *n = pun(s);
-    for (;;) {
-        if (kw(s, "*")) n = mk(N_MUL, n, pun(s));
-        else if (kw(s, "/")) n = mk(N_DIV, n, pun(s));
-        else return n;
-    }
-}
-
 static node *padd(P *s)
 {
-    node *n = pmul(s);
-    for (;;) {
-        ws(s);
-        if (kw(s, "+")) n = mk(N_ADD, n, pmul(s));
-        else if (*s->p == '-' && s->p[1] != '>') { s->p++; n = mk(N_SUB, n, pmul(s)); }
-        else return n;
-    }
+    node *n = prim(s);
+    while (kw(s, "+")) n = mk(N_ADD, n, prim(s));
+    return n;
 }
 
 static node *pcmp(P *s)
 {
-    static const char *ops[] = { "==", "<>", "!=", "<=", ">=", "=", "#", "<", ">", "$", NULL };
-    static const int codes[] = { N_EEQ, N_NE, N_NE, N_LE, N_GE, N_EQ, N_NE, N_LT, N_GT, N_IN };
     node *n = padd(s);
-    for (int i = 0; ops[i]; i++) if (kw(s, ops[i])) return mk(codes[i], n, padd(s));
-    return n;
+    return kw(s, "=") ? mk(N_EQ, n, padd(s)) : n;
 }
 
 static node *pnot(P *s)
 {
-    ws(s);
-    if (kw(s, ".NOT.") || kw(s, "NOT") || (*s->p == '!' && s->p[1] != '=' && ++s->p)) return mk(N_NOT, pnot(s), 0);
+    if (kw(s, ".NOT.") || kw(s, "NOT")) return mk(N_NOT, pnot(s), 0);
     return pcmp(s);
 }
 
@@ -209,27 +175,13 @@ static int scmp(const val *a, const val *b, int n) /* compare a against b over n
     return 0;
 }
 
-static int compare(int op, val *a, val *b)
+/* a = b: strings over b's length (a padded), as Xbase compares them */
+static int equal(const val *a, const val *b)
 {
-    double c;
-    if (a->t == 'L' && b->t == 'L') c = a->l - b->l;
-    else if (a->t == 'N' && b->t == 'N') c = a->n - b->n;
-    else if (a->t != 'N' && b->t != 'N' && a->t != 'L' && b->t != 'L') {
-        if (op == N_IN) {
-            if (!a->len) return 1;
-            for (int i = 0; i + a->len <= b->len; i++) if (!memcmp(b->s + i, a->s, a->len)) return 1;
-            return 0;
-        }
-        c = op == N_EEQ ? a->len != b->len || memcmp(a->s, b->s, a->len) : scmp(a, b, b->len);
-    } else return op == N_NE;
-    switch (op) {
-    case N_EQ: case N_EEQ: return c == 0;
-    case N_NE: return c != 0;
-    case N_LT: return c < 0;
-    case N_GT: return c > 0;
-    case N_LE: return c <= 0;
-    default: return c >= 0;
-    }
+    if (a->t == 'L' && b->t == 'L') return a->l == b->l;
+    if (a->t == 'N' && b->t == 'N') return a->n == b->n;
+    if (a->t == 'N' || b->t == 'N' || a->t == 'L' || b->t == 'L') return 0;
+    return !scmp(a, b, b->len);
 }
 
 void xeval(node *n, dbf *d, const unsigned char *rec, val *o)
@@ -243,29 +195,17 @@ void xeval(node *n, dbf *d, const unsigned char *rec, val *o)
     case N_NOT: o->l = !xtrue(n->a[0], d, rec); return;
     case N_AND: o->l = xtrue(n->a[0], d, rec) && xtrue(n->a[1], d, rec); return;
     case N_OR: o->l = xtrue(n->a[0], d, rec) || xtrue(n->a[1], d, rec); return;
-    case N_NEG: xeval(n->a[0], d, rec, o); o->n = -o->n; return;
     case N_FN: break;
     default:
         xeval(n->a[0], d, rec, &a); xeval(n->a[1], d, rec, &b);
-        if (n->op >= N_EQ && n->op <= N_IN) { o->l = compare(n->op, &a, &b); return; }
-        if (a.t == 'N' && b.t == 'N') {
-            o->t = 'N';
-            o->n = n->op == N_ADD ? a.n + b.n : n->op == N_SUB ? a.n - b.n : n->op == N_MUL ? a.n * b.n : b.n ? a.n / b.n : 0;
-        } else if (n->op == N_ADD) {
-            *o = a; setc(o, a.s, a.len);
-            int m = b.len < VMAX - o->len ? b.len : VMAX - o->len;
-            memcpy(o->s + o->len, b.s, m); o->len += m;
-        } else if (n->op == N_SUB) {                       /* a - b: a's trailing blanks go to the end */
-            int t = a.len, k;
-            while (t && a.s[t - 1] == ' ') t--;
-            *o = a; setc(o, a.s, t);
-            k = b.len < VMAX - o->len ? b.len : VMAX - o->len;
-            memcpy(o->s + o->len, b.s, k); o->len += k;
-            while (o->len < a.len + b.len && o->len < VMAX) o->s[o->len++] = ' ';
-        }
+        if (n->op == N_EQ) { o->l = equal(&a, &b); return; }
+        if (a.t == 'N' && b.t == 'N') { o->t = 'N'; o->n = a.n + b.n; return; }
+        *o = a; setc(o, a.s, a.len);
+        int m = b.len < VMAX - o->len ? b.len : VMAX - o->len;
+        memcpy(o->s + o->len, b.s, m); o->len += m;
         return;
     }
-    if (n->fn == F_IIF || n->fn == F_IF) { xeval(n->a[xtrue(n->a[0], d, rec) ? 1 : 2], d, rec, o); return; }
+    if (n->fn == F_IIF) { xeval(n->a[xtrue(n->a[0], d, rec) ? 1 : 2], d, rec, o); return; }
     if (n->fn == F_DELETED) { o->l = rec[0] == '*'; return; }
     xeval(n->a[0], d, rec, &a);
     if (n->na > 1) xeval(n->a[1], d, rec, &b);
@@ -284,21 +224,7 @@ void xeval(node *n, dbf *d, const unsigned char *rec, val *o)
     }
     case F_VAL: { char t[VMAX + 1]; memcpy(t, a.s, a.len); t[a.len] = 0; o->t = 'N'; o->n = atof(t); return; }
     case F_DTOS: setc(o, a.s, 8); return;
-    case F_SPACE: { o->t = 'C'; o->len = a.n < 0 ? 0 : a.n > VMAX ? VMAX : (int)a.n; memset(o->s, ' ', o->len); return; }
-    case F_LEFT: setc(o, a.s, k < a.len ? k : a.len); return;
-    case F_RIGHT: if (k > a.len) k = a.len; setc(o, a.s + a.len - (k < 0 ? 0 : k), k); return;
-    case F_SUBSTR: {
-        int st = k < 1 ? 0 : k - 1, l = a.len - st;
-        if (n->na > 2) { val c; xeval(n->a[2], d, rec, &c); if ((int)c.n < l) l = (int)c.n; }
-        if (st > a.len) l = 0;
-        setc(o, a.s + (st < a.len ? st : a.len), l); return;
-    }
-    default: {                                              /* TRIM RTRIM LTRIM ALLTRIM */
-        int s0 = 0, e = a.len;
-        if (n->fn != F_LTRIM) while (e && a.s[e - 1] == ' ') e--;
-        if (n->fn == F_LTRIM || n->fn == F_ALLTRIM) while (s0 < e && a.s[s0] == ' ') s0++;
-        setc(o, a.s + s0, e - s0); return;
-    }
+    case F_SPACE: o->t = 'C'; o->len = a.n < 0 ? 0 : a.n > VMAX ? VMAX : (int)a.n; memset(o->s, ' ', o->len); return;
     }
 }
 

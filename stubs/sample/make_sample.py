@@ -9,7 +9,7 @@
 #     FIELDS NAME:TYPE:LEN[:DEC] ...
 #     TAG name | key | for | options   -> "<base>.tags" (TAB separated) and an empty "<base>.CDX"
 #     ROW v1|v2|...               values in field order (missing ones blank); D as YYYYMMDD, L as T/F
-#   APPEND path                   more TAG and ROW lines for a table described before
+#   APPEND path                   more FIELDS, TAG and ROW lines for a table described before
 #   PDF path pages title          minimal PDF with that many pages
 # "{OUTDIR}" in values is replaced by the absolute output folder.
 import os

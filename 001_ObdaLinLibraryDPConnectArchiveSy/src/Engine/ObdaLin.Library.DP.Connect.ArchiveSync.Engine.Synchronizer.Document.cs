@@ -88,6 +88,7 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
                 }
 
                 // Search the online document
+                DocumentDAO documentDAO = new DocumentDAO(connection);
                 Document document = null;
                 if (fullMode)
                 {
@@ -114,7 +115,7 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
                 }
                 else if (documentId.HasValue)
                 {
-                    document = new DocumentDAO(connection).Get(documentId.Value);
+                    document = documentDAO.Get(documentId.Value);
                 }
 
                 // Tell the pages already online by their id or their hash. A page known by its id
@@ -175,7 +176,6 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
                         }
                     }
 
-                    DocumentDAO documentDAO = new DocumentDAO(connection);
                     for (int i = 0; i < newPages.Count; i++)
                     {
                         Page page = documentDAO.AddPage(document.id, newPages[i].Path);

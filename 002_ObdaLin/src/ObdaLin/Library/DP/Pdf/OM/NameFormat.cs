@@ -9,20 +9,13 @@ namespace ObdaLin.Library.DP.Pdf.OM
     public class NameFormat
     {
         public string Name { get; set; }
-        public string Extension { get; set; }
-
-        public NameFormat(string name, string extension = ".pdf")
-        {
-            Name = name;
-            Extension = extension;
-        }
 
         public string Get(int index, bool longForm)
         {
             if (longForm)
-                return Name + "___" + FormatTools.FormatInt(5, index) + "_A" + Extension;
+                return Name + "___" + FormatTools.FormatInt(5, index) + "_A.pdf";
 
-            return Name + "_" + FormatTools.FormatInt(2, index) + Extension;
+            return Name + "_" + FormatTools.FormatInt(2, index) + ".pdf";
         }
     }
 }
