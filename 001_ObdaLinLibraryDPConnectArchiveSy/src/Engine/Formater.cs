@@ -362,13 +362,13 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
 
                 // An XML source has no separate sidecar to move, and moving it would move the
                 // source itself.
-                if (!FSTools.IsExtention(source, "XML"))
+                if (!FSTools.IsExtention(source.Replace("---renamed", ""), "XML"))
                 {
-                    string xmlpath = FSTools.RemoveExtention(source);
-                    if (File.Exists(xmlpath + ".xml"))
+                    string xmlpath = SidecarPath(source);
+                    if (File.Exists(xmlpath))
                     {
-                        FSTools.RemoveReadOnly(xmlpath + ".xml");
-                        Formater.MoveAndOverride(xmlpath + ".xml", FSTools.RemoveExtention(destination) + ".xml");
+                        FSTools.RemoveReadOnly(xmlpath);
+                        Formater.MoveAndOverride(xmlpath, SidecarPath(destination));
                     }
                 }
 
@@ -380,6 +380,18 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
                 // Rethrown after logging, so one failed move stops the whole Merge.
                 throw exception;
             }
+        }
+
+        /// <summary>
+        /// Path of the sidecar XML named without the page extension, keeping the temporary suffix
+        /// </summary>
+        private static string SidecarPath(string path)
+        {
+            if (path.EndsWith("---renamed"))
+            {
+                return FSTools.RemoveExtention(path.Substring(0, path.Length - "---renamed".Length)) + ".xml---renamed";
+            }
+            return FSTools.RemoveExtention(path) + ".xml";
         }
 
         /// <summary>
