@@ -333,15 +333,14 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Obdalin
             }
 
             /// <summary>
-            /// Drops the fraction at the first '.' or, when there is no '.', at the first ',', e.g.
-            /// "1234,56" gives 1234. A thousands separator also cuts the value, so "1.234,56" gives
-            /// 1.
+            /// Drops the fraction at the last '.' or ',', e.g. "1234,56" gives 1234. Any thousands
+            /// separator before it is removed, so "1.234,56" gives 1234.
             /// </summary>
             public static int? GetAmount(string value)
             {
                 if (!string.IsNullOrEmpty(value))
                 {
-                    int pos = value.IndexOf('.');
+                    int pos = value.LastIndexOfAny(new[] { '.', ',' });
                     if (pos == -1)
                     {
                         pos = value.IndexOf(',');
@@ -349,7 +348,7 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Obdalin
 
                     if (pos > -1)
                     {
-                        value = value.Substring(0, pos);
+                        value = value.Substring(0, pos).Replace(".", "").Replace(",", "");
                     }
 
                     return GetInt(value);
