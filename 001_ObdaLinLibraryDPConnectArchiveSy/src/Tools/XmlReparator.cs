@@ -54,7 +54,7 @@ namespace Tools
                 string content = xml.Substring(content_start, content_end - content_start);
 
                 // content viable for reparation
-                if (!string.IsNullOrEmpty(content))
+                if (!string.IsNullOrEmpty(content) && !IsValidContent(content))
                 {
                     string replacement = "";
 
@@ -72,6 +72,17 @@ namespace Tools
             }
 
             return xml;
+        }
+
+        private static bool IsValidContent(string content)
+        {
+            try {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml("<root>" + content + "</root>");
+                return true;
+            } catch (XmlException) {
+                return false;
+            }
         }
 
         /// <summary>
