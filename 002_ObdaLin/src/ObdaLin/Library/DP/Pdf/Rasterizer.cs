@@ -50,7 +50,7 @@ namespace ObdaLin.Library.DP.Pdf
 
 
         /// <summary>
-        /// Renders at exactly new_width pixels wide and scales the height by the first page's
+        /// Renders at exactly new_width pixels wide and scales the height by the requested page's
         /// aspect ratio. Example: a 612 x 792 page with new_width 2500 gives ratio 0.2448 and
         /// height_out 3235. Returns null on any error.
         /// </summary>
@@ -67,8 +67,8 @@ namespace ObdaLin.Library.DP.Pdf
                 if (pdf_input.Pages.Count > index)
                 {
 
-                    double width = pdf_input.Pages[0].Width;
-                    double height = pdf_input.Pages[0].Height;
+                    double width = pdf_input.Pages[index].Width;
+                    double height = pdf_input.Pages[index].Height;
                     double ratio = width / new_width;
                     // The ratio is zero only for a zero page width. Forcing 1 avoids a division by
                     // zero, which would give an infinite height.
@@ -82,8 +82,8 @@ namespace ObdaLin.Library.DP.Pdf
                     var files = rasterizer.Draw(ImageFormat.Jpeg, size);
 
                     // An empty result leaves bmp null.
-                    if (files.Length > 0)
-                        bmp = new Bitmap(new MemoryStream(files[0]));
+                    if (files.Length > index)
+                        bmp = new Bitmap(new MemoryStream(files[index]));
 
                 }
 
