@@ -12,6 +12,7 @@ namespace DebenuPDFLibraryDLL1312
         public int Unlocked() { return 0; }
         public int ReleaseLibrary() { return 1; }
 
+        public int NewDocument() { return 0; }
         public int LoadFromFile(string fileName, string password) { return 0; }
         public int SelectedDocument() { return 0; }
         public int PageCount() { return 0; }
@@ -40,6 +41,7 @@ namespace DebenuPDFLibraryDLL1312
         public int ExtractPageTextBlocks(int extractOptions) { return 0; }
         public int GetTextBlockCount(int textBlockListID) { return 0; }
         public string GetTextBlockText(int textBlockListID, int index) { return ""; }
+        public int ReleaseTextBlocks(int textBlockListID) { return 0; }
         public string GetPageText(int extractOptions) { return ""; }
     }
 }

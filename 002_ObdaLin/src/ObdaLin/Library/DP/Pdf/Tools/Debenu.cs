@@ -263,6 +263,8 @@ namespace ObdaLin.Library.DP.Pdf.Tools
         {
             var tempPath = getTempFile(data);
 
+            qp.NewDocument();
+
             int imgId = qp.AddImageFromFile(tempPath, 0);
             qp.SelectImage(imgId);
             int imgW = qp.ImageWidth();
@@ -371,6 +373,7 @@ namespace ObdaLin.Library.DP.Pdf.Tools
 
             if (qp.LoadFromFile(input_path, "") != 0)
             {
+                int docID = qp.SelectedDocument();
                 int pages = qp.PageCount();
 
                 for (int i = 1; i <= pages; i++)
@@ -403,9 +406,11 @@ namespace ObdaLin.Library.DP.Pdf.Tools
                 if (removed)
                 {
                     qp.SaveToFile(output_path);
+                    qp.RemoveDocument(docID);
                     return true;
                 }
 
+                qp.RemoveDocument(docID);
             }
 
             return false;
@@ -423,6 +428,7 @@ namespace ObdaLin.Library.DP.Pdf.Tools
             int res = qp.LoadFromFile(input_path, "");
             if (res != 0)
             {
+                int docID = qp.SelectedDocument();
 
                 qp.SelectPage(pageNumber);
 
@@ -453,6 +459,8 @@ namespace ObdaLin.Library.DP.Pdf.Tools
                     line += NextCharStr;
                 }
 
+                qp.ReleaseTextBlocks(textBlockCollectionID);
+                qp.RemoveDocument(docID);
             }
 
             return line;
