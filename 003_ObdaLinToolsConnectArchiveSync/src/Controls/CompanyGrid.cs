@@ -57,7 +57,7 @@ namespace ObdaLin.Tools.Connect.ArchiveSync.Controls
         {
             if(e.ColumnIndex == this.getColumnIndex("IsSelected"))
             {
-                if (this.companies != null)
+                if (this.companies != null && e.RowIndex >= 0)
                     this.companies[e.RowIndex].IsSelected = !this.companies[e.RowIndex].IsSelected;
             }
             base.OnCellContentClick(e);
