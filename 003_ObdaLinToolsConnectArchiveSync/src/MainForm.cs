@@ -30,6 +30,7 @@ namespace ObdaLin.Tools.Connect.ArchiveSync
         protected ProgressForm progressForm;
         private Button btnRun;
         private System.ComponentModel.IContainer components = null;
+        private bool closeRequested;
         private StatusStrip statusStrip1;
         private ToolStripStatusLabel lblStatus;
 
@@ -113,6 +114,12 @@ namespace ObdaLin.Tools.Connect.ArchiveSync
             List<Company> companies = companyEngine.List(true);
             this.grvCompanies.Invoke(new MethodInvoker(() =>
             {
+                if (this.closeRequested)
+                {
+                    this.loadThread = null;
+                    this.Close();
+                    return;
+                }
                 this.grvCompanies.Companies = companies;
             }));
         }
@@ -144,6 +151,12 @@ namespace ObdaLin.Tools.Connect.ArchiveSync
         }
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (this.loadThread != null && this.loadThread.IsAlive)
+            {
+                this.closeRequested = true;
+                e.Cancel = true;
+                return;
+            }
 
             // classicWrapper is still null if Bind never ran or has not reached its creation.
             this.connection.Close();
