@@ -151,14 +151,7 @@ namespace PriteRix
                         }
                         else
                         {
-                            if (_curr == "EUR")
-                            {
-                                netAmount = global.DB.GetDecimalValue("ACT->AMOUNTEUR");
-                            }
-                            else
-                            {
-                                netAmount = global.DB.GetDecimalValue("ACT->CURRAMOUNT");
-                            }
+                            netAmount = 0;
                             // The record number is saved so the cursor can return to the SEEKACT
                             // line and the outer loop's MoveNext continues from there.
                             oldRecno = global.DB.RecNo();
