@@ -239,7 +239,7 @@ namespace PriteRix
                 strMonth = Tools.GetItemValueInList(Global.SocParam.GetParamValue("BOOKYEAR" + Global.SocParam.CurrentBookyearNum.ToString() + ".CLOSEDPER"), "FINANCIALS");
                 // A period at or before the last closed financial period moves to the one after
                 // it. For example, with closed "05" and computed "03", the entries go to "06".
-                if (Convert.ToInt16(strPeriod) < Convert.ToInt16(strMonth)) { strPeriod = string.Format("{0:00}", Convert.ToInt16(strMonth) + 1); }
+                if (Convert.ToInt16(strPeriod) <= Convert.ToInt16(strMonth)) { strPeriod = string.Format("{0:00}", Convert.ToInt16(strMonth) + 1); }
 
                 // With a positive NUMAUTO, the document number prefix is the last NUMAUTO
                 // characters of the ddMMyyyy date. For example, 2 with "01032024" gives "24".
@@ -377,7 +377,7 @@ namespace PriteRix
                 }
                 // The picture must be a plain number, because Convert.ToInt64 throws on anything
                 // else.
-                codaHeader.DocNumber = Convert.ToInt64(strPicNumEx);
+                if (codaHeader.CodaLines.Count > 0) { codaHeader.DocNumber = Convert.ToInt64(strPicNumEx); }
 
                 // Leaves the header loop after ErrorNumDoc. The inner break only ended the line
                 // loop.
@@ -477,10 +477,10 @@ namespace PriteRix
                         {
                             strAlias = Global.DB.GetCurrentAlias();
                             SetQuery("BNK_CODA_USEIT", strType + strRef, strType + strRef);
-                            bNameRstExist = true;
+                            bNameRstExist = false;
                             while (!Global.DB.SelectionEof())
                             {
-                                if (Convert.ToBoolean(Global.DB.GetFieldValue("USEIT"))) { bNameRstExist = false; break; }
+                                if (Convert.ToBoolean(Global.DB.GetFieldValue("USEIT"))) { bNameRstExist = true; break; }
                                 Global.DB.MoveNext();
                             }
                             Global.DB.ActivateAlias(strAlias);
@@ -658,7 +658,7 @@ namespace PriteRix
                                             , "MAIN", saveCodaLine.CodaThird.GLAccount, saveCodaLine.CodaThird.Name
                                             , Tools.ValYear(Global.SocParam.CurrentBookyearNum), strPeriod, saveCodaLine.Date, codaHeader.DateCreation, null
                                             , saveCodaLine.IsVCS && saveCodaLine.Comment.Replace("+", "").Replace("/", "").Trim().Length == 12
-                                            ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(saveCodaLine.Comment.Trim()))
+                                            ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(saveCodaLine.Comment.Replace("+", "").Replace("/", "").Trim()))
                                             : saveCodaLine.IsVCS ? string.Empty : saveCodaLine.Comment, "", 0.00M
                                             , saveCodaLine.Amount * (saveCodaLine.SignNegative ? 1 : -1), 0.00M, ""
                                             , saveCodaLine.AmountCurr * (saveCodaLine.SignNegative ? 1 : -1), saveCodaLine.Currency, 0.00M
@@ -682,7 +682,7 @@ namespace PriteRix
                                                                         , saveCodaLine.CodaThird.GLAccount, saveCodaLine.Amount * (saveCodaLine.SignNegative ? 1 : -1)
                                                                         , Tools.ValYear(Global.SocParam.CurrentBookyearNum), strPeriod
                                                                         , saveCodaLine.IsVCS && saveCodaLine.Comment.Replace("+", "").Replace("/", "").Trim().Length == 12
-                                                                        ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(saveCodaLine.Comment.Trim())) : saveCodaLine.Comment
+                                                                        ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(saveCodaLine.Comment.Replace("+", "").Replace("/", "").Trim())) : saveCodaLine.Comment
                                                                         , ref MyLog))
                                                     {
                                                         listStatus.Add(new CodaHeaderStatus(codaHeader, TreatmentStatus.ErrorAnalytical));
@@ -725,7 +725,7 @@ namespace PriteRix
                                                             + "\nBIC:" + (!string.IsNullOrWhiteSpace(saveCodaLine.CodaMessage.BIC) ? saveCodaLine.CodaMessage.BIC : string.Empty) + "\n" : string.Empty)
                                                             + MsgT(20) + (!string.IsNullOrWhiteSpace(saveCodaLine.CodaMessage.CompensationReference) ? saveCodaLine.CodaMessage.CompensationReference : string.Empty) + "\n"
                                                             + MsgT(30) + (saveCodaLine.IsVCS && saveCodaLine.Comment.Replace("+", "").Replace("/", "").Trim().Length == 12
-                                                            ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(saveCodaLine.Comment.Trim())) : saveCodaLine.CodaMessage.Communication)
+                                                            ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(saveCodaLine.Comment.Replace("+", "").Replace("/", "").Trim())) : saveCodaLine.CodaMessage.Communication)
                                                             + "\n\n[->WBREFINTERNAL,REF=" + (!string.IsNullOrEmpty(saveCodaLine.CodaThird.Customer) ? saveCodaLine.CodaThird.Customer : saveCodaLine.CodaThird.Supplier)
                                                             + ",TYPE=" + saveCodaLine.Type + ",CPTBNK=" + (!string.IsNullOrEmpty(saveCodaLine.CodaMessage.IBAN) ? saveCodaLine.CodaMessage.IBAN.PadRight(34) : string.Empty)
                                                             + (string.IsNullOrWhiteSpace(saveCodaLine.ISOCountry) ? "EUR" : saveCodaLine.ISOCountry) + "<-]"));
@@ -737,8 +737,11 @@ namespace PriteRix
                                         // Sums keep positive magnitudes. fSumCredit is built by
                                         // subtracting the negative-side amounts, so both feed the
                                         // closing entry below with their signs flipped.
-                                        if (saveCodaLine.Amount * (saveCodaLine.SignNegative ? 1 : -1) < 0.00M) { fSumCredit -= saveCodaLine.Amount; }
-                                        else { fSumDebit += saveCodaLine.Amount; }
+                                        if (!bAlreadyTreated)
+                                        {
+                                            if (saveCodaLine.Amount * (saveCodaLine.SignNegative ? 1 : -1) < 0.00M) { fSumCredit -= saveCodaLine.Amount; fSumAmountCurrCredit -= saveCodaLine.AmountCurr; }
+                                            else { fSumDebit += saveCodaLine.Amount; fSumAmountCurrDebit += saveCodaLine.AmountCurr; }
+                                        }
                                     }
                                     bIsValid = false;
                                 }
@@ -846,7 +849,7 @@ namespace PriteRix
                             , "MAIN", cl.CodaThird.GLAccount, cl.CodaThird.Name
                             , Tools.ValYear(Global.SocParam.CurrentBookyearNum), strPeriod, cl.Date, codaHeader.DateCreation, null
                             , cl.IsVCS ? (cl.Comment.Replace("+", "").Replace("/", "").Trim().Length == 12
-                            ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(cl.Comment.Trim())) :string.Empty) : cl.Comment, "", 0.00M
+                            ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(cl.Comment.Replace("+", "").Replace("/", "").Trim())) :string.Empty) : cl.Comment, "", 0.00M
                             , cl.Amount * (cl.SignNegative ? 1 : -1), 0.00M, ""
                             , cl.AmountCurr * (cl.SignNegative ? 1 : -1), cl.Currency, 0.00M
                             , 0.00M, "", 0.00M, "", null, false, false, ref MyLog, strAddCard && convertedToRTF, strDocOrder))
@@ -864,7 +867,7 @@ namespace PriteRix
                                                     , cl.CodaThird.GLAccount, cl.Amount * (cl.SignNegative ? 1 : -1)
                                                     , Tools.ValYear(Global.SocParam.CurrentBookyearNum), strPeriod
                                                     , cl.IsVCS && cl.Comment.Replace("+", "").Replace("/", "").Trim().Length == 12
-                                                    ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(cl.Comment.Trim())) : cl.Comment
+                                                    ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(cl.Comment.Replace("+", "").Replace("/", "").Trim())) : cl.Comment
                                                     , ref MyLog))
                                 {
                                     listStatus.Add(new CodaHeaderStatus(codaHeader, TreatmentStatus.ErrorAnalytical));
@@ -901,7 +904,7 @@ namespace PriteRix
                                         + "\nBIC:" + (!string.IsNullOrWhiteSpace(cl.CodaMessage.BIC) ? cl.CodaMessage.BIC : string.Empty) + "\n" : string.Empty)
                                         + MsgT(20) + (!string.IsNullOrWhiteSpace(cl.CodaMessage.CompensationReference) ? cl.CodaMessage.CompensationReference : string.Empty) + "\n"
                                         + MsgT(30) + (cl.IsVCS && cl.Comment.Replace("+", "").Replace("/", "").Trim().Length == 12
-                                        ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(cl.Comment.Trim())) : cl.CodaMessage.Communication) + "\n\n"
+                                        ? string.Format("{0:+++000/0000/00000+++}", Convert.ToInt64(cl.Comment.Replace("+", "").Replace("/", "").Trim())) : cl.CodaMessage.Communication) + "\n\n"
                                         + "[->WBREFINTERNAL,REF=" + (!string.IsNullOrEmpty(cl.CodaThird.Customer) ? cl.CodaThird.Customer : cl.CodaThird.Supplier)
                                         + ",TYPE=" + cl.Type + ",CPTBNK=" + (!string.IsNullOrEmpty(cl.CodaMessage.IBAN) ? cl.CodaMessage.IBAN.PadRight(34) : string.Empty)
                                         + (string.IsNullOrWhiteSpace(cl.ISOCountry) ? "EUR" : cl.ISOCountry) + "<-]"));
