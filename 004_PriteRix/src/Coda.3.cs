@@ -428,6 +428,8 @@ namespace PriteRix
                 if (string.IsNullOrEmpty(sPathProcAttachement))
                     sPathProcAttachement = this.Tools.GetItemValueInList(this.Global.SocParam.GetParamValue("CODA_PARAMFILE"), "PROCESPDF").Trim();
                 sPathProcAttachement = sPathProcAttachement.Replace("%IBAN%", Iban);
+                if (!string.IsNullOrWhiteSpace(sPathProcAttachement) && sPathProcAttachement.LastIndexOf(@"\") != (sPathProcAttachement.Length - 1))
+                    sPathProcAttachement = sPathProcAttachement + @"\";
 
                 Logger.Debug<Coda>(log.AddValue("error_code", "").AddValue("error_message", "pCodaFileName:" + pCodaFileName + "|PathProcess:" + PathProcess + "|sPathCopied:" + sPathCopied + "|PathCoda:" + PathCoda + "|defaultPath:" + sDefaultPath + "|currentPath:" + sCurrentPath + "|postYear:" + PosK.ToString() + "|sFileCopied:" + sFileCopied + "|PathPDF:" + PathPDF + "|sPathPdf:" + sPathProcAttachement));
                 tracep = "";
@@ -485,9 +487,8 @@ namespace PriteRix
                                 System.IO.File.Delete(Path.Combine(sPathCopied + sFileCopied));
 
                             log.AddValue("action", string.Format("Move file {0} to {1}", Path.Combine(sPathProcAttachement, sFileCopied), Path.Combine(sPathCopied, sFileCopied)));
-                            // The source path is built by concatenating strings, so PROCESPDF must
-                            // end with a backslash. The existence check above uses Path.Combine
-                            // and does not require it.
+                            // The source path is built by concatenating strings, which relies on
+                            // the trailing backslash added to the PDF folder above.
                             System.IO.File.Move(Path.Combine(sPathProcAttachement + sFileCopied), Path.Combine(sPathCopied + sFileCopied));
                             Logger.Debug<Coda>(log.AddValue("error_code", "").AddValue("error_message", ""));
                         }
