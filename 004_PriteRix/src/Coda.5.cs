@@ -36,11 +36,14 @@ namespace PriteRix
             this.Global.DB.MoveTop();
 
             int recnoActWin = -1;
-            // Stays -1 when the bank line is not found, and that value is what gets marked and
-            // later moved to.
+            // Stays -1 when the bank line is not found, and then nothing is marked or written.
             if (this.Global.DB.SeekKey(strKey, false))
             {
                 recnoActWin = this.Global.DB.RecNo();
+            }
+            else
+            {
+                return;
             }
 
             // The MATCH query must be active before MatchClass marks anything, because the marks
@@ -795,7 +798,7 @@ namespace PriteRix
                                         Int16.TryParse(codaLine.Comment.Substring(166, 2), out today))
                                     {
                                         DateTime dateresult = DateTime.Now;
-                                        if (DateTime.TryParseExact(new StringBuilder().Append(string.Format("{0:0000}", Converter.ToInt16("20" + codaLine.Comment.Substring(170, 2))))
+                                        if (DateTime.TryParseExact(new StringBuilder().Append(string.Format("{0:0000}", Converter.ToInt16(codaLine.Comment.Substring(170, 4))))
                                                 .Append(string.Format("{0:00}", Converter.ToInt16(codaLine.Comment.Substring(168, 2)))).Append(string.Format("{0:00}", today)).ToString(), "yyyyMMdd",
                                             System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out dateresult))
                                         {
@@ -817,7 +820,7 @@ namespace PriteRix
                                         Int16.TryParse(codaLine.Comment.Substring(204, 2), out today))
                                     {
                                         DateTime dateresult = DateTime.Now;
-                                        if (DateTime.TryParseExact(new StringBuilder().Append(string.Format("{0:0000}", Converter.ToInt16("20" + codaLine.Comment.Substring(208, 2))))
+                                        if (DateTime.TryParseExact(new StringBuilder().Append(string.Format("{0:0000}", Converter.ToInt16(codaLine.Comment.Substring(208, 4))))
                                                 .Append(string.Format("{0:00}", Converter.ToInt16(codaLine.Comment.Substring(206, 2)))).Append(string.Format("{0:00}", today)).ToString(), "yyyyMMdd",
                                             System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out dateresult))
                                         {
