@@ -387,7 +387,7 @@ namespace PriteRix
                                                                 .ToString()
                                                                 , "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out tmpDateTime))
                         {
-                            codaLine.CodaMessage.DateLastOperation = tmpDateTime;
+                            codaLine.CodaMessage.DateTimeOperation = tmpDateTime;
                         }
                         // Hour and minute are only added when DateTimeOperation already holds a
                         // value. Each is added on its own, so a bad minute still keeps the added
@@ -737,7 +737,7 @@ namespace PriteRix
                         if (codaLine.Comment.Length >= 44 && !String.IsNullOrWhiteSpace(codaLine.Comment.Substring(33, 11))
                             && Int64.TryParse(codaLine.Comment.Substring(33, 11), out tmpLong))
                         {
-                            codaLine.CodaMessage.CompanyNumber = string.Format("{0:0000.000.000}", tmpLong);
+                            codaLine.CodaMessage.CompanyNumber = string.Format(CultureInfo.InvariantCulture, "{0:0000'.'000'.'000}", tmpLong);
                         }
                         if (codaLine.Comment.Length >= 47)
                             codaLine.CodaMessage.Currency = codaLine.Comment.Substring(44, 3).Trim();
