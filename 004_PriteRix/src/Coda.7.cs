@@ -689,7 +689,7 @@ namespace PriteRix
                 {
                     // With no known third party, the search falls back to a global amount search.
                     // A zero amount is skipped because it would match too many entries.
-                    SeekWithAmountOnly(nAmount, Comm, Document, ref nAccountGL, ref nAccountRp, ref nType, ref nStatus, ref nRecno);
+                    SeekWithAmountOnly(nAmount, Comm, ref Document, ref nAccountGL, ref nAccountRp, ref nType, ref nStatus, ref nRecno);
                 }
             }
 
@@ -710,6 +710,7 @@ namespace PriteRix
                 MyLog.AddValue("Status", nStatus);
                 MyLog.AddValue("Recno", nRecno.ToString());
                 Logger.Info<Coda>(MyLog);
+                Global.DB.ActivateAlias(alias);
                 return;
             }
 
@@ -763,7 +764,7 @@ namespace PriteRix
         /// <param name="nType">Type de ligne</param>
         /// <param name="nStatus">status de la ligne</param>
         /// <param name="nRecno">position de la ligne dans la requete</param>
-        private void SeekWithAmountOnly(decimal nAmount, string Comm, string Document, ref string nAccountGL, ref string nAccountRp, ref string nType, ref string nStatus, ref Int32 nRecno)
+        private void SeekWithAmountOnly(decimal nAmount, string Comm, ref string Document, ref string nAccountGL, ref string nAccountRp, ref string nType, ref string nStatus, ref Int32 nRecno)
         {
             string nDebitAmount = "";
             string nCreditAmount = "";
