@@ -285,7 +285,7 @@ namespace PriteRix
                                     // Brace at index 1 and closing brace as the last character
                                     // means the keyword is only a length. The communication must
                                     // then be exactly that many characters long.
-                                    if (PosiFirstKey == 1 && PosiSecondKey == ChooseTheKeyWord.Length)
+                                    if (PosiFirstKey == 1 && PosiSecondKey == ChooseTheKeyWord.Length - 1)
                                     {
                                         if (communication.Length == this.Tools.Val(ParamKeyWord))
                                             foundKey = true;
@@ -305,6 +305,7 @@ namespace PriteRix
                                         // with parameter 4 means the suffix is compared starting
                                         // at 2 + 4 = 6.
                                         if (communication.IndexOf(FirstKeyWord) >= 0 &&
+                                            communication.Length >= communication.IndexOf(FirstKeyWord) + FirstKeyWord.Length + this.Tools.Val(ParamKeyWord) + SecondKeyWord.Length &&
                                             communication.Substring(communication.IndexOf(FirstKeyWord) + FirstKeyWord.Length + this.Tools.Val(ParamKeyWord), SecondKeyWord.Length) == SecondKeyWord)
                                             foundKey = true;
                                     }
@@ -667,7 +668,7 @@ namespace PriteRix
                         if (temp_Gross.IndexOf(Global.DB.GetStringValue("CARDNAME").Trim(), 0) >= 0)
                         {
                             LSort = true;
-                            CodeChq = Global.DB.GetStringValue("CARDCODE");
+                            CodeChq = Global.DB.GetStringValue("CARDCODE").Trim();
                             if (!CheckRepasWithEco)
                             {
                                 GetVoucherPost(vouchers, "Type", "ECO", CodeChq, ref intii, ref intjj, ref CodeInfo);
@@ -830,7 +831,7 @@ namespace PriteRix
                 foreach (var item in vouchers.Voucher)
                 {
                     if (Info.IndexOf(item.LongName) >= 0)
-                        return item.LongName;
+                        return item.Code;
                 }
             }
             return "";
