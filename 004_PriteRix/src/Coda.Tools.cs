@@ -63,9 +63,9 @@ namespace PriteRix
                 }
                 if (ctr == 0)
                 {
-                    // The loop stops one short of the end, so the last character of the reference
-                    // is never taken into the digit-only form.
-                    for (int i = 0; i < VCS.Length - 1; i++)
+                    // The loop runs to the end, so the last character of the reference is also
+                    // taken into the digit-only form.
+                    for (int i = 0; i < VCS.Length; i++)
                     {
                         if (Tools.IsNumeric(VCS.Substring(i, 1)))
                         {
@@ -176,7 +176,7 @@ namespace PriteRix
         {
             if (pFile.IndexOf(".") >= 0)
             {
-                return pFile.Substring(0, pFile.LastIndexOf(".")) + "pdf";
+                return pFile.Substring(0, pFile.LastIndexOf(".") + 1) + "pdf";
             }
             else
             {
