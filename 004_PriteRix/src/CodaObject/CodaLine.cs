@@ -115,8 +115,8 @@ namespace PriteRix.CodaObject
             bool breakWhile = false;
             int i = 0;
             // To the right the scan starts at the first character; to the left it starts at the
-            // last character and walks back. Because the left loop stops at i > 0, the first
-            // character is never read.
+            // last character and walks back. The left loop runs down to and including the first
+            // character.
             i = (toRight == true) ? 0 : (comment.Length - 1);
             currency = string.Empty;
             if (toRight)
@@ -194,7 +194,7 @@ namespace PriteRix.CodaObject
                                 else
                                 {
                                     currency = s.Substring(0, 3);
-                                    i += 3;
+                                    i += 2;
                                     if (!string.IsNullOrEmpty(result.ToString()))
                                     {
                                         breakWhile = true;
@@ -216,7 +216,7 @@ namespace PriteRix.CodaObject
             }
             else
             {
-                while (i > 0)
+                while (i >= 0)
                 {
                     char c = comment[i];
                     if (Char.IsDigit(c))
@@ -281,11 +281,10 @@ namespace PriteRix.CodaObject
                         }
                         else
                         {
-                            if ((comment.Length - i) >= 3)
+                            if ((comment.Length - i) >= 3 && i >= 3)
                             {
                                 // Takes the three characters just before position i. This needs i
-                                // >= 3, while the guard above only checks the room to the right of
-                                // i.
+                                // >= 3, which the guard above also checks.
                                 string s = comment.Substring(i - 3, 3);
                                 if (s[1] != ' ' && s[2] != ' ')
                                 {
