@@ -675,9 +675,8 @@ namespace PriteRix
         /// <returns></returns>
         public static string GetFormatStringByUserSetting(decimal d, int decimalDigits)
         {
-            // decimalDigits is not used; the number of digits comes from the "N" format of the
-            // culture.
-            return GetFormatStringByUserSetting(d, DefaultCutureInfo);
+            // The number of digits comes from decimalDigits; separators come from the culture.
+            return GetFormatStringByUserSetting(d, GetUserNumberFormatInfo(decimalDigits));
         }
 
         /// <summary>
@@ -700,9 +699,9 @@ namespace PriteRix
         public static decimal RoundUpExact(decimal d, int decimals)
         {
             var nfi = DefaultCutureInfo.NumberFormat;
-            // "F" uses the culture's default of two decimals, so the value is cut to 2 places
-            // before the final rounding. 1.23456 with decimals 4 becomes 1.23, then stays 1.2300.
-            string dStr = d.ToString("F", nfi);
+            // "F" with the requested number of decimals keeps that precision before the final
+            // rounding. 1.23456 with decimals 4 becomes 1.2346.
+            string dStr = d.ToString("F" + decimals.ToString(CultureInfo.InvariantCulture), nfi);
             d = GetDecimal(dStr, nfi);
             return Math.Round(d, decimals, MidpointRounding.AwayFromZero);
         }
