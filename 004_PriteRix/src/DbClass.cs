@@ -230,6 +230,8 @@ namespace PriteRix
         [DllImport("ace64.dll")]
         private static extern int AdsGetErrorString(int ulErrCode, out byte[] pucBuf, out IntPtr pusBufLen);
         [DllImport("ace64.dll")]
+        private static extern int AdsGetErrorString(int ulErrCode, byte[] pucBuf, ref int pusBufLen);
+        [DllImport("ace64.dll")]
         private static extern int AdsCloseSQLStatement(IntPtr hStatement);
         [DllImport("ace64.dll")]
         private static extern int AdsStmtSetTableType(IntPtr hStatement, int usTableType);
@@ -513,8 +515,10 @@ namespace PriteRix
         public string ConvertADSErrNumToString(long AdsErrorNum)
         {
             long result = 0L;
-            string message = "";
-            result = AdsGetErrorString(AdsErrorNum, message, 26);
+            int messageLength = 26;
+            byte[] messageBuffer = new byte[messageLength];
+            result = AdsGetErrorString((int)AdsErrorNum, messageBuffer, ref messageLength);
+            string message = new ASCIIEncoding().GetString(messageBuffer).TrimEnd('\0');
             return message;
         }
 
@@ -1062,7 +1066,7 @@ namespace PriteRix
         public bool FilesOpenAll(string year, string wichmode)
         {
             bool fileExist = true;
-            AdsPropertyClass paramTable = new AdsPropertyClass();
+            AdsPropertyClass paramTable = null;
             int openMode;
             foreach (AdsPropertyClass item in colAdsTable)
             {
@@ -1078,7 +1082,10 @@ namespace PriteRix
             // The list is rebuilt with only the PARAM entry kept, because the handles of the other
             // entries were just closed.
             colAdsTable.Clear();
-            colAdsTable.Add(paramTable);
+            if (paramTable != null)
+            {
+                colAdsTable.Add(paramTable);
+            }
             // Any mode other than "SHARED" opens exclusively.
             openMode = wichmode == "SHARED" ? READWRITE : EXCLUSIVE;
             if (!FileOpen("ACT", year, out fileExist, openMode))
@@ -1538,7 +1545,7 @@ namespace PriteRix
                 // actually kept comes from the table opened under the query's alias.
                 if (!CurrentSelectedIndexHandle.Equals(indexHandle))
                 {
-                    result = AdsGetIndexHandle(GetTableHandleFromAlias(query.Alias), indexNameBytes, out indexHandle);
+                    result = AdsGetIndexHandle(GetTableHandleFromAlias(query.Alias.Trim()), indexNameBytes, out indexHandle);
                     CurrentSelectedIndexHandle = indexHandle;
                 }
                 // Any earlier filter is cleared first, so a query with a blank filter shows the
@@ -1714,10 +1721,10 @@ namespace PriteRix
                         return result.Equals(AE_SUCCESS);
                     case ADS_DATE:
                         {
-                            // Date text is handed over with a fixed length of 12, and the engine's
+                            // Date text is handed over with its own length, and the engine's
                             // date format set in Initialize (DD/MM/YYYY) decides how it is read.
-                            int dateLength = 12;
                             byte[] dateBytes = new ASCIIEncoding().GetBytes((string)fielvalue);
+                            int dateLength = dateBytes.Length;
                             result = AdsSetDate(hTable, fieldNameBytes, dateBytes, dateLength);
                             break;
                         }
@@ -1749,6 +1756,7 @@ namespace PriteRix
                         }
                     }
                 }
+                return fieldType.ToInt32() == ADS_DATE && result.Equals(AE_SUCCESS);
             }
             catch (Exception ex)
             {
@@ -1759,7 +1767,7 @@ namespace PriteRix
 
         /// <summary>
         /// Writes text into a binary or memo field of the current record, which must be lockable.
-        /// Encrypted tables on an engine whose version string sorts at or above "7.00" are written
+        /// Encrypted tables on an engine whose version is 7.00 or above are written
         /// as a string. Everything else is written as a single binary chunk.
         /// </summary>
         public bool PutBlobValue(string fieldName, string fieldvalue)
@@ -1776,7 +1784,7 @@ namespace PriteRix
             valueLength = string.IsNullOrEmpty(fieldvalue) ? 0 : fieldvalue.Length;
             byte[] fieldNameBytes = new ASCIIEncoding().GetBytes(fieldName);
             byte[] valueBytes = new ASCIIEncoding().GetBytes(fieldvalue);
-            if ("7.00".CompareTo(GetADSVersionNumber()) <= 0 && Global.DB.FileIsEncrypted(alias))
+            if (int.Parse(GetADSVersionNumber().Split('.')[0]) >= 7 && Global.DB.FileIsEncrypted(alias))
             {
                 return AdsSetString(tableHandle, fieldNameBytes, valueBytes, valueLength) == AE_SUCCESS;
             }
@@ -2178,8 +2186,8 @@ namespace PriteRix
         {
             TopScope = ConvertUcaseToAdvantageUpper(TopScope);
             BottomScope = ConvertUcaseToAdvantageUpper(BottomScope);
-            byte[] topBytes = new ASCIIEncoding().GetBytes(TopScope);
-            byte[] bottomBytes = new ASCIIEncoding().GetBytes(BottomScope);
+            byte[] topBytes = Encoding.GetEncoding(1252).GetBytes(TopScope);
+            byte[] bottomBytes = Encoding.GetEncoding(1252).GetBytes(BottomScope);
             IntPtr isDescending = IntPtr.Zero;
             AdsIsIndexDescending(CurrentSelectedIndexHandle, out isDescending);
             if (isDescending == IntPtr.Zero)
@@ -2515,9 +2523,11 @@ namespace PriteRix
             int digit = 0;
             string base64Chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/";
             AdsGotoRecord(hCursor, Position);
-            int rowIdLength = hCursor.ToInt32();
-            byte[] rowIdBuffer = new byte[rowIdLength];
             byte[] fieldNameBytes = new ASCIIEncoding().GetBytes("ROWID");
+            IntPtr fieldLength = IntPtr.Zero;
+            AdsGetFieldLength(hCursor, fieldNameBytes, out fieldLength);
+            int rowIdLength = fieldLength.ToInt32();
+            byte[] rowIdBuffer = new byte[rowIdLength];
             if (AdsGetString(hCursor, fieldNameBytes, out rowIdBuffer[0], ref rowIdLength, ADS_NONE) == AE_SUCCESS)
             {
                 string rowId = Encoding.GetEncoding(1252).GetString(rowIdBuffer);
