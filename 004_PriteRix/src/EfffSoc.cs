@@ -288,8 +288,6 @@ namespace PriteRix
 
             Log logCR;
             TreatmentStatus lineStatus = TreatmentStatus.ToTreat;
-            // headerStatus is set once outside the loop, so one anomaly carries over to every
-            // following header in the same call.
             TreatmentStatus headerStatus = TreatmentStatus.Treated;
 
             if (listEfff == null || listEfff.Count <= 0)
@@ -317,6 +315,7 @@ namespace PriteRix
                 logCR = MyLog;
 
                 lineStatus = TreatmentStatus.ToTreat;
+                headerStatus = TreatmentStatus.Treated;
 
                 string errorStatus = null;
 
@@ -443,15 +442,15 @@ namespace PriteRix
                         {
                             Logger.Debug<EfffSoc>(logCR.AddValue("error_code", string.Empty).AddValue("error_message", string.Empty));
                             // The analytical split is written only when the mapping gave an
-                            // analytical reference. A failure adds a separate ErrorAnalytical
-                            // status entry for the same header.
+                            // analytical reference. A failure marks the header with the
+                            // ErrorAnalytical status.
                             if (lineStatus != TreatmentStatus.Error && !string.IsNullOrWhiteSpace(anaRef))
                             {
                                 logCR = this.MyLog;
                                 logCR.AddValue("action", string.Format("Add analytical data of the header {0} - {1}", payrollJournal, efffHeader.DocNumber));
                                 if (!this.DBTools.WriteAnalytical(anaPos, "5", payrollJournal, efffHeader.DocNumber.ToString(), glAccount, montant, efffHeader.Bookyear, efffHeader.BookPeriod, imputType, ref this.MyLog, 1, anaType, anaRef))
                                 {
-                                    lstEfffHeaderStatus.Add(new EfffHeaderStatus(efffHeader, TreatmentStatus.ErrorAnalytical));
+                                    headerStatus = TreatmentStatus.ErrorAnalytical;
                                     Logger.Warn<EfffSoc>(logCR.AddValue("error_code", string.Format("{0:1000}", Convert.ToInt16(TreatmentStatus.ErrorAnalytical))).AddValue("error_message", new PayrollMO().GetTreatmentStatus(Convert.ToInt16(TreatmentStatus.ErrorAnalytical))));
                                 }
                                 else
@@ -467,9 +466,9 @@ namespace PriteRix
                         }
                     }
 
-                    // Zero-amount lines keep ToTreat and also land here. So a file with a zero
-                    // line is reported with that status instead of Treated.
-                    if (lineStatus != TreatmentStatus.Treated)
+                    // Zero-amount lines are skipped here, so they do not change the header
+                    // status.
+                    if (montant != decimal.Zero && lineStatus != TreatmentStatus.Treated)
                     {
                         // Different status is an anomaly
                         headerStatus = lineStatus;
@@ -514,7 +513,7 @@ namespace PriteRix
             {
                 // The XML file is moved only when the MOVE item of PAYROLMO is "1". The PDF is
                 // always attempted.
-                if (tools.GetItemValueInList(Global.SocParam.GetParamValue("PAYROLMO"), "MOVE") == "1")
+                if (tools.GetItemValueInList(Global.SocParam.GetParamValue("PAYROLMO"), "MOVE") == "1" && File.Exists(PathFile))
                 {
                     CopyFileProcessed(PathFile, jnl, EfffHeaderStatus.EfffHeader, ref lstEfffHeaderStatus);
                 }
