@@ -157,6 +157,11 @@ namespace PriteRix
                 tabResults.Add(resultat);
                 return tabResults;
             }
+            finally
+            {
+                reader.Close();
+                fs.Close();
+            }
 
             // Validation runs before anything is written. Every early return from here on leaves
             // the database untouched.
@@ -406,7 +411,7 @@ namespace PriteRix
             // Header line "001" with doctype from thirdPartyEPC. It carries the gross total, the
             // net total and their difference as the VAT amount.
             this.DBTools.AddRecordACT(thirdPartyEPC, journal, typeOfJournal, myDocument.ID.Text, "001", "", intFileName, centralThirdPary, bookyear, period,
-                                      entryDate, entryDate, dueDate, myDocument.DocumentUblReference.ID.Text, myDocument.PaymentMeans.PaymentID,
+                                      entryDate, entryDate, dueDate, myDocument.DocumentUblReference.ID.Text, myDocument.PaymentMeans != null ? myDocument.PaymentMeans.PaymentID : "",
                                       0, totalTTC, totalHT, "", 0, "", 0, totalTTC - totalHT, "", 0, "", null, false, false, ref myNewLog);
             Logger.Debug<ImportUBL>(myNewLog.AddValue("error_code", "").AddValue("error_message", ""));
 
@@ -502,11 +507,11 @@ namespace PriteRix
 
                 if (myTaxSubTotal.TaxCategory.ID.Text.Trim() != "" || myTaxSubTotal.TaxCategory.Name.Trim() != "")
                 {
-                    // The first two characters of each party's EndpointID scheme serve as country
-                    // codes. This requires both EndpointIDs and their SchemeIDs to be present.
+                    // Each party's EndpointID scheme gives its country code. Numeric schemes are
+                    // mapped, and a missing endpoint or scheme gives an empty code.
                     internalVATCode = this.FindInternalCodeFromPeppol(myTaxSubTotal.TaxCategory, isSales,
-                                myDocument.AccountingCustomerParty.Party.EndpointID.SchemeID.Substring(0, 2),
-                                myDocument.AccountingSupplierParty.Party.EndpointID.SchemeID.Substring(0, 2));
+                                this.FindCountryFromEndpoint(myDocument.AccountingCustomerParty.Party),
+                                this.FindCountryFromEndpoint(myDocument.AccountingSupplierParty.Party));
 
                     // When the Peppol category gives no internal code, the third party's or the
                     // parameter's default VAT code is used.
@@ -818,7 +823,7 @@ namespace PriteRix
             myNewLog = new Logger.Log(myLog);
             myNewLog.AddValue("action", "Try to make matching");
             TryToMatch(thirdPartyEPC, centralThirdPary, myDocument.DocumentUblReference.ID.Text,
-                myDocument.PaymentMeans.PaymentID, myDocument.ID.Text, MatchTotalAmount, "", vcsLineIndex, ref myNewLog);
+                myDocument.PaymentMeans != null ? myDocument.PaymentMeans.PaymentID : "", myDocument.ID.Text, MatchTotalAmount, "", vcsLineIndex, ref myNewLog);
             Logger.Debug<ImportUBL>(myNewLog);
 
             // The ACT and ANT records must be flushed before SaveInvoiceFiles queries them to
@@ -830,7 +835,9 @@ namespace PriteRix
             // The year is passed as a number, and the date is reformatted as dd/MM/yyyy for the
             // document stamp.
             resultat.OutputFile = SaveInvoiceFiles(pathDocument,  this.Tools.YearVal(bookyear), journal, period, myDocument.ID.Text,
-                myDocument.AdditionalDocumentReference.Attachment.EmbeddedDocumentBinaryObject.Text, centralThirdPary,
+                (myDocument.AdditionalDocumentReference != null && myDocument.AdditionalDocumentReference.Attachment != null &&
+                 myDocument.AdditionalDocumentReference.Attachment.EmbeddedDocumentBinaryObject != null
+                    ? myDocument.AdditionalDocumentReference.Attachment.EmbeddedDocumentBinaryObject.Text : null), centralThirdPary,
                 System.DateTime.Parse(entryDate.ToString()).ToString("dd/MM/yyyy"), ref myNewLog);
             Logger.Debug<ImportUBL>(myNewLog);
 
@@ -951,7 +958,7 @@ namespace PriteRix
                                 this.Global.DB.PutFieldValue("ANT->AMOUNTGL", amount, ref myLog);
                                 // The comment keeps at most the first 40 characters of the line
                                 // note.
-                                this.Global.DB.PutFieldValue("ANT->COMMENT", ublLine.Note.Substring(0, ublLine.Note.Length > 40 ? 40 : ublLine.Note.Length), ref myLog);
+                                this.Global.DB.PutFieldValue("ANT->COMMENT", ublLine.Note == null ? "" : ublLine.Note.Substring(0, ublLine.Note.Length > 40 ? 40 : ublLine.Note.Length), ref myLog);
                                 if (this.Global.DB.FieldExist("ANT->DOCORDER"))
                                 {
                                     this.Global.DB.PutFieldValue("ANT->DOCORDER", docOrder, ref myLog);
@@ -1836,6 +1843,13 @@ namespace PriteRix
             return "";
         }
 
+
+        private string FindCountryFromEndpoint(Party myParty)
+        {
+            if (myParty == null || myParty.EndpointID == null || string.IsNullOrWhiteSpace(myParty.EndpointID.SchemeID)) { return ""; }
+            if (this.Tools.IsNumeric(myParty.EndpointID.SchemeID)) { return this.FindCountryFromSchemID(myParty.EndpointID.SchemeID); }
+            return myParty.EndpointID.SchemeID.Substring(0, 2);
+        }
 
         /// <summary>
         /// Returns true when the company's VAT number equals the supplier's. It returns false when
@@ -3230,6 +3244,11 @@ namespace PriteRix
                 this.LastErrorMessage = this.ErrorMessage(1003) + " : " + excep.Message;
                 return false;
             }
+            finally
+            {
+                reader.Close();
+                fs.Close();
+            }
 
             return this.TestDocument(myDocument, JournalCode, isCN);
         }
@@ -3557,8 +3576,8 @@ namespace PriteRix
                 if (myTaxSubTotal.TaxCategory.ID.Text.Trim() != "" || myTaxSubTotal.TaxCategory.Name.Trim() != "")
                 {
                     internalVATCode = this.FindInternalCodeFromPeppol(myTaxSubTotal.TaxCategory, isSales,
-                                myDoc.AccountingCustomerParty.Party.EndpointID.SchemeID.Substring(0, 2),
-                                myDoc.AccountingSupplierParty.Party.EndpointID.SchemeID.Substring(0, 2));
+                                this.FindCountryFromEndpoint(myDoc.AccountingCustomerParty.Party),
+                                this.FindCountryFromEndpoint(myDoc.AccountingSupplierParty.Party));
 
                     if (string.IsNullOrWhiteSpace(internalVATCode))
                     {
