@@ -308,11 +308,11 @@ namespace PriteRix
                         while (Global.DB.GetStringValue("ACT->MATCHNO") == lMatchNo && Global.DB.SelectionEof() == false)
                         {
                             // The count is compared after Add to decide whether the amounts are
-                            // summed. List.Add always grows the list, so every row of the group is
-                            // added to the totals.
+                            // summed. A row already in the selection is not added again, so its
+                            // amounts are not counted twice.
                             var startnb = SelBks.Count();
                             int lCurrentBookmark = Global.DB.RecNo();
-                            SelBks.Add(lCurrentBookmark);
+                            if (!SelBks.Contains(lCurrentBookmark)) SelBks.Add(lCurrentBookmark);
                             // Repositions on the row just read so the amounts come from the same
                             // record that was added to SelBks.
                             Global.DB.MoveAbsolute(lCurrentBookmark);
@@ -404,10 +404,10 @@ namespace PriteRix
             {
                 if (Global.DB.GetDecimalValue("ACT->AMOUNT") != 0m)
                 {
-                    // pIsAllTransactionsInBef describes only the most recently added entry. A
-                    // later entry with a zero AMOUNT turns it back to false.
+                    // pIsAllTransactionsInBef stays true only while every added entry has a
+                    // non-zero AMOUNT. An entry with a zero AMOUNT turns it to false.
                     pTotalMatchedInBef += Global.DB.GetDecimalValue("ACT->AMOUNT");  // if transaction are all in Bef and total =0 then we can close the bookyear within BEF! 
-                    pIsAllTransactionsInBef = true;
+                    pIsAllTransactionsInBef = NbrOfTransactionsMarked() == 1 || pIsAllTransactionsInBef;
                 }
                 else
                 {
@@ -466,9 +466,12 @@ namespace PriteRix
                 return;
             }
 
-            // AMOUNTEUR is subtracted here in both kinds of bookyear, while AddAmountMatched adds
-            // AMOUNT outside a euro bookyear.
-            pAmounts[Global.SocParam.SocCurrency()] -= Global.DB.GetDecimalValue("ACT->AMOUNTEUR");
+            // The same field that AddAmountMatched added is subtracted for each kind of bookyear.
+            if (Global.SocParam.IsBookyearInEuro())
+                pAmounts[Global.SocParam.SocCurrency()] -= Global.DB.GetDecimalValue("ACT->AMOUNTEUR");
+            else
+                pAmounts[Global.SocParam.SocCurrency()] -= Global.DB.GetDecimalValue("ACT->AMOUNT");
+            pTotalMatchedinEur -= Global.DB.GetDecimalValue("ACT->AMOUNTEUR");
             if (Global.SocParam.IsBookyearInEuro() && Global.DB.GetDecimalValue("ACT->AMOUNT") != 0m)
             {
                 pTotalMatchedInBef -= Global.DB.GetDecimalValue("ACT->AMOUNT");
@@ -579,6 +582,7 @@ namespace PriteRix
                 pAmounts2[Global.SocParam.SocCurrency()] += Global.DB.GetDecimalValue("ACT->AMOUNT");
             }
 
+            pTotalMatchedInEur2 += Global.DB.GetDecimalValue("ACT->AMOUNTEUR");
             // SelectedRecno already contains the new record when this runs, so the reset only
             // happens if this is called without a prior add.
             if (NbrOfTransactionsMarked2() == 0)
@@ -592,7 +596,7 @@ namespace PriteRix
                 if (Global.DB.GetDecimalValue("ACT->AMOUNT") != 0)
                 {
                     pTotalMatchedInBef2 += Global.DB.GetDecimalValue("ACT->AMOUNT");
-                    pIsAllTransactionsInBef2 = true;
+                    pIsAllTransactionsInBef2 = NbrOfTransactionsMarked2() == 1 || pIsAllTransactionsInBef2;
                 }
                 else
                 {
@@ -639,7 +643,7 @@ namespace PriteRix
         public void RemoveAmountMatched2()
         {
             // The euro total is decreased even when the legal key is missing. AddAmountMatched2
-            // never increases it, so it can go negative.
+            // increases it by the same field.
             pTotalMatchedInEur2 -= Global.DB.GetDecimalValue("ACT->AMOUNTEUR");
             if (!pAmounts2.ContainsKey(Global.SocParam.SocCurrency()))
             {
@@ -729,11 +733,12 @@ namespace PriteRix
                 matchKey = Global.DB.GetStringValue("ACT->DOCTYPE") + Global.DB.GetStringValue("ACT->ACCOUNTRP");
                 if (Global.DB.SeekKey(matchKey, false, "") && Global.DB.RecLock(Global.DB.GetCurrentAlias(), Global.DB.RecNo()))
                 {
-                    Global.DB.SetIndex("ACF", aliasOrder);
+                    Global.DB.RemoveQuery("LOOKFORMATCH");
+                    Global.DB.SetIndex("CSF", aliasOrder);
                     return true;
                 }
-                Global.DB.RemoveQuery("LOCKFORMATCH");
-                Global.DB.SetIndex("ACF", aliasOrder);
+                Global.DB.RemoveQuery("LOOKFORMATCH");
+                Global.DB.SetIndex("CSF", aliasOrder);
                 return false;
             }
         }
@@ -906,7 +911,7 @@ namespace PriteRix
             // Despite its name, allIsZero becomes true when the legal total is non-zero. Those
             // entries get the number but stay unmatched, unless the bookyear-closing rule in
             // IsTransMatchedInBefInEuroBookyear applies.
-            if (AmountInBase() != 0m)
+            if (pAmounts.ContainsKey(Global.SocParam.SocCurrency()) && AmountInBase() != 0m)
             {
                 allIsZero = true;
                 // si l'IEP ou l'EUR est a 0 et que l'on cloture l'exercice, pas de pb
@@ -1031,13 +1036,12 @@ namespace PriteRix
             }
             // if the balance is not 0 (can happay for balanced entry when mlOpenning is not on or to close the bookyear), the transaction is not matched!
             allIsZero = false;
-            // Uses the SelectedRecno totals but the SelBks bookyear-closing check, so the second
-            // decision depends on state from the other selection.
+            // Uses the SelectedRecno totals and the SelectedRecno bookyear-closing check.
             if (AmountInBase2() != 0m)
             {
                 allIsZero = true;
                 // si l'IEP ou l'EUR est a 0 et que l'on cloture l'exercice, pas de pb
-                if (IsTransMatchedInBefInEuroBookyear())
+                if (IsTransMatchedInBefInEuroBookyear2())
                     allIsZero = false;
             }
             //BEGIN Locking all necessary tables*********************************************
