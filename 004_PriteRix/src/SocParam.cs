@@ -432,6 +432,7 @@ namespace PriteRix
             }
             else
                 newmatch = "-1";
+            global.DB.ActivateAlias(alias);
             return newmatch;
         }
 
