@@ -345,6 +345,7 @@ namespace PriteRix
             {
                 log = MyLog;
                 treatmentStatus = TreatmentStatus.ToTreat;
+                finalTreatmentStatus = TreatmentStatus.Treated;
                 string treatmentErrorStatus = null;
                 sodaHeader.FileName = fileName;
                 // Test if file is aready treated
@@ -496,9 +497,9 @@ namespace PriteRix
                             treatmentStatus = TreatmentStatus.Treated;
                         }
                     }
-                    // Any non-Treated status from a line sticks to the header. A later successful
+                    // Any error status from a line sticks to the header. A later successful
                     // line does not reset finalTreatmentStatus.
-                    if (treatmentStatus != TreatmentStatus.Treated)
+                    if (treatmentStatus != TreatmentStatus.Treated && treatmentStatus != TreatmentStatus.ToTreat)
                     {
                         finalTreatmentStatus = treatmentStatus;
                     }
@@ -536,7 +537,7 @@ namespace PriteRix
             {
                 // The XML source is moved only when the PAYROLMO parameter has MOVE=1. The PDF is
                 // always moved.
-                if (Tools.GetItemValueInList(Global.SocParam.GetParamValue("PAYROLMO"), "MOVE") == "1")
+                if (Tools.GetItemValueInList(Global.SocParam.GetParamValue("PAYROLMO"), "MOVE") == "1" && File.Exists(PathFile))
                 {
                     CopyFileProcessed(PathFile, jnl, sodaHeaderStatus.SodaHeader, ref lstSodaHeaderStatus);
                 }
