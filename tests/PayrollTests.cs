@@ -34,6 +34,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AddSodaBooksAFileWhoseFirstLineIsZeroAndMovesIt()
+        {
+            var priteRix = Sample.Open(out var root, "2025");
+            var path = Drop(root, "0001_soda.xml");
+            var zeroLine = "<TransactionLine><SocialPeriod>202503</SocialPeriod><Accounting><Account>6200</Account><Label>Bonus</Label><Amount><Debit>0.00</Debit></Amount></Accounting></TransactionLine>";
+            var file = root + "/payroll/0001_soda.xml";
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<Transactions>", "<Transactions>" + zeroLine));
+
+            Assert.True(priteRix.AddSoda(path));
+
+            Assert.Equal("1001", Assert.Single(priteRix.Result).ErrorCode);
+            Assert.Equal(3, Sample.Lines(priteRix, "SAL").Count);
+            Assert.True(File.Exists(root + "/payroll/PROCESSED/0001_soda.xml"));
+        }
+
+        [Fact]
         public void AddSodaReportsAFileWithoutTransactions()
         {
             var priteRix = Sample.Open(out var root, "2025");

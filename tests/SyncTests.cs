@@ -102,6 +102,10 @@ namespace Tests
             Assert.True(xPage.IsRepaired);
             Assert.Equal(7, xPage.DocumentId);
             Assert.Contains("Sample Supplier &lt;G000001&gt;", File.ReadAllText(path));
+            // A name that is already escaped stays as it is while another one is repaired.
+            File.WriteAllText(path, "<Document><AttributedSupplierName>Smith &amp; Sons</AttributedSupplierName><AttributedSupplierName>Sample <G1></AttributedSupplierName></Document>");
+            Assert.True(global::Tools.XmlReparator.Repair(path));
+            Assert.Contains(">Smith &amp; Sons<", File.ReadAllText(path));
 
             File.WriteAllText(path, "<Document><Comment>a < b</Comment></Document>");
             Assert.False(global::Tools.XmlReparator.Repair(path));
@@ -126,6 +130,7 @@ namespace Tests
             Assert.Equal("202502", Classic.GetPeriodDate(new PriteRix.Period { Name = "F\u00e9v 2025" }));
             Assert.Equal("", Classic.GetPeriodDate(new PriteRix.Period { Name = "Q1 2025" }));
             Assert.Equal(1234, Classic.Convert.GetAmount("1234,56"));
+            Assert.Equal(1234, Classic.Convert.GetAmount("1.234,56"));
             Assert.Equal("2020-12-31", Classic.Convert.FormatDate("31/12/2020"));
             Assert.Equal("", Classic.Convert.FormatDate("31/02/2020"));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using PriteRix;
 using Xunit;
 
@@ -29,6 +30,18 @@ namespace Tests
             Assert.EndsWith("2007#Document already exists#VEN#250010#2#03", priteRix.importinvoice(Data + "invoice.xml", root + @"\processed", root + @"\originals"));
             Assert.Equal(("2007", Data + "invoice.xml"), (priteRix.Result.Last().ErrorCode, priteRix.Result.Last().InputFile));
             Assert.False(Directory.Exists(root + "/processed"));
+        }
+
+        [Fact]
+        public void ImportInvoiceBooksAnInvoiceWithoutPaymentMeansOrAttachment()
+        {
+            var priteRix = Sample.Open(out var root, "2025");
+            var text = File.ReadAllText(Data + "invoice.xml").Replace("<cbc:ID>250010</cbc:ID>", "<cbc:ID>250011</cbc:ID>");
+            text = Regex.Replace(text, "<cac:(PaymentMeans|AdditionalDocumentReference)>.*?</cac:\\1>", "", RegexOptions.Singleline);
+            File.WriteAllText(root + "/invoice.xml", text);
+
+            Assert.Equal("", priteRix.ImportInvoice(root + "/invoice.xml", "VEN"));
+            Assert.Equal("250011", priteRix.Result.Last().Accounting.DocNr.Trim());
         }
 
         [Fact]
