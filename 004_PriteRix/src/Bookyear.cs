@@ -47,7 +47,7 @@ namespace PriteRix
                 _number = Global.SocParam.GetBookyearNumFromName(value);
                 if (_number != 0)
                 {
-                    _name = value; // the setter never stored the name it was given
+                    _name = value;
                     _myPeriod = RefreshPeriod();
                     _myJournal = RefreshJournal();
                     

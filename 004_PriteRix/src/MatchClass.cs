@@ -381,7 +381,7 @@ namespace PriteRix
             }
             // In a euro bookyear the legal total is summed from AMOUNTEUR; otherwise it is summed
             // from AMOUNT.
-            if (Global.SocParam.IsBookyearInEuro()) // #101198
+            if (Global.SocParam.IsBookyearInEuro())
             {
                 pAmounts[Global.SocParam.SocCurrency()] += Global.DB.GetDecimalValue("ACT->AMOUNTEUR");
             }
@@ -1026,7 +1026,7 @@ namespace PriteRix
                 // carefull : from the matching windows,we can have selected some trans (of the current client)
                 // with double click we change bookmark to other client, and call MatchEntries (of other client)
                 // so SelBks.Count() = 0 , but SelectedRecno.Count() <> 0 => locking pb
-                // test on SelectedRecno.Count() instead  of SelBks.Count()  #1050001
+                // test on SelectedRecno.Count() instead  of SelBks.Count()
                 Global.DB.MoveAbsolute(SelectedRecno[0]);
                 if (LockAssociatedAcfCsf() == false)
                 {
@@ -1058,7 +1058,7 @@ namespace PriteRix
             //END Locking all necessary tables***********************************************
 
             // 
-            // #93904 the writing of oldDate cannot be in the MatchEntries() common source
+            // the writing of oldDate cannot be in the MatchEntries() common source
             // because the source cannot be modified due to its ever breaking V700 bookmarks
             Global.DB.MoveAbsolute(SelectedRecno[0]);
             oldDate = Global.DB.GetDateValue("ACT->DATE");

@@ -160,7 +160,7 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
         {
             // The pattern is a prefix match, so any file whose name starts with NameClean is
             // included.
-            // Mended: on Mono the names came back joined with '/', which FSTools does not split.
+            // On Mono the names come back joined with '/', which FSTools does not split.
             string[] result = Directory.GetFiles(root, name.NameClean + "*").Select(f => FSTools.AddBackSlash(root) + Path.GetFileName(f)).ToArray();
             Array.Sort(result);
             return result.ToList();

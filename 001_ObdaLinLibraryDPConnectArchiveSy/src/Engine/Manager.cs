@@ -70,7 +70,7 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
                 }
 
                 // Get all splitted files
-                // Mended: on Mono the names came back joined with '/', which FSTools does not split.
+                // On Mono the names come back joined with '/', which FSTools does not split.
                 string[] splittedFiles = System.Array.ConvertAll(System.IO.Directory.GetFiles(FSTools.AddBackSlash(FSTools.GetRoot(path)), nameInfo.NameClean + "_*"), f => FSTools.AddBackSlash(FSTools.GetRoot(path)) + System.IO.Path.GetFileName(f));
                 System.Array.Sort(splittedFiles);
 

@@ -265,7 +265,7 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Engine
             ConnectCache connectCache = new ConnectCache();
 
             // Get all the file
-            // Mended: on Mono the names came back joined with '/', which FSTools does not split.
+            // On Mono the names come back joined with '/', which FSTools does not split.
             string[] files = System.IO.Directory.GetFiles(path).Select(f => FSTools.AddBackSlash(path) + Path.GetFileName(f)).ToArray();
             // Sorting keeps the pages of one document next to each other, which the grouping below
             // relies on.
