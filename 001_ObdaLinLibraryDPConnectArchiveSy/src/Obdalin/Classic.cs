@@ -341,11 +341,6 @@ namespace ObdaLin.Library.DP.Connect.ArchiveSync.Obdalin
                 if (!string.IsNullOrEmpty(value))
                 {
                     int pos = value.LastIndexOfAny(new[] { '.', ',' });
-                    if (pos == -1)
-                    {
-                        pos = value.IndexOf(',');
-                    }
-
                     if (pos > -1)
                     {
                         value = value.Substring(0, pos).Replace(".", "").Replace(",", "");
