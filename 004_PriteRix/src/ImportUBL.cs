@@ -1844,6 +1844,10 @@ namespace PriteRix
         }
 
 
+        /// <summary>
+        /// Country prefix of a party's endpoint scheme: numeric schemes are mapped, others give
+        /// their first two characters, and a missing endpoint or scheme gives "".
+        /// </summary>
         private string FindCountryFromEndpoint(Party myParty)
         {
             if (myParty == null || myParty.EndpointID == null || string.IsNullOrWhiteSpace(myParty.EndpointID.SchemeID)) { return ""; }
