@@ -46,7 +46,7 @@ namespace PriteRix
         /// or an empty string on any failure or empty backupPath. withSubDirectory is logged but
         /// never passed on: the data folder is always copied without subfolders, apart from the
         /// Document branch when withDocument is set. When the company data folder does not exist,
-        /// nothing is created inside it but the path is still returned.
+        /// the work folder is removed and an empty string is returned.
         /// </summary>
         public string CreateBackup(string backupPath, bool withSubDirectory = false, bool withDocument = false, string pathProcessed = "", string pathOriginals = "", string pathScans = "", string pathAtInvoice = "")
         {
@@ -205,6 +205,11 @@ namespace PriteRix
                     Logger.Error<Backup>(Backup.MyLog.AddValue("error_code", "1006").AddValue("error_message", String.Format("Delete directory {0}", backupInfoPath)));
                     return String.Empty;
                 }
+            }
+            else
+            {
+                Directory.Delete(backupInfoPath, true);
+                return String.Empty;
             }
             return backupPath + backupName.ToString();
         }

@@ -150,13 +150,14 @@ namespace PriteRix
             }
             if(this.isIbanBicAuto)
             {
-                if (recnoBicb !=0 && string.IsNullOrWhiteSpace(busacc))
+                if (recnoBicb !=0 && !string.IsNullOrWhiteSpace(busacc))
                 {
                     // Rebuilds the full account number: the spaceless IBAN, then blanks to make up
                     // the length lost to trimming, then the last three characters of the input.
                     // Example: a 33-character input whose IBAN part is 16 characters long becomes
-                    // 16 + 14 blanks + 3 characters, 33 characters in all.
-                    BankNumber = BankNumber + new string(' ', BankNumber.Length - tmpAccnt.Length - 3) + tmpAccnt.Substring(tmpAccnt.Length - 3, 3) ;
+                    // 16 + 14 blanks + 3 characters, 33 characters in all. A business account
+                    // taken from the header trimmed nothing, so no blanks are added.
+                    BankNumber = BankNumber + new string(' ', Math.Max(0, tmpAccnt.Length - BankNumber.Length - 3)) + tmpAccnt.Substring(tmpAccnt.Length - 3, 3) ;
                     this.Global.DB.MoveAbsolute(recnoBicb);
                     cResult = this.Global.DB.GetStringValue("DBKID");
                     Logger.Info<Coda>(MyLog.AddValue("DbkId", cResult));
@@ -267,10 +268,11 @@ namespace PriteRix
                                     {
                                         // The key is the journal id, the book year derived from
                                         // the first two digits, the period and the document number
-                                        // padded to eight characters. This must follow the layout
-                                        // of the DOC query key.
+                                        // (all seven digits, as the six after "WB" below) padded to
+                                        // eight characters. This must follow the layout of the DOC
+                                        // query key.
                                         strParam = this.Global.DB.GetStringValue("DBKID") + Tools.ValYear(Tools.Val(g.Substring(0, 2))) + g.Substring(2, 2);
-                                        strParam = strParam + g.Substring(2, 6).PadLeft(8);
+                                        strParam = strParam + g.Substring(0, 7).PadLeft(8);
                                         break;
                                     }
                                     strParam = this.Global.DB.GetStringValue("DBKID") + g.Substring(2, 1) + g.Substring(3, 2);

@@ -257,10 +257,9 @@ namespace PriteRix
                             if (PosiFirstKey >= 0 & PosiSecondKey >= 0 & PosiFirstKey < PosiSecondKey)
                             {
                                 // When the brace is at index 0 there is no prefix; otherwise the
-                                // prefix is taken up to one character before the brace, so the
-                                // character just before "{" is dropped. Example: "AB {5}" has "{"
-                                // at 3 and gives prefix "AB".
-                                FirstKeyWord = PosiFirstKey == 0 ? string.Empty : ChooseTheKeyWord.Substring(0, (PosiFirstKey - 1));
+                                // prefix is everything before the brace. Example: "AB{5}" has "{"
+                                // at 2 and gives prefix "AB".
+                                FirstKeyWord = PosiFirstKey == 0 ? string.Empty : ChooseTheKeyWord.Substring(0, PosiFirstKey);
                                 // The suffix is everything after "}". The positions come from the
                                 // stored USERKEY before upper-casing, so they index the trimmed,
                                 // upper-cased copy only while both have the same length and no
@@ -268,7 +267,7 @@ namespace PriteRix
                                 SecondKeyWord = PosiSecondKey == 0 ? string.Empty : ChooseTheKeyWord.Substring((PosiSecondKey + 1));
                                 // The text between the braces is either "*" (any text) or a number
                                 // of characters to expect between prefix and suffix. Example:
-                                // "REF{4}X" gives prefix "RE", parameter "4" and suffix "X".
+                                // "REF{4}X" gives prefix "REF", parameter "4" and suffix "X".
                                 ParamKeyWord = ChooseTheKeyWord.Substring((PosiFirstKey + 1), PosiSecondKey - PosiFirstKey - 1);
                                 if (ParamKeyWord == "*")
                                 {
@@ -301,9 +300,9 @@ namespace PriteRix
                                     else if (PosiSecondKey != communication.Length)
                                     {
                                         // The suffix must sit exactly the parameter length after
-                                        // the end of the prefix. Example: prefix "RE" found at 0
+                                        // the end of the prefix. Example: prefix "REF" found at 0
                                         // with parameter 4 means the suffix is compared starting
-                                        // at 2 + 4 = 6.
+                                        // at 3 + 4 = 7.
                                         if (communication.IndexOf(FirstKeyWord) >= 0 &&
                                             communication.Length >= communication.IndexOf(FirstKeyWord) + FirstKeyWord.Length + this.Tools.Val(ParamKeyWord) + SecondKeyWord.Length &&
                                             communication.Substring(communication.IndexOf(FirstKeyWord) + FirstKeyWord.Length + this.Tools.Val(ParamKeyWord), SecondKeyWord.Length) == SecondKeyWord)

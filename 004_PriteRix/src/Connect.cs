@@ -1768,7 +1768,7 @@ namespace PriteRix
                 Global.DB.CloseAlias(Global.DB.GetCurrentAlias());
             }
 
-            if (Global.DB.IsAlias("COT"))
+            if (!Global.DB.IsAlias("COT"))
             {
                 Global.DB.FileOpenExternal("COT", Global.SocParam.PathName.Trim() + @"\" + tmp + ".DBF", "SHARED");
             }

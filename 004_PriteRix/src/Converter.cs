@@ -303,9 +303,9 @@ namespace PriteRix
 
             try
             {
-                // Only the part before the first space is read, and it is always split on '/'
-                // whatever separator is given; the separator only splits dateFormat.
-                string[] dateArray = valueString.Split(' ')[0].Split('/');
+                // Only the part before the first space is read, and it is split on the given
+                // separator, like dateFormat.
+                string[] dateArray = valueString.Split(' ')[0].Split(separator);
                 string[] formats = dateFormat.Split(separator);
 
                 /*date*/

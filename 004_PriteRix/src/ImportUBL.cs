@@ -2502,7 +2502,7 @@ namespace PriteRix
 
         /// <summary>
         /// Needs a "C1" central account to exist. It returns true without changes if the customer
-        /// number is already taken, and false if any write throws.
+        /// number is already taken, and false if any write throws, the new record then deleted.
         /// </summary>
         private bool CreateCustomer(string reference, Party customerParty, string bookYear, ref Logger.Log myLog)
         {
@@ -2642,6 +2642,7 @@ namespace PriteRix
             }
             catch
             {
+                this.Global.DB.RecordDelete("CSF", ref myLog);
                 return false;
             }
         }
@@ -2788,6 +2789,7 @@ namespace PriteRix
             }
             catch
             {
+                this.Global.DB.RecordDelete("CSF", ref myLog);
                 return false;
             }
 

@@ -2137,10 +2137,12 @@ namespace PriteRix
             // 2024-01-01 to 2024-01-31 with read=true gives "120240101" and "120240131".
             myKeyMax = myKeyMin;
 
-            // Without a "to" date, the upper bound is just the prefix. Since a key with a date
-            // appended sorts above the bare prefix, dated rows may fall outside the range.
+            // Without a "to" date but with a "from" date, the upper bound takes the last
+            // possible date, so every later row is in the range.
             if (to.HasValue)
                 myKeyMax += to.Value.ToString("yyyyMMdd");
+            else if (from.HasValue)
+                myKeyMax += "99991231";
 
             if (from.HasValue)
                 myKeyMin += from.Value.ToString("yyyyMMdd");

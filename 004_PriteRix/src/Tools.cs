@@ -505,8 +505,8 @@ namespace PriteRix
 				splitList += compte + "#" + pourcAmount.ToString() + "#";
 			}
 
-				// Drops the trailing '#'. The result still has an odd number of parts, as
-				// LoopForWriteSplitExistingAna expects.
+				// Drops the trailing '#', so the result splits into an even number of parts, as
+				// LoopForWriteSplitAna and LoopForWriteSplitExistingAna expect.
 				if (splitList.Length > 1)
 				return splitList.Substring(0, splitList.Length - 1);
 
@@ -565,7 +565,7 @@ namespace PriteRix
 			if (SplitList != "")
 				Pourc = SplitList.Split('#');
 
-			// A string trimmed by GetStringOfSplitImputsImmo splits into an odd count ("A#1#B#2"
+			// A string trimmed by GetStringOfSplitImputsImmo splits into an even count ("A#1#B#2"
 			// gives 4 parts, "A#1#B#2#" gives 5), so this guard stops on one of the two forms; the
 			// caller has to send the even form.
 			if ((Pourc.Count() % 2) != 0)
@@ -804,11 +804,11 @@ namespace PriteRix
 				if (SplitList != "")
 					Pourc = SplitList.Split('#');
 
-				// This expects the odd part count that GetStringOfSplitImputsImmo produces. An
-				// empty or error result keeps the previous Pourc, and on a mismatch it returns
-				// without restoring the record position or the alias.
-				if (((Pourc.Count() - 1) % 2) != 0)
-					return;
+				// This expects the even part count that GetStringOfSplitImputsImmo produces. An
+				// empty or error result keeps the previous Pourc, and on a mismatch it stops, then
+				// restores the record position and the alias.
+				if ((Pourc.Count() % 2) != 0)
+					break;
 				for (int i = 0; i < Pourc.Count() - 1; i += 2)
 				{
 					if (i > 0)
@@ -1253,7 +1253,7 @@ namespace PriteRix
 					b = 0;
 					if (decimal.TryParse(structcomNumeric.Substring(0, 10), out a) && decimal.TryParse(structcomNumeric.Substring(10, 2), out b))
 					{
-						if (a % 97 != b)
+						if ((a % 97 == 0 ? 97 : a % 97) != b)
 							result = false;
 					}
 					else
