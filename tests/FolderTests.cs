@@ -56,6 +56,21 @@ namespace Tests
         }
 
         [Fact]
+        public void UpdateCOTFileRebuildsTheCOTIndexesWhenTheirFileIsGone()
+        {
+            var priteRix = Sample.Open(out var root, "2025");
+            priteRix.Connect.UpdateCOTFile("ACH", "0", "250002", "2", "2", "", true, false);
+            // COT closed, as in a later session, and its index file gone with the engine stand-in's tag definitions.
+            priteRix.Global.DB.FileClose("COT");
+            File.Delete(root + "/DEMO/DEMO_COT.CDX");
+            File.Delete(root + "/DEMO/DEMO_COT.tags");
+
+            // The row of the same entry is found again through the rebuilt index, not added twice.
+            priteRix.Connect.UpdateCOTFile("ACH", "0", "250002", "2", "2", "", true, false);
+            Assert.Equal("250002", Assert.Single(priteRix.COTToSynchronise()).EntryInformation.DocNr.Trim());
+        }
+
+        [Fact]
         public void CloseDossierParamAlreadyOpenAndUsersDbf()
         {
             var priteRix = Sample.Open(out var root);

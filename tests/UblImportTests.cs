@@ -45,6 +45,43 @@ namespace Tests
         }
 
         [Fact]
+        public void ImportInvoiceMatchesThePaymentByAStructuredReferenceWhoseCheckDigitsAre97()
+        {
+            var priteRix = Sample.Open(out var root, "2025");
+            // The open payment names only the structured reference; its base 0000000097 is a multiple of 97.
+            var db = priteRix.Global.DB;
+            db.ActivateAlias("ACT");
+            for (db.MoveTop(); !db.SelectionEof(); db.MoveNext())
+                if (db.GetStringValue("DBKCODE").Trim() == "OD" && db.GetStringValue("DOCORDER") == "002")
+                    db.PutFieldValue("COMMENT", "Payment 000000009797 Alpha");
+            File.WriteAllText(root + "/invoice.xml", File.ReadAllText(Data + "invoice.xml").Replace("<cbc:ID>250010</cbc:ID>", "<cbc:ID>250014</cbc:ID>")
+                .Replace("<cbc:PaymentID>250010000179</cbc:PaymentID>", "<cbc:PaymentID>000000009797</cbc:PaymentID>"));
+
+            Assert.Equal("", priteRix.ImportInvoice(root + "/invoice.xml", "VEN"));
+            Assert.Equal(1, priteRix.GetAccountingInformation("VEN", "250014", "2", "03").PaymentStatus);
+        }
+
+        [Fact]
+        public void ACustomerWithoutPostalAddressIsRefusedAndNotLeftHalfWritten()
+        {
+            var priteRix = Sample.Open(out var root, "2025");
+            File.WriteAllText(root + "/invoice.xml", Regex.Replace(File.ReadAllText(Data + "batch/invoice-new-party.xml"), "<cac:PostalAddress><cbc:StreetName>Meir 5.*?</cac:PostalAddress>", ""));
+
+            priteRix.ImportInvoice(root + "/invoice.xml", "VEN");
+            Assert.Equal(("2004", "Can not find Third Party reference"), (priteRix.Result.Last().ErrorCode, priteRix.Result.Last().ErrorMessage));
+            var db = priteRix.Global.DB;
+            db.ActivateAlias("CSF");
+            for (db.MoveTop(); !db.SelectionEof(); db.MoveNext())
+                Assert.NotEqual("Epsilon Trading", db.GetStringValue("NAME1").Trim());
+        }
+
+        [Fact]
+        public void ConverterSplitsADateOnTheSeparatorItIsGiven()
+        {
+            Assert.Equal(new DateTime(2025, 3, 10), Converter.GetDateTimeWithFormat("2025-03-10", "yyyy-mm-dd", '-', false));
+        }
+
+        [Fact]
         public void ImportInvoicesBooksAFolderWithANewCustomerAndACreditNote()
         {
             var priteRix = Sample.Open(out _, "2025");
@@ -79,6 +116,8 @@ namespace Tests
             Assert.Equal(("0003", ErrorType.Error), (failed.ErrorCode.Trim(), failed.ErrType));
             var imported = priteRix.GetAutomateResult(ResultType.Invoice, "OK", DateTime.Today, DateTime.Today);
             Assert.Equal(new[] { "250012", "250013" }, imported.Select(r => r.Accounting.DocNr.Trim()).OrderBy(s => s));
+            // A from date alone reaches every later result.
+            Assert.Equal(2, priteRix.GetAutomateResult(ResultType.Invoice, "OK", DateTime.Today.AddDays(-1)).Count);
             Assert.Equal(3, priteRix.GetAutomateResult(ResultType.Invoice, read: false).Count);
             Assert.Empty(priteRix.GetAutomateResult(ResultType.Coda));
             Assert.Empty(priteRix.GetAutomateResult(ResultType.Invoice, "OK", DateTime.Today.AddDays(1), DateTime.Today.AddDays(1)));
