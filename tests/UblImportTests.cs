@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -79,6 +81,28 @@ namespace Tests
         public void ConverterSplitsADateOnTheSeparatorItIsGiven()
         {
             Assert.Equal(new DateTime(2025, 3, 10), Converter.GetDateTimeWithFormat("2025-03-10", "yyyy-mm-dd", '-', false));
+        }
+
+        [Fact]
+        public void ImportInvoiceSplitsTheAnalyticalLineOverTheCompositeKeyOfTheSecondPlan()
+        {
+            var priteRix = Sample.Open(out var root, "2025");
+            var properties = string.Concat(new[] { "GeneralAccount=700100", "CostAccount1=PROJ1", "CostAccount2=SPLIT" }.Select(p =>
+                "<cac:AdditionalItemProperty><cbc:Name>" + p.Replace("=", "</cbc:Name><cbc:Value>") + "</cbc:Value></cac:AdditionalItemProperty>"));
+            var text = File.ReadAllText(Data + "invoice.xml").Replace("<cbc:Name>Consulting March</cbc:Name>", "<cbc:Name>Consulting March</cbc:Name>" + properties);
+            File.WriteAllText(root + "/invoice.xml", text);
+            Assert.Equal("", priteRix.ImportInvoice(root + "/invoice.xml", "VEN"));
+
+            // The line of plan 1 (PROJ1) is split 60/40 over the composite key of SPLIT in plan 2. All ANT lines are read,
+            // without the scope the job leaves on the table.
+            var db = priteRix.Global.DB;
+            var lines = new List<string>();
+            db.AddQuery("ANT", "ALLANT", "JNL", "", 0, "", "", "");
+            db.ActivateQuery("ALLANT");
+            for (db.MoveTop(); !db.SelectionEof(); db.MoveNext())
+                lines.Add(string.Join(" ", new[] { "DBKCODE", "DOCNUMBER", "ACCOUNTGL", "ZONANA1", "ZONANA2" }.Select(f => db.GetStringValue(f).Trim())
+                    .Append(db.GetDecimalValue("AMOUNTEUR").ToString("0.00", CultureInfo.InvariantCulture))));
+            Assert.Equal(new[] { "VEN 250010 700100 PROJ1 DEPTA -90.00", "VEN 250010 700100 PROJ1 DEPTB -60.00" }, lines.OrderBy(s => s));
         }
 
         [Fact]
