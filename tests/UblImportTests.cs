@@ -78,12 +78,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ConverterSplitsADateOnTheSeparatorItIsGiven()
-        {
-            Assert.Equal(new DateTime(2025, 3, 10), Converter.GetDateTimeWithFormat("2025-03-10", "yyyy-mm-dd", '-', false));
-        }
-
-        [Fact]
         public void ImportInvoiceSplitsTheAnalyticalLineOverTheCompositeKeyOfTheSecondPlan()
         {
             var priteRix = Sample.Open(out var root, "2025");
@@ -157,6 +151,12 @@ namespace Tests
             Assert.Equal(("1002", false), (priteRix.Result.Single().ErrorCode, priteRix.Result.Single().Status));
             Assert.True(File.Exists(root + "/processed/not-ubl.xml"));
             Assert.Contains("<ErrorCode>1002</ErrorCode>", File.ReadAllText(root + "/processed/not-ubl.PDF.XML"));
+        }
+
+        [Fact]
+        public void ConverterSplitsADateOnTheSeparatorItIsGiven()
+        {
+            Assert.Equal(new DateTime(2025, 3, 10), Converter.GetDateTimeWithFormat("2025-03-10", "yyyy-mm-dd", '-', false));
         }
     }
 }
